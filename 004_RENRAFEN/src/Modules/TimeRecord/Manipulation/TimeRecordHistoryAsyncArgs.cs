@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+using tr4lData;
+
+namespace RENRAFEN.Modules.TimeRecord.Manipulation
+{
+    public class TimeRecordHistoryAsyncArgs
+    {
+        /// <summary>
+        /// The user whose time records the history work concerns.
+        /// </summary>
+        public long UserID;
+        public DateTime FilterTime;
+        public List<tbl_timerecordsRow> ChangedRows ;
+    }
+}
