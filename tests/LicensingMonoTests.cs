@@ -1,0 +1,67 @@
+using System.Linq;
+using DALVALIA.Licensing;
+using Microsoft.Win32;
+using Xunit;
+
+namespace telriNo.Tests
+{
+    /// <summary>
+    /// 001 on Mono: the machine's own identifiers (stubs/System.Management) and the controller against Mono's
+    /// file registry (LocalMachine is /etc/mono/registry, writable as root).
+    /// </summary>
+    public class LicensingMonoTests
+    {
+        const string StorageKey = @"SOFTWARE\DALVALIA\Storage";
+        const string NoChanges = "No Changes in Machinefingerprints dected.";
+
+        static void ForgetStoredFingerprint()
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(StorageKey))
+                key.DeleteValue("Fingerprint", false);
+        }
+
+        [Fact]
+        public void MachineIdents_AreNonEmptyAndStable()
+        {
+            foreach (var read in new System.Func<string>[] {
+                DALVALIALicenseFingerprintHelper.GetCPUId, DALVALIALicenseFingerprintHelper.GetBIOSId, DALVALIALicenseFingerprintHelper.GetMainboardId })
+            {
+                string ident = read();
+                Assert.False(string.IsNullOrEmpty(ident));
+                Assert.Equal(ident, read());
+            }
+        }
+
+        [Fact]
+        public void Controller_FirstRunStoresFingerprint_SecondRunSeesNoChanges()
+        {
+            ForgetStoredFingerprint();
+            string current = DALVALIALicenseFingerprint.GetFingerprint().ToString();
+
+            var first = new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test");
+            Assert.Empty(first.Errors);
+            Assert.Equal(2, first.Warnings.Count);
+            Assert.EndsWith($"{current} was save to Registry.", first.Warnings[0]);
+            Assert.EndsWith(NoChanges, first.Warnings[1]);
+
+            var second = new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test");
+            Assert.Empty(second.Errors);
+            Assert.EndsWith(NoChanges, Assert.Single(second.Warnings));
+        }
+
+        [Fact]
+        public void Controller_OnePartChanged_UpdatesStoredFingerprint()
+        {
+            var changed = DALVALIALicenseFingerprint.GetFingerprint();
+            changed.BiosIdent = "another bios";
+            new RegistryStorage()["Fingerprint"] = changed.Save();
+
+            var controller = new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test");
+
+            Assert.EndsWith("was updated in Webservice due to Hardware changes.", Assert.Single(controller.Warnings));
+            var stored = new DALVALIALicenseFingerprint();
+            stored.LoadFromXmlString(new RegistryStorage()["Fingerprint"]);
+            Assert.True(stored.Identic(DALVALIALicenseFingerprint.GetFingerprint()));
+        }
+    }
+}
