@@ -1,5 +1,5 @@
 using System.Windows.Forms;
-using JB.IO;
+using DALVALIA.Licensing;
 
 namespace telriNoAppLauncher
 {
@@ -18,9 +18,9 @@ namespace telriNoAppLauncher
 		#endregion
 
 		/// <summary>
-		/// Settings live under LocalMachine, so the same values apply to every user of the machine.
+		/// Settings live under CurrentUser with the salt of telriNo's QuickRecordWindow, which stores them.
 		/// </summary>
-		static RegistryStorage RegStorage = new RegistryStorage(RegistryStorage.RegistryTarget.LocalMachine, "SOFTWARE\\DALVALIA\\telriNo\\ServerConfig", "REGISTRY_SALT_PLACEHOLDER");
+		static RegistryStorage RegStorage = new RegistryStorage(RegistryStorage.RegistryTarget.User, "SOFTWARE\\DALVALIA\\telriNo\\ServerConfig", "YOUR_REGISTRY_SALT");
 
 		/// <summary>
 		/// Pipe, through which remote commands can be passed

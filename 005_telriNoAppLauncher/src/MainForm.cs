@@ -1,0 +1,46 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace telriNoAppLauncher
+{
+	/// <summary>
+	/// Hidden form of the notification area: its icon opens the quick recording of telriNo,
+	/// it ends with telriNo or by "Beenden"
+	/// </summary>
+	public class MainForm : Form
+	{
+		private NotifyIcon notifyIcon;
+
+		public MainForm()
+		{
+			ShowInTaskbar = false;
+			FormBorderStyle = FormBorderStyle.None;
+			Opacity = 0;
+
+			ContextMenuStrip menu = new ContextMenuStrip();
+			menu.Items.Add("Schnellaufzeichnung", null, (sender, e) => Operations.RequestStartQuickRecordMenu());
+			menu.Items.Add("Beenden", null, (sender, e) => Application.Exit());
+
+			notifyIcon = new NotifyIcon() { Icon = SystemIcons.Application, Text = "telriNo Schnellaufzeichnung", ContextMenuStrip = menu };
+			notifyIcon.MouseClick += notifyIcon_MouseClick;
+
+			Load += MainForm_Load;
+			Shown += (sender, e) => Hide();
+			FormClosed += (sender, e) => notifyIcon.Dispose();
+		}
+
+		void MainForm_Load(object sender, EventArgs e)
+		{
+			notifyIcon.Visible = true;
+			// Ends the tray with telriNo, or right away if telriNo isn't running.
+			Diagnostics.CloseOnTelriNoProcessExit();
+		}
+
+		void notifyIcon_MouseClick(object sender, MouseEventArgs e)
+		{
+			if (e.Button == MouseButtons.Left)
+				Operations.RequestStartQuickRecordMenu();
+		}
+	}
+}
