@@ -125,5 +125,17 @@ namespace DALVALIA.Licensing
                 stringBuilder.Append(Convert.ToChar((byte)random.Next((int)byte.MaxValue - 1)).ToString() ?? "");
             return stringBuilder.ToString();
         }
+
+        /// <summary>
+        /// Random string of the given length, made only of the allowed characters
+        /// </summary>
+        public static string RandomString(int Length, string AllowedChars)
+        {
+            Random random = new Random();
+            StringBuilder stringBuilder = new StringBuilder();
+            for (int index = 0; index < Length; ++index)
+                stringBuilder.Append(AllowedChars[random.Next(AllowedChars.Length)]);
+            return stringBuilder.ToString();
+        }
     }
 }

@@ -1,0 +1,169 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using DALVALIA.Licensing;
+using JB.IO;
+using JB.Modules.CommandLine;
+using JB.Modules.Networking;
+using Xunit;
+
+namespace telriNo.Tests
+{
+    public class JBLibraryTests
+    {
+        [Fact]
+        public void Arguments_SwitchWithOrWithoutSlash_ValueIsNextWord()
+        {
+            // The line 004 hands to the updater: /url /p /e /v plus "/yes /skipselfupdate".
+            var args = new Arguments(new[] { "/url", "https://updates.example/client/xml.php", "/p", "telriNo", "/V", "1.2.3.4", "/yes", "/skipselfupdate" });
+            Assert.True(args.IsSet("url"));
+            Assert.True(args.IsSet("/url"));
+            Assert.True(args.IsSet("v"));
+            Assert.Equal("https://updates.example/client/xml.php", args["url"]);
+            Assert.Equal("1.2.3.4", args["/v"]);
+            Assert.True(args.IsSet("skipselfupdate"));
+            Assert.Equal("", args["skipselfupdate"]);
+            Assert.False(args.IsSet("e"));
+            Assert.False(args.IsSet("telriNo"));
+        }
+
+        [Fact]
+        public void IniFile_WritesAreSavedAndMissingKeysReadEmpty()
+        {
+            string path = Path.Combine(Path.GetTempPath(), "jbini-" + Guid.NewGuid().ToString("N") + ".ini");
+            try
+            {
+                Assert.Equal("", new IniFile(path)["TelriNo Connections"]["ConnectionString"]);
+
+                var ini = new IniFile(path);
+                ini["ConnectionSettings"]["ConnectionString"] = "Data Source=db;Initial Catalog=tr4l";
+                ini["ButtonSettings"]["MainButton"] = "Hidden";
+                ini["ConnectionSettings"]["ConnectionString"] = "Data Source=db2";
+                ini["ConnectionSettings"]["LastUser"] = "anna";
+
+                var reloaded = new IniFile(path);
+                Assert.Equal("Data Source=db2", reloaded["ConnectionSettings"]["ConnectionString"]);
+                Assert.Equal("anna", reloaded["connectionsettings"]["LastUser"]);
+                Assert.Equal("Hidden", reloaded["ButtonSettings"]["MainButton"]);
+                Assert.Equal("", reloaded["ButtonSettings"]["ConnectionString"]);
+                Assert.Equal("", reloaded["Missing"]["MainButton"]);
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
+        public void NamedPipe_LauncherTokenReachesServerAsString()
+        {
+            // As 004's QuickRecordWindow (server) and 005's Operations (client) use the pipe.
+            const string token = "RequireLaunchQuickRecordWindow";
+            string pipeName = "DALVALIATelriNoQRWPipe" + Crypt.RandomString(10, "ABCEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890");
+            object received = null;
+            var done = new ManualResetEventSlim();
+            var server = new NamedPipeServer(pipeName, 1);
+            server.DataReceived += (s, e) => { received = e.ReceivedMessage; done.Set(); };
+            server.Start();
+            try
+            {
+                var client = new NamedPipeClient(pipeName, "localhost");
+                client.SendData(token);
+                client.Disconnect();
+                Assert.True(done.Wait(5000));
+                Assert.IsType<string>(received);
+                Assert.Equal(token, received);
+
+                // The server takes the next request after the first client has gone.
+                done.Reset();
+                client = new NamedPipeClient(pipeName, "localhost");
+                client.SendData(token);
+                client.Disconnect();
+                Assert.True(done.Wait(5000));
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        static JB.Modules.Update.Update.UpdateCheckCompletedEventArgs CheckUpdate(string url, Version current)
+        {
+            var update = new JB.Modules.Update.Update("telriNo", "Client", new Uri(url), current, 60);
+            JB.Modules.Update.Update.UpdateCheckCompletedEventArgs result = null;
+            var done = new ManualResetEventSlim();
+            update.UpdateCheckCompleted += (s, e) => { result = e; done.Set(); };
+            update.Check();
+            Assert.True(done.Wait(10000));
+            return result;
+        }
+
+        [Fact]
+        public void Update_CheckComparesFeedWithCurrentVersion()
+        {
+            const string feed =
+                "<?xml version=\"1.0\" encoding=\"utf-8\"?><Updates>" +
+                "<Update><ProductName>telriNo</ProductName><Edition>Server</Edition><Version>9.0</Version>" +
+                "<ReleaseDate>2026-12-01</ReleaseDate><DownloadUrl>http://127.0.0.1/server.msi</DownloadUrl></Update>" +
+                "<Update><ProductName>telriNo</ProductName><Edition>Client</Edition><Version>2.1.0.0</Version>" +
+                "<ReleaseDate>2026-11-30</ReleaseDate><DownloadUrl>http://127.0.0.1/telriNo-2.1.msi</DownloadUrl></Update>" +
+                "<Update><ProductName>telriNo</ProductName><Edition>Client</Edition><Version>2.0.0.0</Version>" +
+                "<ReleaseDate>2026-10-01</ReleaseDate><DownloadUrl>http://127.0.0.1/telriNo-2.0.msi</DownloadUrl></Update>" +
+                "</Updates>";
+            string url = "http://127.0.0.1:" + FreePort() + "/client/";
+            var http = new HttpListener();
+            http.Prefixes.Add(url);
+            http.Start();
+            var serving = new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        var ctx = http.GetContext();
+                        byte[] body = Encoding.UTF8.GetBytes(feed);
+                        ctx.Response.ContentType = "text/xml";
+                        ctx.Response.OutputStream.Write(body, 0, body.Length);
+                        ctx.Response.Close();
+                    }
+                }
+                catch (Exception) { } // listener stopped
+            }) { IsBackground = true };
+            serving.Start();
+            try
+            {
+                var newer = CheckUpdate(url, new Version(1, 5));
+                Assert.Null(newer.Error);
+                Assert.True(newer.IsUpdateAvailable);
+                Assert.Equal(new Version(2, 1, 0, 0), newer.UpdateInfo.Version);
+                Assert.Equal("telriNo", newer.UpdateInfo.ProductName);
+                Assert.Equal(new DateTime(2026, 11, 30), newer.UpdateInfo.ReleaseDate);
+                Assert.Equal(new Uri("http://127.0.0.1/telriNo-2.1.msi"), newer.UpdateInfo.DownloadUrl);
+
+                var same = CheckUpdate(url, new Version(2, 1, 0, 0));
+                Assert.Null(same.Error);
+                Assert.False(same.IsUpdateAvailable);
+            }
+            finally
+            {
+                http.Stop();
+            }
+
+            var unreachable = CheckUpdate("http://127.0.0.1:" + FreePort() + "/client/", new Version(1, 5));
+            Assert.NotNull(unreachable.Error);
+            Assert.False(unreachable.IsUpdateAvailable);
+        }
+    }
+}
