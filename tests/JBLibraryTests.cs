@@ -53,7 +53,7 @@ namespace telriNo.Tests
             }
             finally
             {
-                File.Delete(path);
+                System.IO.File.Delete(path);
             }
         }
 
@@ -164,6 +164,34 @@ namespace telriNo.Tests
             var unreachable = CheckUpdate("http://127.0.0.1:" + FreePort() + "/client/", new Version(1, 5));
             Assert.NotNull(unreachable.Error);
             Assert.False(unreachable.IsUpdateAvailable);
+        }
+
+        [Fact]
+        public void Excel_StatisticsExportReadsBackByTheImport()
+        {
+            // As StatisticsWizard exports (sheet name with the time, which holds ':') and ExcelImport reads.
+            var table = new System.Data.DataTable("Statistik 14.12.2026 01:43:13");
+            table.Columns.Add("Resort", typeof(string));
+            table.Columns.Add("Stunden", typeof(decimal));
+            table.Columns.Add("Datum", typeof(DateTime));
+            table.Rows.Add("Vertrieb", 12.5m, new DateTime(2026, 12, 1));
+            table.Rows.Add("Entwicklung", DBNull.Value, new DateTime(2026, 12, 2));
+            string path = Path.Combine(Path.GetTempPath(), "jbxlsx-" + Guid.NewGuid().ToString("N") + ".xlsx");
+            try
+            {
+                JB.External.File.Writer.Excel.DataTableToXLSXWithType(table, path, table.TableName, true);
+                var read = JB.Data.Excel.ExcelToDataTable(path, 0);
+                Assert.Equal(3, read.Rows.Count);
+                Assert.Equal("Resort", read.Rows[0][0]);
+                Assert.Equal("Vertrieb", read.Rows[1][0]);
+                Assert.Equal(12.5, double.Parse((string)read.Rows[1][1], System.Globalization.CultureInfo.InvariantCulture));
+                Assert.Equal("Entwicklung", read.Rows[2][0]);
+                Assert.True(read.Rows[2].IsNull(1));
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
         }
     }
 }
