@@ -101,7 +101,13 @@ namespace telriNo.Tests
 
         static JB.Modules.Update.Update.UpdateCheckCompletedEventArgs CheckUpdate(string url, Version current)
         {
-            var update = new JB.Modules.Update.Update("telriNo", "Client", new Uri(url), current, 60);
+            JB.Modules.Update.Update update;
+            return CheckUpdate(url, current, out update);
+        }
+
+        static JB.Modules.Update.Update.UpdateCheckCompletedEventArgs CheckUpdate(string url, Version current, out JB.Modules.Update.Update update)
+        {
+            update = new JB.Modules.Update.Update("telriNo", "Client", new Uri(url), current, 60);
             JB.Modules.Update.Update.UpdateCheckCompletedEventArgs result = null;
             var done = new ManualResetEventSlim();
             update.UpdateCheckCompleted += (s, e) => { result = e; done.Set(); };
@@ -111,18 +117,20 @@ namespace telriNo.Tests
         }
 
         [Fact]
-        public void Update_CheckComparesFeedWithCurrentVersion()
+        public void Update_CheckComparesFeedWithCurrentVersion_DownloadsNewer()
         {
             const string feed =
                 "<?xml version=\"1.0\" encoding=\"utf-8\"?><Updates>" +
                 "<Update><ProductName>telriNo</ProductName><Edition>Server</Edition><Version>9.0</Version>" +
                 "<ReleaseDate>2026-12-01</ReleaseDate><DownloadUrl>http://127.0.0.1/server.msi</DownloadUrl></Update>" +
                 "<Update><ProductName>telriNo</ProductName><Edition>Client</Edition><Version>2.1.0.0</Version>" +
-                "<ReleaseDate>2026-11-30</ReleaseDate><DownloadUrl>http://127.0.0.1/telriNo-2.1.msi</DownloadUrl></Update>" +
+                "<ReleaseDate>2026-11-30</ReleaseDate><DownloadUrl>{0}telriNo-2.1.msi</DownloadUrl></Update>" +
                 "<Update><ProductName>telriNo</ProductName><Edition>Client</Edition><Version>2.0.0.0</Version>" +
                 "<ReleaseDate>2026-10-01</ReleaseDate><DownloadUrl>http://127.0.0.1/telriNo-2.0.msi</DownloadUrl></Update>" +
                 "</Updates>";
             string url = "http://127.0.0.1:" + FreePort() + "/client/";
+            byte[] installer = new byte[100000];
+            new Random(1).NextBytes(installer);
             var http = new HttpListener();
             http.Prefixes.Add(url);
             http.Start();
@@ -133,7 +141,7 @@ namespace telriNo.Tests
                     while (true)
                     {
                         var ctx = http.GetContext();
-                        byte[] body = Encoding.UTF8.GetBytes(feed);
+                        byte[] body = ctx.Request.Url.AbsolutePath.EndsWith(".msi") ? installer : Encoding.UTF8.GetBytes(string.Format(feed, url));
                         ctx.Response.ContentType = "text/xml";
                         ctx.Response.OutputStream.Write(body, 0, body.Length);
                         ctx.Response.Close();
@@ -144,13 +152,24 @@ namespace telriNo.Tests
             serving.Start();
             try
             {
-                var newer = CheckUpdate(url, new Version(1, 5));
+                JB.Modules.Update.Update update;
+                var newer = CheckUpdate(url, new Version(1, 5), out update);
                 Assert.Null(newer.Error);
                 Assert.True(newer.IsUpdateAvailable);
                 Assert.Equal(new Version(2, 1, 0, 0), newer.UpdateInfo.Version);
                 Assert.Equal("telriNo", newer.UpdateInfo.ProductName);
                 Assert.Equal(new DateTime(2026, 11, 30), newer.UpdateInfo.ReleaseDate);
-                Assert.Equal(new Uri("http://127.0.0.1/telriNo-2.1.msi"), newer.UpdateInfo.DownloadUrl);
+                Assert.Equal(new Uri(url + "telriNo-2.1.msi"), newer.UpdateInfo.DownloadUrl);
+
+                System.ComponentModel.AsyncCompletedEventArgs downloaded = null;
+                var done = new ManualResetEventSlim();
+                update.UpdateDownloadCompleted += (s, e) => { downloaded = e; done.Set(); };
+                update.Download();
+                Assert.True(done.Wait(10000));
+                Assert.Null(downloaded.Error);
+                Assert.Equal(Path.Combine(update.UpdateDownloadStoragePath, "telriNo-2.1.msi"), update.DownloadedFileName);
+                Assert.Equal(installer, System.IO.File.ReadAllBytes(update.DownloadedFileName));
+                Directory.Delete(update.UpdateDownloadStoragePath, true);
 
                 var same = CheckUpdate(url, new Version(2, 1, 0, 0));
                 Assert.Null(same.Error);
@@ -161,9 +180,26 @@ namespace telriNo.Tests
                 http.Stop();
             }
 
-            var unreachable = CheckUpdate("http://127.0.0.1:" + FreePort() + "/client/", new Version(1, 5));
+            // The result comes through the context of the thread that created the Update (the UI thread in the programs).
+            var uiContext = new PostCountingContext();
+            SynchronizationContext.SetSynchronizationContext(uiContext);
+            JB.Modules.Update.Update.UpdateCheckCompletedEventArgs unreachable;
+            try { unreachable = CheckUpdate("http://127.0.0.1:" + FreePort() + "/client/", new Version(1, 5)); }
+            finally { SynchronizationContext.SetSynchronizationContext(null); }
             Assert.NotNull(unreachable.Error);
             Assert.False(unreachable.IsUpdateAvailable);
+            Assert.Equal(1, uiContext.Posts);
+        }
+
+        class PostCountingContext : SynchronizationContext
+        {
+            public int Posts;
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                Interlocked.Increment(ref Posts);
+                base.Post(d, state);
+            }
         }
 
         [Fact]
