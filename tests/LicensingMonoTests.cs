@@ -1,4 +1,4 @@
-using System.Linq;
+using System;
 using DALVALIA.Licensing;
 using Microsoft.Win32;
 using Xunit;
@@ -14,6 +14,16 @@ namespace telriNo.Tests
         const string StorageKey = @"SOFTWARE\DALVALIA\Storage";
         const string NoChanges = "No Changes in Machinefingerprints dected.";
 
+        /// <summary>
+        /// On Mono, closing one key of a path invalidates every open key of that path, and RegistryStorage's
+        /// finalizer closes its key: finalize the storages of earlier tests before this one opens its own.
+        /// </summary>
+        public LicensingMonoTests()
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+        }
+
         static void ForgetStoredFingerprint()
         {
             using (var key = Registry.LocalMachine.CreateSubKey(StorageKey))
@@ -23,7 +33,7 @@ namespace telriNo.Tests
         [Fact]
         public void MachineIdents_AreNonEmptyAndStable()
         {
-            foreach (var read in new System.Func<string>[] {
+            foreach (var read in new Func<string>[] {
                 DALVALIALicenseFingerprintHelper.GetCPUId, DALVALIALicenseFingerprintHelper.GetBIOSId, DALVALIALicenseFingerprintHelper.GetMainboardId })
             {
                 string ident = read();
@@ -47,6 +57,7 @@ namespace telriNo.Tests
             var second = new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test");
             Assert.Empty(second.Errors);
             Assert.EndsWith(NoChanges, Assert.Single(second.Warnings));
+            GC.KeepAlive(first);
         }
 
         [Fact]
@@ -54,14 +65,16 @@ namespace telriNo.Tests
         {
             var changed = DALVALIALicenseFingerprint.GetFingerprint();
             changed.BiosIdent = "another bios";
-            new RegistryStorage()["Fingerprint"] = changed.Save();
+            var storage = new RegistryStorage(); // the controller's key and salt
+            storage["Fingerprint"] = changed.Save();
 
             var controller = new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test");
 
             Assert.EndsWith("was updated in Webservice due to Hardware changes.", Assert.Single(controller.Warnings));
             var stored = new DALVALIALicenseFingerprint();
-            stored.LoadFromXmlString(new RegistryStorage()["Fingerprint"]);
+            stored.LoadFromXmlString(storage["Fingerprint"]);
             Assert.True(stored.Identic(DALVALIALicenseFingerprint.GetFingerprint()));
+            GC.KeepAlive(controller);
         }
     }
 }
