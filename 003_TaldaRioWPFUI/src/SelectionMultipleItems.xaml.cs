@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using TORVIRIA;
 
 namespace TaldaRio.WPF.UI
 {

@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
-using TORVIRIA;
 
 namespace TaldaRio.WPF.UI
 {
@@ -415,7 +414,7 @@ namespace TaldaRio.WPF.UI
 
         private void RightButtonUp(object sender, MouseButtonEventArgs e)
         {
-            CheckBox item = (CheckBox)sender;
+            RadioButton item = (RadioButton)sender;
             if (item == null) return;
             // A right-click checks the entry too, so it selects the entry just as a left-click
             // does.

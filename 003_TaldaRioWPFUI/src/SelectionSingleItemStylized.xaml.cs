@@ -460,7 +460,7 @@ namespace TaldaRio.WPF.UI
         }
         private void RightButtonUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            CheckBox Box = (CheckBox)sender;
+            RadioButton Box = (RadioButton)sender;
             if (Box == null)
             {
                 return;

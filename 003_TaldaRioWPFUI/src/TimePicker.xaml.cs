@@ -246,7 +246,7 @@ namespace TaldaRio.WPF.UI
             {
                 while (s.LastIndexOf(':') != s.IndexOf(':'))
                 {
-                    s = s.Remove(s.LastIndexOf('0'));
+                    s = s.Remove(s.LastIndexOf(':'));
                 }
 
                 // An empty part on either side of the colon counts as 0. Examples: "7:5" gives

@@ -11,8 +11,8 @@ namespace TaldaRio.WPF.UI
     /// <summary>
     /// Interaction logic for TimePickerPopup.xaml
     /// </summary>
-    [TemplatePart(Name =  ElementListBox_Hours, Type = typeof(ComboBox))]
-    [TemplatePart(Name = ElementListBox_Minutes, Type = typeof(ComboBox))]
+    [TemplatePart(Name =  ElementListBox_Hours, Type = typeof(ListBox))]
+    [TemplatePart(Name = ElementListBox_Minutes, Type = typeof(ListBox))]
     [TemplatePart(Name = ElementButton_Close, Type = typeof(Button))]
     [TemplatePart(Name = ElementButton_GoToNow, Type = typeof(Button))]
     [TemplatePart(Name = ElementButton_InCreaseHours, Type = typeof(Button))]
@@ -248,6 +248,39 @@ namespace TaldaRio.WPF.UI
         {
             e.Handled = true;
             popup.IsOpen = false;
+        }
+
+        /// <summary>
+        /// The plus and minus buttons step the hour or the minute by one and wrap within it
+        /// (23 + 1 gives 00, 00 - 1 gives 59); the date and the other part stay.
+        /// </summary>
+        private void StepTime(int Hours, int Minutes)
+        {
+            SelectedDate = new DateTime(SelectedDate.Year, SelectedDate.Month, SelectedDate.Day, (SelectedDate.Hour + 24 + Hours) % 24, (SelectedDate.Minute + 60 + Minutes) % 60, SelectedDate.Second);
+        }
+
+        private void Btn_HoursPlus_Click(object sender, RoutedEventArgs e)
+        {
+            e.Handled = true;
+            StepTime(1, 0);
+        }
+
+        private void Btn_HoursMinus_Click(object sender, RoutedEventArgs e)
+        {
+            e.Handled = true;
+            StepTime(-1, 0);
+        }
+
+        private void Btn_MinutesPlus_Click(object sender, RoutedEventArgs e)
+        {
+            e.Handled = true;
+            StepTime(0, 1);
+        }
+
+        private void Btn_MinutesMinus_Click(object sender, RoutedEventArgs e)
+        {
+            e.Handled = true;
+            StepTime(0, -1);
         }
     }
 }
