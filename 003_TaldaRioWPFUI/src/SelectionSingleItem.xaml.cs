@@ -251,8 +251,8 @@ namespace TaldaRio.WPF.UI
 
         private void searchBar_FilterModeChanged(object sender)
         {
-            // The Filter banner is shown while the bar is Inactive and hidden in any other mode.
-            if (searchBar.FilterMode == SelectionFilterBar.FilterModeTypes.Inactive)
+            // The Filter banner is shown while the bar is Active and hidden in any other mode.
+            if (searchBar.FilterMode == SelectionFilterBar.FilterModeTypes.Active)
                 FilterText.Visibility = Visibility.Visible;
             else
                 FilterText.Visibility = Visibility.Hidden;
