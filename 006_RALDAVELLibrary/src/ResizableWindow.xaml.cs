@@ -3,8 +3,8 @@ namespace RALDAVEL.Library {
 	using System.Windows;
 	using System.Windows.Input;
 	using Microsoft.Win32;
-	using TORVIRIA.Modules.CommandLine;
-    using TORVIRIA.Modules.WindowPositioning;
+	using JB.Modules.CommandLine;
+    using JB.Modules.WindowPositioning;
     using System.Windows.Media;
 
 	/// <summary>
@@ -111,6 +111,11 @@ namespace RALDAVEL.Library {
 
 		private void InitializeComponent() {
 			ResizableWindowDictionary dictionary = new ResizableWindowDictionary();
+			Style = (Style)dictionary["ResizableWindowStyle"];
+			CommandBindings.Add(new CommandBinding(MinimizeCommand, (s, e) => WindowState = WindowState.Minimized));
+			CommandBindings.Add(new CommandBinding(MaximizeRestoreCommand, (s, e) => WindowState = WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized));
+			CommandBindings.Add(new CommandBinding(CloseCommand, Close));
+			new WindowResizeability(this);
 		}
 
 		/// <summary>

@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using System.ComponentModel;
-using TORVIRIA.Modules.WindowPositioning;
+using JB.Modules.WindowPositioning;
 
 namespace RALDAVEL.Library
 {

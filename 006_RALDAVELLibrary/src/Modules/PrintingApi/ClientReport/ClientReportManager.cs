@@ -10,8 +10,6 @@ namespace RALDAVEL.Library.Modules.PrintingApi.ClientReport
 
         public ClientReportManager(PrintWrapper _PrintWrapper)
         {
-            // GetPrintData adds the user totals into projects and clients on every call, so it is
-            // fetched once here.
             PrintData = _PrintWrapper.GetPrintData();
         }
         

@@ -182,11 +182,15 @@ namespace RALDAVEL.Library.Modules.PrintingApi.ClientReport
         {
             foreach (PrintClient c in PrintData)
             {
+                // The totals are summed afresh, so every call gives the same result.
+                c.Minutes = 0;
+                c.Costs = 0;
                 foreach (PrintProject p in c.Projects)
                 {
+                    p.Minutes = 0;
+                    p.Costs = 0;
                     foreach (PrintUser u in p.Users)
                     {
-                        // Sums are added onto existing totals, so a second call doubles them.
                         p.Minutes += u.Minutes;
                         // User costs start at -1 and are never set here, so each user subtracts 1
                         // from the project's cost.

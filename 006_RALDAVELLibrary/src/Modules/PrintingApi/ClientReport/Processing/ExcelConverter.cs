@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using PrintWrapper;
+using static RALDAVEL.Library.Modules.PrintingApi.ClientReport.PrintWrapper;
 
 using NPOI.HSSF.UserModel;
 using System.IO;
@@ -170,74 +170,74 @@ namespace RALDAVEL.Library.Modules.PrintingApi.ClientReport.Processing
       HSSFCellStyle styleClient = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
       HSSFFont styleClientFont = (HSSFFont)_Arbeitsmappe.CreateFont();
       styleClientFont.FontHeightInPoints = 18;
-      styleClientFont.Boldweight = (short)FontBoldWeight.BOLD;
+      styleClientFont.Boldweight = (short)FontBoldWeight.Bold;
       styleClient.SetFont(styleClientFont);
 
       HSSFCellStyle styleProject = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
       HSSFFont styleProjectFont = (HSSFFont)_Arbeitsmappe.CreateFont();
       styleProjectFont.FontHeightInPoints = 14;
-      styleProjectFont.Boldweight = (short)FontBoldWeight.BOLD;
+      styleProjectFont.Boldweight = (short)FontBoldWeight.Bold;
       styleProject.SetFont(styleProjectFont);
-      styleProject.BorderBottom = BorderStyle.THIN;
-      styleProject.BorderLeft = BorderStyle.THIN;
-      styleProject.BorderRight = BorderStyle.THIN;
-      styleProject.BorderTop = BorderStyle.THIN;
-      styleProject.FillForegroundColor = HSSFColor.GREY_25_PERCENT.index;
-      styleProject.FillPattern = FillPatternType.SOLID_FOREGROUND;
+      styleProject.BorderBottom = BorderStyle.Thin;
+      styleProject.BorderLeft = BorderStyle.Thin;
+      styleProject.BorderRight = BorderStyle.Thin;
+      styleProject.BorderTop = BorderStyle.Thin;
+      styleProject.FillForegroundColor = HSSFColor.Grey25Percent.Index;
+      styleProject.FillPattern = FillPattern.SolidForeground;
       styleProject.WrapText = true;
 
       HSSFCellStyle styleCurrentDate = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
       HSSFFont styleCurrentDateFont = (HSSFFont)_Arbeitsmappe.CreateFont();
-      styleCurrentDateFont.Boldweight = (short)FontBoldWeight.BOLD;
+      styleCurrentDateFont.Boldweight = (short)FontBoldWeight.Bold;
       styleCurrentDate.SetFont(styleCurrentDateFont);
 
       HSSFCellStyle styleHead = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
       HSSFFont styleHeadFont = (HSSFFont)_Arbeitsmappe.CreateFont();
-      styleHeadFont.Boldweight = (short)FontBoldWeight.BOLD;
+      styleHeadFont.Boldweight = (short)FontBoldWeight.Bold;
       styleHead.SetFont(styleHeadFont);
-      styleHead.Alignment = HorizontalAlignment.CENTER;
-      styleHead.FillForegroundColor = HSSFColor.GREY_25_PERCENT.index;
-      styleHead.FillPattern = FillPatternType.SOLID_FOREGROUND;
-      styleHead.BorderBottom = BorderStyle.THIN;
-      styleHead.BorderLeft = BorderStyle.THIN;
-      styleHead.BorderRight = BorderStyle.THIN;
-      styleHead.BorderTop = BorderStyle.THIN;
+      styleHead.Alignment = HorizontalAlignment.Center;
+      styleHead.FillForegroundColor = HSSFColor.Grey25Percent.Index;
+      styleHead.FillPattern = FillPattern.SolidForeground;
+      styleHead.BorderBottom = BorderStyle.Thin;
+      styleHead.BorderLeft = BorderStyle.Thin;
+      styleHead.BorderRight = BorderStyle.Thin;
+      styleHead.BorderTop = BorderStyle.Thin;
 
       HSSFCellStyle styleBox = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
-      styleBox.BorderBottom = BorderStyle.THIN;
-      styleBox.BorderLeft = BorderStyle.THIN;
-      styleBox.BorderRight = BorderStyle.THIN;
-      styleBox.BorderTop = BorderStyle.THIN;
+      styleBox.BorderBottom = BorderStyle.Thin;
+      styleBox.BorderLeft = BorderStyle.Thin;
+      styleBox.BorderRight = BorderStyle.Thin;
+      styleBox.BorderTop = BorderStyle.Thin;
 
       HSSFCellStyle styleValue = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
-      styleValue.BorderBottom = BorderStyle.THIN;
-      styleValue.BorderLeft = BorderStyle.THIN;
-      styleValue.BorderRight = BorderStyle.THIN;
-      styleValue.BorderTop = BorderStyle.THIN;
-      styleValue.Alignment = HorizontalAlignment.RIGHT;
+      styleValue.BorderBottom = BorderStyle.Thin;
+      styleValue.BorderLeft = BorderStyle.Thin;
+      styleValue.BorderRight = BorderStyle.Thin;
+      styleValue.BorderTop = BorderStyle.Thin;
+      styleValue.Alignment = HorizontalAlignment.Right;
 
       HSSFCellStyle styleBoxLeft = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
-      styleBoxLeft.BorderLeft = BorderStyle.THIN;
+      styleBoxLeft.BorderLeft = BorderStyle.Thin;
 
       HSSFCellStyle styleSum = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
       HSSFFont styleSumFont = (HSSFFont)_Arbeitsmappe.CreateFont();
-      styleSumFont.Boldweight = (short)FontBoldWeight.BOLD;
+      styleSumFont.Boldweight = (short)FontBoldWeight.Bold;
       styleSum.SetFont(styleSumFont);
 
-      styleSum.BorderBottom = BorderStyle.THIN;
-      styleSum.BorderLeft = BorderStyle.THIN;
-      styleSum.BorderRight = BorderStyle.THIN;
-      styleSum.BorderTop = BorderStyle.THIN;
-      styleSum.Alignment = HorizontalAlignment.RIGHT;
+      styleSum.BorderBottom = BorderStyle.Thin;
+      styleSum.BorderLeft = BorderStyle.Thin;
+      styleSum.BorderRight = BorderStyle.Thin;
+      styleSum.BorderTop = BorderStyle.Thin;
+      styleSum.Alignment = HorizontalAlignment.Right;
 
       HSSFCellStyle styleTotalSum = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
       HSSFFont styleTotalSumFont = (HSSFFont)_Arbeitsmappe.CreateFont();
-      styleTotalSumFont.Boldweight = (short)FontBoldWeight.BOLD;
+      styleTotalSumFont.Boldweight = (short)FontBoldWeight.Bold;
       styleTotalSum.SetFont(styleTotalSumFont);
-      styleTotalSum.BorderBottom = BorderStyle.THIN;
-      styleTotalSum.BorderLeft = BorderStyle.THIN;
-      styleTotalSum.BorderRight = BorderStyle.THIN;
-      styleTotalSum.BorderTop = BorderStyle.THIN;
+      styleTotalSum.BorderBottom = BorderStyle.Thin;
+      styleTotalSum.BorderLeft = BorderStyle.Thin;
+      styleTotalSum.BorderRight = BorderStyle.Thin;
+      styleTotalSum.BorderTop = BorderStyle.Thin;
 
       #endregion
 

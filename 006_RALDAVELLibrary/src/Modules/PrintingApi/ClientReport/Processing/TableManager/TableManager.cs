@@ -6,7 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using RALDAVEL.Library.Modules.PrintingApi.ClientReport.Processing.Print;
-using PrintWrapper;
+using static RALDAVEL.Library.Modules.PrintingApi.ClientReport.PrintWrapper;
 
 namespace RALDAVEL.Library.Modules.PrintingApi.ClientReport.Processing.TableManager
 {
