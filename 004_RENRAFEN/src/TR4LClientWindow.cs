@@ -1,4 +1,3 @@
-using RENRAFEN.Modules.Languages;
 
 using System.Windows.Media;
 
