@@ -493,6 +493,7 @@ namespace RENRAFEN
             // Restoring happens only when a user logs in, not on logout.
             if (!IsAUserAuthenticated)
                 return;
+            UserID = UserSecurity.Users.AuthenticatedUser.ID;
             long ID = AreThereUnfinishedRecords();
             if (ID == -1)
             {
