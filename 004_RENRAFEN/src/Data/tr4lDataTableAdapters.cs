@@ -42,7 +42,7 @@ namespace RENRAFEN.tr4lDataTableAdapters
             }
         }
 
-        internal SqlDataAdapter Adapter
+        public SqlDataAdapter Adapter
         {
             get
             {
