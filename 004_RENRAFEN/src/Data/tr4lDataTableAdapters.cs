@@ -74,7 +74,10 @@ namespace RENRAFEN.tr4lDataTableAdapters
             {
                 if (sql.Contains("@" + c)) { cmd.Parameters.Add(new SqlParameter { ParameterName = "@" + c, SourceColumn = c }); }
             }
-            cmd.Parameters.Add(new SqlParameter { ParameterName = "@Original_ID", SourceColumn = "ID", SourceVersion = DataRowVersion.Original });
+            if (sql.Contains("@Original_ID"))
+            {
+                cmd.Parameters.Add(new SqlParameter { ParameterName = "@Original_ID", SourceColumn = "ID", SourceVersion = DataRowVersion.Original });
+            }
             return cmd;
         }
 
