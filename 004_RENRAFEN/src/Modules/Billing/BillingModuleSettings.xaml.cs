@@ -13,6 +13,7 @@ namespace RENRAFEN.Modules.Billing
         {
             // Creates frameMaster; it is null until this runs.
             InitializeComponent();
+            frameMaster.Navigate(new Pages.SettingsPage());
         }
 
         /// <summary>
@@ -24,12 +25,11 @@ namespace RENRAFEN.Modules.Billing
         }
 
         /// <summary>
-        /// Runs for ApplicationCommands.Close bound in XAML; the window closes through this command
-        /// only if this handler closes it.
+        /// Runs for ApplicationCommands.Close bound in XAML.
         /// </summary>
         private void CommandBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
-            
+            Close();
         }
     }
 }

@@ -6,15 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Data;
-using JB;
-using JB.Collections.Reports;
-using JB.Collections.Reports.Interface.GenericDataTable;
-using JB.Articles;
 using RENRAFEN.Modules.Billing.Internal;
-using RENRAFEN.Modules.Timekeeping.Properties;
-using RENRAFEN.Modules.Timekeeping.Interface;
-using TaldaRio.WPF.UI.Dialogues;
-using RENRAFEN.Modules.Billing.Properties;
 using RENRAFEN.Modules.Billing.Print.Processing;
 
 namespace RENRAFEN.Modules.Billing

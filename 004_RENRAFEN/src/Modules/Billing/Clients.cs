@@ -1,6 +1,6 @@
 using RENRAFEN.Modules.Data;
 
-namespace RENRAFEN.Modules.Billing
+namespace RENRAFEN.Modules.Billing.Internal
 {
     public class Clients : TelriNoTable
     {

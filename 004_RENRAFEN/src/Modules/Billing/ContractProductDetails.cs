@@ -3,7 +3,7 @@ using System.Linq;
 using RENRAFEN.Modules.Data;
 using System.Data;
 
-namespace RENRAFEN.Modules.Billing
+namespace RENRAFEN.Modules.Billing.Internal
 {
     public class ContractProductDetails : TelriNoTable
     {

@@ -3,7 +3,7 @@ using RENRAFEN.Modules.Data;
 using System.Windows;
 using RENRAFEN.Modules;
 
-namespace RENRAFEN.Modules.Billing
+namespace RENRAFEN.Modules.Billing.Internal
 {
     /// <summary>
     /// Represents a ContractType

@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Xps.Packaging;
-using RENRAFEN.Basistabellen;
 using RENRAFEN.Modules.Billing.Internal;
 using RENRAFEN.Modules.Data;
 using RENRAFEN.Properties;
@@ -111,7 +110,7 @@ namespace RENRAFEN.Modules.Billing
             
             try
             {
-                this.SteuerTable = getDataTable("SELECT * FROM tbl_vat;" ,Settings.Default.tr4lConnectionString);
+                this.SteuerTable = getDataTable("SELECT * FROM tbl_vat;" ,Properties.Settings.Default.tr4lConnectionString);
             }
             catch
             {
@@ -141,8 +140,8 @@ namespace RENRAFEN.Modules.Billing
 
             try
             { 
-                this.ProductTable = getDataTable("SELECT * FROM tbl_product ORDER BY Caption ASC;", Settings.Default.tr4lConnectionString);
-                this.ProductPackageTable = getDataTable("SELECT * FROM tbl_productPackage ORDER BY Caption ASC;", Settings.Default.tr4lConnectionString);
+                this.ProductTable = getDataTable("SELECT * FROM tbl_product ORDER BY Caption ASC;", Properties.Settings.Default.tr4lConnectionString);
+                this.ProductPackageTable = getDataTable("SELECT * FROM tbl_productPackage ORDER BY Caption ASC;", Properties.Settings.Default.tr4lConnectionString);
             }
             catch
             {

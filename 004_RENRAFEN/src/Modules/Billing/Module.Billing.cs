@@ -491,7 +491,7 @@ namespace RENRAFEN.Modules.Billing
             String serialisiert = String.Empty;
 
             // The raw XPS bytes are stored as serialized XML text in the bill's Data column.
-            serialisiert = JB.IO.Xml.SerializeObject(tempByt, null);
+            serialisiert = DALVALIA.Licensing.Xml.SerializeObject(tempByt, null);
 
             // If any step above throws, this cleanup is skipped and the temp folder stays on disk.
             if (Directory.Exists(tempFolder))

@@ -5,7 +5,7 @@ using System.Linq;
 using System.Data;
 using RENRAFEN.Modules.Data;
 
-namespace RENRAFEN.Modules.Billing
+namespace RENRAFEN.Modules.Billing.Internal
 {
     #region Tabellen
 
@@ -414,6 +414,10 @@ ORDER BY bam.Rating DESC", false)
 
         }
     }
+}
+
+namespace RENRAFEN.Modules.Billing
+{
     internal class Settings : TelriNoTable
     {
         private const string tableName = "tbl_settings";
@@ -436,7 +440,7 @@ ORDER BY bam.Rating DESC", false)
             }
             else
             {
-                return JB.IO.Xml.SerializeFromString<FieldRecords>((string)bTemp[0]["Content"]);
+                return DALVALIA.Licensing.Xml.SerializeFromString<FieldRecords>((string)bTemp[0]["Content"]);
             }
         }
     }

@@ -15,7 +15,7 @@ using System.Data.SqlClient;
 using RENRAFEN.Modules.Billing.Print;
 using RENRAFEN.Modules.Billing;
 using RENRAFEN.Modules.Billing.Internal;
-using JB.IO;
+using DALVALIA.Licensing;
 
 namespace RENRAFEN.Modules.AdditionContent.Pages
 {

@@ -200,7 +200,7 @@ namespace RENRAFEN.Modules.AdditionContent.Pages
             string fieldString = csettings["fields"];
             if (!string.IsNullOrEmpty(fieldString))
             {
-                FieldRecords fields = JB.IO.Xml.SerializeFromString<FieldRecords>(fieldString);
+                FieldRecords fields = DALVALIA.Licensing.Xml.SerializeFromString<FieldRecords>(fieldString);
 
                 // The sender line is filled only when a non-empty address is configured. When the
                 // layout has PaintSender off, it is cleared instead.

@@ -176,7 +176,7 @@ namespace RENRAFEN.Modules.AdditionContent.Pages
             // address; otherwise Document.SenderAdresse keeps whatever it had.
             if (!String.IsNullOrEmpty(data))
             {
-                var fields = JB.IO.Xml.SerializeFromString<FieldRecords>(data);
+                var fields = DALVALIA.Licensing.Xml.SerializeFromString<FieldRecords>(data);
                 if (!String.IsNullOrEmpty(fields.Adresse))
                 {
                     // Layouts with PaintSender off get an empty sender instead of the stored

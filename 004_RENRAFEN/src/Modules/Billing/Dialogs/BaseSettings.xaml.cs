@@ -8,14 +8,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using StaticTables = RENRAFEN.Modules.Billing.Internal.StaticTables;
-using RENRAFEN.Modules.Billing.Modules.Billing.Internal;
-using SmartETLookUp;
 using System.Windows.Controls.Primitives;
 using RENRAFEN.Modules.Billing.Internal;
 using RALDAVEL.Library.Modules.DataBaseManager;
 using System.Security.Cryptography;
-using JB.Library.Collections;
 using RENRAFEN.Modules.Billing.Pages;
 using TaldaRio.WPF.UI;
 

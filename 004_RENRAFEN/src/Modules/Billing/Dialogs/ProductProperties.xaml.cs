@@ -4,8 +4,6 @@ using System.Windows.Input;
 using System.Data.SqlClient;
 using System.Windows.Controls;
 using RENRAFEN.Modules.Data;
-using RENRAFEN.Modules.Tools;
-using RENRAFEN.Modules.Permission;
 using RENRAFEN.Modules.Billing.Internal;
 using System.ComponentModel;
 

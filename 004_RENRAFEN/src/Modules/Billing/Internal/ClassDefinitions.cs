@@ -4,10 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Windows.Controls;
 using RENRAFEN.Modules.Data;
-using RENRAFEN.Modules.Tools;
-using RENRAFEN.Modules.Interfaces;
 using RENRAFEN.Modules.Billing.Dialogs;
-using RENRAFEN.Modules.Billing.Tools;
 
 namespace RENRAFEN.Modules.Billing.Internal
 {

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Data;
 
-using RENRAFEN.TelrabexDLL;
 
 namespace RENRAFEN.Modules.Billing.Internal
 {

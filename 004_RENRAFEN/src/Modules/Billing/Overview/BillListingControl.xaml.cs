@@ -11,9 +11,6 @@ namespace RENRAFEN.Modules.Billing.Overview {
     using System.Windows.Input;
     using System.Windows.Threading;
 
-    using JB.Collections.Reflection;
-    using JB.IO.FileFormat;
-    using JB.Library.WPF;
     using JB.Threading;
 
     using RENRAFEN.Modules.Data;

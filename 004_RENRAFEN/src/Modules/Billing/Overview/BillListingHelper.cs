@@ -4,7 +4,7 @@ using System.Windows;
 
 using JB.Threading;
 using JB.Interfaces;
-using JB.IO;
+using DALVALIA.Licensing;
 
 using RENRAFEN.Modules.Data;
 

@@ -48,7 +48,7 @@ namespace RENRAFEN.Modules.Billing.Pages {
             btnSave.Focus();
             Details.Reference_ID = (Int64)((System.Data.DataRow)listReference.SelectedItem.Data)["ID"];
             Details.IsCumulative = ((ScaleType)cbStaffeltyp.SelectedItem).IsCumulative;
-            Details.CurrencyID = ((Currency)cbWaehrung.SelectedItem).ID;
+            Details.CurrencyID = ((Internal.Currency)cbWaehrung.SelectedItem).ID;
             // For a user reference the product is always the time-record product. Otherwise the
             // selected row's ID serves as both the reference and the product.
             Details.Product_ID = ( Details.ReferenceType_ID == StaticTables.ReferenceTypes.TypeUser.ID ) ?

@@ -4,11 +4,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using JB;
-using JB.Collections;
 using JB.Threading;
-using JB.Windows;
-using RENRAFEN.Meta;
 using RENRAFEN.Modules.Billing.Internal;
 using System.ComponentModel;
 

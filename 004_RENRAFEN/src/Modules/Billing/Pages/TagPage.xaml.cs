@@ -1,6 +1,6 @@
 using System.Windows.Controls;
 using System.Windows;
-using JB.IO;
+using DALVALIA.Licensing;
 using RENRAFEN.Modules.Settings.Central;
 
 namespace RENRAFEN.Modules.Billing.Pages

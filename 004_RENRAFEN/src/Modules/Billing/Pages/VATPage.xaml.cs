@@ -1,10 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using JB;
-using JB.Collections;
 using JB.Threading;
-using RENRAFEN.Meta;
 using RENRAFEN.Modules.Billing.Internal;
 using System.ComponentModel;
 

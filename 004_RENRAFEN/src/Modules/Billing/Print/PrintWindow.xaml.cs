@@ -8,8 +8,6 @@ namespace RENRAFEN.Modules.Billing.Print
     using RENRAFEN.Modules.Billing;
     using RENRAFEN.Modules.Billing.Print.Processing;
     using RENRAFEN.Modules.AdditionContent.Pages;
-    using JB.Data;
-    using JB.GUI.WPF;
     
 
     /// <summary>
@@ -18,8 +16,7 @@ namespace RENRAFEN.Modules.Billing.Print
     public partial class PrintWindow : TR4LClientWindow
     {
         /// <summary>
-        /// Set from outside the constructor; the _OwnerWindow argument is never stored here, so
-        /// this stays null unless the caller assigns it.
+        /// The page that opened this preview (the _OwnerWindow argument).
         /// </summary>
         public BillPage OwnerPage;
         
@@ -27,6 +24,7 @@ namespace RENRAFEN.Modules.Billing.Print
             string _Head, string _Reference, Color _Color, BillPage _OwnerWindow)
         {
             InitializeComponent();
+            OwnerPage   = _OwnerWindow;
             PC.Data     = _Document;
             PC.Heading  = _Head;
             PC.Reference  = _Reference;

@@ -9,9 +9,6 @@ using RENRAFEN.Modules.Billing.Internal;
 using RENRAFEN.Modules.AdditionContent.Pages;
 using System.Windows.Controls;
 using System.Windows;
-using LogicNP.CryptoLicensing;
-using RENRAFEN.Modules.AdditionContent.Addresses.AddressModule;
-using JB.Collections.Reporting;
 using RENRAFEN.Modules.Billing.Print.Processing.PrintItems;
 
 
@@ -66,7 +63,7 @@ namespace RENRAFEN.Modules.MultiBilling.Print {
             // a non-null instance.
             if (!String.IsNullOrEmpty(FieldsXML))
             {
-                _Fields = JB.IO.Xml.SerializeFromString<FieldRecords>(FieldsXML);
+                _Fields = DALVALIA.Licensing.Xml.SerializeFromString<FieldRecords>(FieldsXML);
             }
             else
             {

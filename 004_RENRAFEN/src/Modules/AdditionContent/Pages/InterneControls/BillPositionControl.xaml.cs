@@ -199,9 +199,9 @@ namespace RENRAFEN.Modules.AdditionContent.Pages.InterneControls
 
                 foreach (var item in _USts)
                 {
-                    UStUI ui = new UStUI();
-                    ui.TBPercentigeText.Text = "Zzgl. " + item.Percentige + " USt:";
-                    ui.TBPercentigeValue.Text = Money.SetMoney(item.Value, currency);
+                    BillingPercentiges ui = new BillingPercentiges();
+                    ui.TBCaption.Text = "Zzgl. " + item.Percentige + " USt:";
+                    ui.TBValue.Text = Money.SetMoney(item.Value, currency);
                     SPVATItems.Children.Add(ui);
                 }
 

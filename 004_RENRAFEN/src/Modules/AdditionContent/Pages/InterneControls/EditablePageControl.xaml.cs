@@ -66,7 +66,7 @@ namespace RENRAFEN.Modules.AdditionContent.Pages.InterneControls
 			// are replaced by nothing.
 			if (string.IsNullOrEmpty(_FieldValues)) { return; }
 
-			FieldRecords Record = JB.IO.Xml.SerializeFromString<FieldRecords>(_FieldValues);
+			FieldRecords Record = DALVALIA.Licensing.Xml.SerializeFromString<FieldRecords>(_FieldValues);
 
 			senderAdresse = Record.Adresse;
 			Firma = Record.Firma;
