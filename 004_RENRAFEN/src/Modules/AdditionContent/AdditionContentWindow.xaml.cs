@@ -31,7 +31,9 @@ namespace RENRAFEN.Modules.AdditionContent
 		/// the Pages folder.
 		/// </summary>
 		private string[,] Pages = new string[,]{
-			{"Rechnung entwerfen", "BillPage"}
+			{"Rechnung entwerfen", "BillPage"},
+			{"Gutschrift erstellen", "CreditPage"},
+			{"Angebot erstellen", "OfferPage"}
 		};
 
 		public AdditionContentWindow()

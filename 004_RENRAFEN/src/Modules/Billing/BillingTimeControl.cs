@@ -56,15 +56,15 @@ namespace RENRAFEN.Modules.Billing
         }
         #endregion
         #region Functions
-        public void CalculateProjects(RENRAFEN.BillingWrapper.PrintClient _Client)
+        public void CalculateProjects(BillingWrapper.PrintClient _Client)
         {
-            foreach (RENRAFEN.BillingWrapper.PrintProject item in _Client.Projects)
+            foreach (BillingWrapper.PrintProject item in _Client.Projects)
             {
                 AddProject(item);
             }
         }
 
-        private void AddProject(RENRAFEN.BillingWrapper.PrintProject _Project)
+        private void AddProject(BillingWrapper.PrintProject _Project)
         {
             BillingProject b = new BillingProject(Waehrung, SteuerTable);
             b.CalculationChangeEvent += new BillingProject.CalculationChangeDelegate(Project_CalculationChangeEvent);
@@ -75,7 +75,7 @@ namespace RENRAFEN.Modules.Billing
             b.TBDescription.Text = _Project.Description;
             b.ProjectID = _Project.ProjectID;
 
-            foreach (RENRAFEN.BillingWrapper.PrintUser item in _Project.Users)
+            foreach (BillingWrapper.PrintUser item in _Project.Users)
             {
                 // With a price tier table, the minutes are split across tiers in order; each tier
                 // limit is stored in hours.

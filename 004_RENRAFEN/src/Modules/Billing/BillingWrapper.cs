@@ -287,7 +287,8 @@ namespace RENRAFEN.Modules.Billing
             {
                 foreach (var row in foundRows)
                 {
-                    if ((long)row["cdsQuantityTo"] > _Minutes)
+                    // The tier limits of the time product are hours.
+                    if ((long)row["cdsQuantityTo"] > _Minutes / 60.0)
                     {
                         return ((long)row["cdsAmount"] / 100.0);
                     }

@@ -71,6 +71,11 @@ namespace RENRAFEN.Modules.AdditionContent.Pages
             this.FillDocument();
         }
 
+        private void btnPrintPreview_Click(object sender, RoutedEventArgs e)
+        {
+            this.Document.Print(DocumentNumberManager.DocumentType.Credit);
+        }
+
         private void BackCommandBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
             this.ExpanderRight.IsExpanded = false;

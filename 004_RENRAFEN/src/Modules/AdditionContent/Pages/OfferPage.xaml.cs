@@ -144,6 +144,11 @@ namespace RENRAFEN.Modules.AdditionContent.Pages
             DPDate.SelectedDate = DateTime.Today;
         }
 
+        private void btnPrintPreview_Click(object sender, RoutedEventArgs e)
+        {
+            Document.Print(DocumentNumberManager.DocumentType.Offer);
+        }
+
         private void btnPrevious_Click(object sender, RoutedEventArgs e)
         {
             ExpanderRight.IsExpanded = false;

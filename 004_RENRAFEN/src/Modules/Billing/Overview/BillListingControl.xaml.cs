@@ -14,7 +14,6 @@ namespace RENRAFEN.Modules.Billing.Overview {
     using JB.Threading;
 
     using RENRAFEN.Modules.Data;
-    using RENRAFEN.Modules.WindowSupport;
     using RENRAFEN.Modules.AdditionContent;
 
     using DALVALIA.Licensing;
@@ -202,7 +201,7 @@ namespace RENRAFEN.Modules.Billing.Overview {
         }
 
         private void ViewBillCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e) {
-            if(!UserSecurity.HasAccessToAnyOrShoutDenied("AllowSingleBilling"))
+            if(!UserSecurity.HasAccessToAnyOrShoutDenied("AllowSingleBill"))
                 return;
             foreach(var item in DocList.Items) {
                 if(((BillItemControl) item).IsChecked) {

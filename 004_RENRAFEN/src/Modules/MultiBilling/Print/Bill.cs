@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 
 using RENRAFEN.Modules.Billing;
-using RENRAFEN.Modules.Billing.BillingWrapper;
+using static RENRAFEN.Modules.Billing.BillingWrapper;
 using RENRAFEN.Modules.Billing.Internal;
 using System.ComponentModel;
 
@@ -443,7 +443,7 @@ namespace RENRAFEN.Modules.MultiBilling.Print
             int inDaysCashDiscount = 0;
             int inDaysTermOfCredit = 0;
             ContractsRated ContractsRated = new ContractsRated();
-            DataRow dr = ContractsRated.Find(StartTime != DateTime.MinValue ? BillDate : StartTime, Client.ClientID, null, true);
+            DataRow dr = ContractsRated.Find(StartTime == DateTime.MinValue ? BillDate : StartTime, Client.ClientID, null, true);
             if (dr != null)
             {
                 // cCashDiscountValue is a fraction, for example 0.02, which is shown as "2 %".

@@ -178,6 +178,26 @@ namespace RENRAFEN.Modules.AdditionContent.Pages.InterneControls
 			get { return TBFloskel.Text; }
 		}
 
+		/// <summary>
+		/// Prints the page through the print dialog and records its number in tbl_document, so
+		/// the number is taken.
+		/// </summary>
+		public void Print(DocumentNumberManager.DocumentType _Type)
+		{
+			PrintDialog dlg = new PrintDialog();
+			if (dlg.ShowDialog() != true)
+				return;
+			dlg.PrintVisual(this, Titel + " " + BelegNr);
+
+			TelriNoTable documents = new TelriNoTable("tbl_document");
+			DataRow row = documents.NewRow();
+			row["DocNr"] = BelegNr;
+			row["Type"] = (int)_Type;
+			row["IsCanceled"] = false;
+			documents.Rows.Add(row);
+			documents.Save();
+		}
+
 		private void TBAdrSender_TextChanged(object sender, TextChangedEventArgs e) { HandleTextChanged(sender, "Absender"); }
 		private void TBAdrEmpf_TextChanged(object sender, TextChangedEventArgs e) { HandleTextChanged(sender, "Empfänger"); }
 		private void TBDatum_TextChanged(object sender, TextChangedEventArgs e) { HandleTextChanged(sender, "Datum"); }

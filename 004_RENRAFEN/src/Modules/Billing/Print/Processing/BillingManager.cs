@@ -375,7 +375,7 @@ namespace RENRAFEN.Modules.Billing.Print.Processing
                                 child.ZwischensummeOben = false;
                             }
                             else
-                                if (child == document.ProductCreator.ProductControl.Produkts.Children[1])
+                                if (U == document.ProductCreator.ProductControl.Produkts.Children[1])
                                 {
                                     root.ZwischensummeUnten = true;
                                     root.ZwischensummeUntenText = ZwischenSummeUnten;
