@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Data;
+using JB;
 using RENRAFEN.Modules.Billing.Internal;
 using RENRAFEN.Modules.Billing.Print.Processing;
 

@@ -7,6 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using RENRAFEN.TR4LControls;
+using JB.IO.Print;
 using System.Drawing.Printing;
 using RENRAFEN.Modules.Billing.Print;
 using RENRAFEN.Modules.Billing;
@@ -210,7 +211,7 @@ namespace RENRAFEN.Modules.MultiBilling
 
         private void Print()
         {
-            if (!PrintControl.HasPrinters())
+            if (!Queues.HasPrinters)
             {
                 MessageBox.Show("Auf Ihrem Computer sind aktuell keine Drucker installiert.\r\nBitte installieren Sie einen Drucker, bevor Sie die Druckvorschau starten.", "Hinweis", MessageBoxButton.OK, MessageBoxImage.Asterisk);
                 return;

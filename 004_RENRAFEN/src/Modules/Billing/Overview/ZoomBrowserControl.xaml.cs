@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 
 
-using JB.Collections.Reporting.Interfaces;
 using JB.Collections.Reporting;
 using JB.Collections.Reporting.FlowDocumentReader.ZoomableDocumentReaderControl;
 using System.IO;

@@ -6,6 +6,7 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Data;
 using RENRAFEN.Modules.Billing.Internal;
+using JB;
 using JB.Threading;
 
 namespace RENRAFEN.Modules.Billing.Pages

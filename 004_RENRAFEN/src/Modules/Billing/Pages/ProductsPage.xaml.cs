@@ -5,6 +5,8 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using JB;
+using JB.Collections;
 using JB.Threading;
 using RENRAFEN.Modules.Billing.Internal;
 using RENRAFEN.Modules.Billing.Dialogs;

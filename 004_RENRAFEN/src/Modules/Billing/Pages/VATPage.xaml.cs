@@ -1,6 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using JB;
+using JB.Collections;
 using JB.Threading;
 using RENRAFEN.Modules.Billing.Internal;
 using System.ComponentModel;

@@ -8,6 +8,8 @@ namespace RENRAFEN.Modules.Billing.Print
     using RENRAFEN.Modules.Billing;
     using RENRAFEN.Modules.Billing.Print.Processing;
     using RENRAFEN.Modules.AdditionContent.Pages;
+    using JB.Data;
+    using JB.GUI.WPF;
     
 
     /// <summary>

@@ -9,6 +9,7 @@ using RENRAFEN.Modules.Billing.Internal;
 using RENRAFEN.Modules.AdditionContent.Pages;
 using System.Windows.Controls;
 using System.Windows;
+using JB.Collections.Reporting;
 using RENRAFEN.Modules.Billing.Print.Processing.PrintItems;
 
 

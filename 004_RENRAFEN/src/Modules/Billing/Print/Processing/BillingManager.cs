@@ -9,6 +9,7 @@ using RENRAFEN.TR4LControls;
 
 namespace RENRAFEN.Modules.Billing.Print.Processing
 {
+    using Tools = JB.GUI.WPF.Helper;
     using RENRAFEN.Modules.Billing.Print.Processing.PrintItems;
 
     public class BillingManager
