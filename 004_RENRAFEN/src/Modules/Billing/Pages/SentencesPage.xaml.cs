@@ -7,8 +7,6 @@ using System.Windows.Input;
 using JB;
 using JB.Collections;
 using JB.Threading;
-using JB.Windows;
-using RENRAFEN.Meta;
 using RENRAFEN.Modules.Billing.Internal;
 using System.ComponentModel;
 

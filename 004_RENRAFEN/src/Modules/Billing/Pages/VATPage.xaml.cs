@@ -4,7 +4,6 @@ using System.Windows.Input;
 using JB;
 using JB.Collections;
 using JB.Threading;
-using RENRAFEN.Meta;
 using RENRAFEN.Modules.Billing.Internal;
 using System.ComponentModel;
 

@@ -66,7 +66,7 @@ namespace RENRAFEN.Modules.AdditionContent.Pages.InterneControls
 			// are replaced by nothing.
 			if (string.IsNullOrEmpty(_FieldValues)) { return; }
 
-			FieldRecords Record = JB.IO.Xml.SerializeFromString<FieldRecords>(_FieldValues);
+			FieldRecords Record = DALVALIA.Licensing.Xml.SerializeFromString<FieldRecords>(_FieldValues);
 
 			senderAdresse = Record.Adresse;
 			Firma = Record.Firma;
@@ -176,6 +176,26 @@ namespace RENRAFEN.Modules.AdditionContent.Pages.InterneControls
 		public string Floskel
 		{
 			get { return TBFloskel.Text; }
+		}
+
+		/// <summary>
+		/// Prints the page through the print dialog and records its number in tbl_document, so
+		/// the number is taken.
+		/// </summary>
+		public void Print(DocumentNumberManager.DocumentType _Type)
+		{
+			PrintDialog dlg = new PrintDialog();
+			if (dlg.ShowDialog() != true)
+				return;
+			dlg.PrintVisual(this, Titel + " " + BelegNr);
+
+			TelriNoTable documents = new TelriNoTable("tbl_document");
+			DataRow row = documents.NewRow();
+			row["DocNr"] = BelegNr;
+			row["Type"] = (int)_Type;
+			row["IsCanceled"] = false;
+			documents.Rows.Add(row);
+			documents.Save();
 		}
 
 		private void TBAdrSender_TextChanged(object sender, TextChangedEventArgs e) { HandleTextChanged(sender, "Absender"); }
