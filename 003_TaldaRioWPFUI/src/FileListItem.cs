@@ -65,9 +65,9 @@ namespace TaldaRio.WPF.UI
         if (File.Exists(FileName)) { return GetIcon(FileName); }
         if (Path.GetExtension(DisplayFileName).Length > 0)
         {
-          return TORVIRIA.IO.File.GetExtensionIcon(Path.GetExtension(DisplayFileName));
+          return JB.IO.File.GetExtensionIcon(Path.GetExtension(DisplayFileName));
         }
-        return TORVIRIA.IO.File.GetExtensionIcon("nfo");
+        return JB.IO.File.GetExtensionIcon("nfo");
       }
     }
     private ImageSource GetIcon(string filename)
