@@ -1,5 +1,5 @@
 using System.Windows;
 
 // The control templates (TimePicker, TimePickerPopup, SelectionFilterBar,
-// SelectionSingleItemStylized, TwoStepCheckListControl) live in Themes/Generic.xaml of this assembly.
+// SelectionSingleItemStylized, TwoStepCheckListControl, FileList) live in Themes/Generic.xaml of this assembly.
 [assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
