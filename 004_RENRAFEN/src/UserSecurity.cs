@@ -79,20 +79,20 @@ namespace RENRAFEN
 
             /// <summary>
             /// Asks for user and password. False with cancel set when the user cancels; false when the password is
-            /// wrong or the user is locked; true when the user is logged on.
+            /// wrong; true when the user is logged on.
             /// </summary>
             public bool Logon(out bool cancel)
             {
                 Initialize();
-                LogonWindow dialog = new LogonWindow(users);
+                // Users without a password (locked, or employees kept only for the work time) can't log on.
+                LogonWindow dialog = new LogonWindow(users.Where(u => !string.IsNullOrEmpty(u.Salt)).ToList());
                 cancel = dialog.ShowDialog() != true;
                 if (cancel) { return false; }
 
                 UserInfo user = (UserInfo)dialog.UserList.SelectedItem;
-                if (user == null || string.IsNullOrEmpty(user.Salt) || user.Salt != GetSHA1Hash(dialog.Password.Password))
+                if (user == null || user.Salt != GetSHA1Hash(dialog.Password.Password))
                 {
-                    MessageBox.Show(user != null && string.IsNullOrEmpty(user.Salt) ? "Der Benutzer ist gesperrt." : "Benutzer oder Kennwort ist falsch.",
-                        "Anmeldung", MessageBoxButton.OK, MessageBoxImage.Warning);
+                    MessageBox.Show("Benutzer oder Kennwort ist falsch.", "Anmeldung", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return false;
                 }
 
