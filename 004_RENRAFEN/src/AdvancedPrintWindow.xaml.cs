@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using TR4L.PRINT2;
-using TD32;
 
 namespace RENRAFEN
 {
@@ -20,7 +19,7 @@ namespace RENRAFEN
         /// Fired by the print control after printing; the status dialog opens only when at least
         /// one record ID was handed over, so an empty list changes nothing.
         /// </summary>
-        private void PrintControl_statusDataEvent(System.Collections.Generic.List<long> _RecordIDs,PrintManager _PM)
+        private void PrintControl_statusDataEvent(System.Collections.Generic.List<long> _RecordIDs,TR4L.PRINT2.PrintManager _PM)
         {
             if (_RecordIDs.Count > 0)
             {

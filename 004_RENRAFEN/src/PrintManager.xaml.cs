@@ -46,7 +46,7 @@ namespace RENRAFEN
 
         private ExcelConverter excelExport = new ExcelConverter();
 
-        private ContractsRated ContractsRatedTable = new ContractsRated();
+        private Modules.Billing.Internal.ContractsRated ContractsRatedTable = new Modules.Billing.Internal.ContractsRated();
 
         private List<long> AllowedProjectIDs = new List<long>();
 
@@ -69,9 +69,9 @@ namespace RENRAFEN
             UserAdapter.Fill(this.Data.tbl_user);
             StatusAdapter.Fill(this.Data.tbl_status);
 
-            AnwenderListe.BindData(this.Data.tbl_user, _CaptionFields: "Caption");
-            ProjektkategorieListe.BindData(this.Data.tbl_category, _CaptionFields: "Caption");
-            StatusListe.BindData(this.Data.tbl_status, _CaptionFields: "Caption");
+            AnwenderListe.BindData(this.Data.tbl_user, TextColumnName: "Caption");
+            ProjektkategorieListe.BindData(this.Data.tbl_category, TextColumnName: "Caption");
+            StatusListe.BindData(this.Data.tbl_status, TextColumnName: "Caption");
             
             // Projects are grouped under their client by matching Client_ID against the client
             // view's rows.
@@ -285,7 +285,7 @@ namespace RENRAFEN
             {
                 // The client report gets the date range and the all-periods flag directly. Its
                 // wrapper therefore sees the same period settings as filterRow.
-                PrintWrapper wrapper = new PrintWrapper(new tbl_clientsTableAdapter().GetData(),
+                var wrapper = new RALDAVEL.Library.Modules.PrintingApi.ClientReport.PrintWrapper(new tbl_clientsTableAdapter().GetData(),
                     new tbl_projectsTableAdapter().GetData(), new tbl_userTableAdapter().GetData(),
                     Startzeit.SelectedDate.Value, Endzeit.SelectedDate.Value, DateChecker.IsChecked.Value,
                     Settings.Default.tr4lConnectionString);
@@ -506,7 +506,7 @@ namespace RENRAFEN
             if (CBPrint.SelectedIndex == 1)
             {
 
-                PrintWrapper wrapper = new PrintWrapper(new tbl_clientsTableAdapter().GetData(),
+                var wrapper = new RALDAVEL.Library.Modules.PrintingApi.ClientReport.PrintWrapper(new tbl_clientsTableAdapter().GetData(),
                     new tbl_projectsTableAdapter().GetData(), new tbl_userTableAdapter().GetData(),
                     Startzeit.SelectedDate.Value, Endzeit.SelectedDate.Value, DateChecker.IsChecked.Value,
                     Settings.Default.tr4lConnectionString);

@@ -15,7 +15,7 @@ namespace RENRAFEN.Dialogs
             InitializeComponent();
         }
 
-        public void setData(PrintWrapper _PrintWrapper)
+        public void setData(RALDAVEL.Library.Modules.PrintingApi.ClientReport.PrintWrapper _PrintWrapper)
         {
             // Layout is read once per call, so border and font always come from the same record.
             RENRAFEN.TR4LControls.PrintLayoutRecord oPrintLayout = App.MainWindowInstance.PrintLayoutManager.SelectedLayout;

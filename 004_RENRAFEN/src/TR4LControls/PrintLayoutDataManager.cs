@@ -1,4 +1,4 @@
-using TORVIRIA.IO;
+using DALVALIA.Licensing;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -72,12 +72,9 @@ namespace RENRAFEN.TR4LControls
         {
             get
             {
-                // Falls back to the first layout when SelectedID is past the end; with SelectedID
-                // 3 and two layouts, index 0 is returned. A negative SelectedID is not caught.
-                if (PrintLayoutSettings.Count() > 0 && PrintLayoutSettings.Count() - 1 >= SelectedID)
-                    return PrintLayoutSettings[SelectedID];
-                else
-                    return PrintLayoutSettings[0];
+                // The layout whose ID is SelectedID; falls back to the first layout when no layout
+                // has that ID.
+                return PrintLayoutSettings.FirstOrDefault(p => p.ID == SelectedID) ?? PrintLayoutSettings[0];
             }
         }
         #endregion
