@@ -4,21 +4,14 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Windows;
-using JB.GUI.WPF.Dialogs.ErrorDialog;
-using JB.IO;
-using JB.Library.Extensions;
+using DALVALIA.Licensing;
+using JB.GUI.WPF.Dialogs;
 using JB.Modules.CommandLine;
 using JB.Modules.WindowPositioning;
-using JB.Security.Cryptography;
-using JB.Security.Encoding;
-using JB.Text;
 using JB.Threading;
-using JB.Windows;
 using RENRAFEN.Data;
 using RENRAFEN.Licensing;
-using RENRAFEN.Modules.EmployeeOverview.WorkCycleErrors;
 using RENRAFEN.Modules.TimeRecord;
-using RENRAFEN.ViewLog;
 
 namespace RENRAFEN
 {
@@ -222,16 +215,16 @@ namespace RENRAFEN
             {
                 // Only processes in the same Windows session count, so an instance run by another
                 // user on the same machine does not block this one; the process itself is excluded
-                // by its Id.
+                // by its Id, and only processes started from this same executable count.
                 if(
                     currentProc.SessionId == p.SessionId
                     && p.Id != currentProc.Id 
-                    && Assembly.GetExecutingAssembly().Location.Replace("/","\\") == currentProc.MainModule.FileName
+                    && Assembly.GetExecutingAssembly().Location.Replace("/","\\") == p.MainModule.FileName
                 )
                 {
-                    // Brings the existing window titled "telriNo®" to the front; if no such window
-                    // is found, this still returns true and the new instance shuts down.
-                    this.ActivateWindow(GetWindowHandle(null, "telriNo®"));
+                    // Brings the existing main window (titled "TelriNo Business") to the front; if no
+                    // such window is found, this still returns true and the new instance shuts down.
+                    this.ActivateWindow(GetWindowHandle(null, "TelriNo Business"));
                     return true;
                 }
             }
@@ -301,7 +294,7 @@ namespace RENRAFEN
         /// </summary>
         private static void LocateAppForThirdPartyApps()
         {
-            RegistryStorage reg = new RegistryStorage(RegistryStorage.RegistryTarget.HKEY_LOCAL_MACHINE, @"SOFTWARE\DALVALIA\Interop", "InteropKennwort");
+            RegistryStorage reg = new RegistryStorage(RegistryStorage.RegistryTarget.Machine, @"SOFTWARE\DALVALIA\Interop", "InteropKennwort");
             // Written on every startup, so the stored path always points to the most recently
             // started instance's executable.
             reg["telriNoAppFileName"] = Assembly.GetExecutingAssembly().Location;

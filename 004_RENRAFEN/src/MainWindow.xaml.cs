@@ -14,9 +14,7 @@ using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using System.Windows.Threading;
 using DALVALIA.Licensing;
-using JB.Modules.Time;
 using JB.Threading;
-using JB.Exceptions;
 using JB.Modules.WindowPositioning;
 using JB.Modules.Update;
 using JB.Modules.CommandLine;
@@ -293,14 +291,14 @@ namespace RENRAFEN
         /// </summary>
         void BaseSettingsCheckCompletedHandler(Boolean WasCanceled)
         {
-            if (WasCanceled) { App.CloseTelriNo();}
+            if (WasCanceled) { App.CloseTelriNo(); return; }
             showHistory();
             CommentBoxText.FlushStaticEntries();
             UserSecurity.SetUIAccess(ManageMasterData, UserSecurity.UIAccessMode.Disabled, 
                 "AllowBillLayoutManagement", "AllowCategoryManagement", "AllowStatusManagement", "AllowChangeSecurity");
 
             UserSecurity.SetUIAccess(BillingSettings, UserSecurity.UIAccessMode.Disabled, 
-                "AllowBillNumberManagement", "AllowContractCreateModify", "AllowContractDelete", "AllowContractView", "AllowCurrencyManagement", "AllowProductManagment",
+                "AllowBillNumberManagement", "AllowContractCreateModify", "AllowContractDelete", "AllowContractView", "AllowCurrencyManagement", "AllowProductManagement",
                 "AllowProductPackageManagement", "AllowSentenceManagement", "AllowVATManagement");
 
             UserSecurity.SetUIAccess(btnLaunchWorkTimeWindow, "AllowWorkTimeProperties", "AllowWorkTimeReport");
@@ -570,8 +568,13 @@ namespace RENRAFEN
 
             MIConnections.Items.Clear();
 
-            // The database menu is left empty unless both databases exist and hold at least one
-            // base table.
+			MenuItem ConnectionsSetup = new MenuItem();
+			ConnectionsSetup.Header = "Ändern...";
+			ConnectionsSetup.Command = ConnectionSettingsCommand;
+			MIConnections.Items.Add(ConnectionsSetup);
+
+            // The switch between the two databases is offered above "Ändern..." only when both
+            // exist and hold at least one base table.
             if (!IsDBExisting(StandardCS) || !IsDBExisting(MusterCS))
                 return;
 
@@ -599,14 +602,9 @@ namespace RENRAFEN
             Standard.Click += new RoutedEventHandler(MIStandard_Click);
             Muster.Click += new RoutedEventHandler(MIMuster_Click);
 
-            MIConnections.Items.Add(Standard);
-            MIConnections.Items.Add(Muster);
-
-			MenuItem ConnectionsSetup = new MenuItem();
-			ConnectionsSetup.Header = "Ändern...";
-			ConnectionsSetup.Command = ConnectionSettingsCommand;
-			MIConnections.Items.Add(new Separator());
-			MIConnections.Items.Add(ConnectionsSetup);
+            MIConnections.Items.Insert(0, Standard);
+            MIConnections.Items.Insert(1, Muster);
+			MIConnections.Items.Insert(2, new Separator());
         }
 
         void MIStandard_Click(object sender, RoutedEventArgs e)
@@ -621,17 +619,17 @@ namespace RENRAFEN
         }
 
         /// <summary>
-        /// Starts the new instance with the chosen connection on its command line, then stores it
-        /// as the default setting, then closes this instance.
+        /// Stores the chosen connection as the default setting, then starts the new instance with
+        /// it on its command line (quoted, as it holds spaces), then closes this instance.
         /// </summary>
         void restart(string _ConnectionString)
         {
-            Process.Start(new ProcessStartInfo(Assembly.GetExecutingAssembly().GetName().CodeBase, "/ipc /connection " + _ConnectionString)
-              { UseShellExecute = true });
-			
             RENRAFEN.Properties.Settings.Default["tr4lConnectionString"] = _ConnectionString;
             RENRAFEN.Properties.Settings.Default.Save();
             RENRAFEN.Properties.Settings.Default.Reload();
+
+            Process.Start(new ProcessStartInfo(Assembly.GetExecutingAssembly().GetName().CodeBase, "/ipc /connection \"" + _ConnectionString + "\"")
+              { UseShellExecute = true });
             //restart logic
             App.CloseTelriNo();
         }
@@ -1214,8 +1212,8 @@ namespace RENRAFEN
 
         private void EndTimeRecordCommandBinding_CanExecute(object sender, CanExecuteRoutedEventArgs e)
         {
-            // Ending is possible only while the comment box is visible.
-            e.CanExecute = (this.CommentBox == null ? false : this.CommentBox.Visibility != Visibility.Collapsed);
+            // Ending is possible while a record is active, whether the comment box is shown or not.
+            e.CanExecute = (RecordManager.CurrentRecordManager != null && RecordManager.CurrentRecordManager.IsRecordActive == true);
         }
 		
 		private void uberCommandBinding_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -1398,22 +1396,12 @@ namespace RENRAFEN
         {
             UserManagementChangeLoginWindow.ShowUserWizardWithVerification(UserID, this);
             closeUserSession();
-
-            if (UserSecurity.Users.Logout(false))
-            {
-                Logon();
-            }
         }
 
         private void LogoffCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             UserConfig.Current.isAutoLogin = false;
             closeUserSession();
-
-            if (UserSecurity.Users.Logout(false))
-            {
-                Logon();
-            }
         }
 
         private void ExitCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
@@ -1431,7 +1419,7 @@ namespace RENRAFEN
 
         private void MasterDataCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            if (!UserSecurity.HasAccessToAnyOrShoutDenied("AllowChangeSecurity", "AllowStatusManagement", "AllowCatorgoryManagement", "AllowBillLayoutManagement",
+            if (!UserSecurity.HasAccessToAnyOrShoutDenied("AllowChangeSecurity", "AllowStatusManagement", "AllowCategoryManagement", "AllowBillLayoutManagement",
                 "AllowUserManagement", "AllowEditCommentTemplates", "AllowBillNumberManagement", "AllowContractCreateModify", "AllowContractView",
                 "AllowCurrencyManagement", "AllowProductManagement", "AllowProductPackageManagement", "AllowSentenceManagement", "AllowVATManagement", "AllowTimeWebSettings"))
                 return;
@@ -1584,8 +1572,9 @@ namespace RENRAFEN
 		#region UI Update
 		private void ListChangedCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
 		{
-			// Reapplies both filters when the list type changes. This is skipped until the data
-			// has loaded.
+			// Stores the list type for the next start, then reapplies both filters. The filters are
+			// skipped until the data has loaded.
+			UserConfig.Current.MainButton = GetCurrentMenueButtonSwitch();
 			if (this.lbChooseClient.DataContext == null || !(this.lbChooseClient.DataContext is DataView))
 				return;
 
@@ -1731,8 +1720,8 @@ namespace RENRAFEN
 
 
         /// <summary>
-        /// Repeats logon until it succeeds or is cancelled. Cancelling shuts the application down,
-        /// yet the deactivation check below is still reached.
+        /// Repeats logon until it succeeds or is cancelled. Cancelling shuts the application down
+        /// before the deactivation check below.
         /// </summary>
         void Logon()
         {
@@ -1747,6 +1736,7 @@ namespace RENRAFEN
             if (cancel)
             {
                 Application.Current.Shutdown();
+                return;
             }
 
             ProgramLicense.TriggerDeactivationCheckTimeLaunch();

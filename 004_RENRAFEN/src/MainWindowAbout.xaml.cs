@@ -18,8 +18,8 @@ namespace RENRAFEN
         }
 
         /// <summary>
-        /// Throws deliberately after confirmation; any answer other than Yes, including Cancel,
-        /// returns without throwing.
+        /// Help (F1) throws deliberately after confirmation; any answer other than Yes, including
+        /// Cancel, returns without throwing.
         /// </summary>
         private void CommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {

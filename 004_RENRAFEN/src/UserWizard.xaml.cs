@@ -110,6 +110,7 @@ namespace RENRAFEN
 
         private void CommandBindFinish_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            UCL.Forename = TB1.Text; UCL.Surname = TB2.Text;
             UCL.Save();
             this.DialogResult = true;
             this.Close();

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Data;
 using System.Windows.Controls;
-using TD32;
 using System.Windows.Forms;
 using IWshRuntimeLibrary;
 using System.IO;

@@ -42,8 +42,8 @@ namespace RENRAFEN.Data
 
         /// <summary>
         /// Looks through every *.ini file in the application-data folder, matching the extension
-        /// case-insensitively. The value from the last file read is the one returned, even if it is
-        /// empty. When the folder is missing, an empty string is returned.
+        /// case-insensitively. The first non-empty value found is returned. When the folder is
+        /// missing or no file holds a value, an empty string is returned.
         /// </summary>
         private static string getConnectionStringFromIni()
         {
@@ -62,8 +62,8 @@ namespace RENRAFEN.Data
 
                 ConnectionString = new IniFile(item)["TelriNo Connections"]["ConnectionString"]
                     .ToString();
-                if (ConnectionString == string.Empty)
-                    continue;
+                if (ConnectionString != string.Empty)
+                    break;
             }
 
             return ConnectionString;
@@ -113,9 +113,12 @@ namespace RENRAFEN.Data
             if (connectionString == null)
                 connectionString = getConnectionString();
 
-            // The callback reports an invalid string here, but the test still runs afterwards.
+            // The callback reports an invalid string here, and no test runs.
             if (string.IsNullOrWhiteSpace(connectionString) && TextConnectionCallBack != null)
+            {
                 TextConnectionCallBack(false, "Der Connectionstring ist ungültig.");
+                return;
+            }
 
             // MainWindow shows progress in its own wait control. Any other owner gets a separate
             // wait dialog running the same check.

@@ -95,7 +95,8 @@ namespace RENRAFEN.Licensing
         {
           // Any read or deserialize failure keeps the previous code in the field and only shows
           // the message.
-          LicenseCode.Text = DALVALIA.Licensing.Xml.SerializeFromFile<string>(dlg.FileName);
+          // SerializeFromFile answers null instead of throwing when the file holds no code.
+          LicenseCode.Text = DALVALIA.Licensing.Xml.SerializeFromFile<string>(dlg.FileName) ?? throw new System.IO.InvalidDataException();
         }
         catch
         {

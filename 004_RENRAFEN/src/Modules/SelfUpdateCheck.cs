@@ -1,6 +1,4 @@
 using System;
-using JB.Modules.Update;
-using JB;
 
 namespace RENRAFEN.Modules
 {
