@@ -71,6 +71,11 @@ namespace RENRAFEN.Modules.AdditionContent.Pages
             this.FillDocument();
         }
 
+        private void btnPrintPreview_Click(object sender, RoutedEventArgs e)
+        {
+            this.Document.Print(DocumentNumberManager.DocumentType.Credit);
+        }
+
         private void BackCommandBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
             this.ExpanderRight.IsExpanded = false;
@@ -200,7 +205,7 @@ namespace RENRAFEN.Modules.AdditionContent.Pages
             string fieldString = csettings["fields"];
             if (!string.IsNullOrEmpty(fieldString))
             {
-                FieldRecords fields = JB.IO.Xml.SerializeFromString<FieldRecords>(fieldString);
+                FieldRecords fields = DALVALIA.Licensing.Xml.SerializeFromString<FieldRecords>(fieldString);
 
                 // The sender line is filled only when a non-empty address is configured. When the
                 // layout has PaintSender off, it is cleared instead.

@@ -11,13 +11,9 @@ namespace RENRAFEN.Modules.Billing.Overview {
     using System.Windows.Input;
     using System.Windows.Threading;
 
-    using JB.Collections.Reflection;
-    using JB.IO.FileFormat;
-    using JB.Library.WPF;
     using JB.Threading;
 
     using RENRAFEN.Modules.Data;
-    using RENRAFEN.Modules.WindowSupport;
     using RENRAFEN.Modules.AdditionContent;
 
     using DALVALIA.Licensing;
@@ -205,7 +201,7 @@ namespace RENRAFEN.Modules.Billing.Overview {
         }
 
         private void ViewBillCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e) {
-            if(!UserSecurity.HasAccessToAnyOrShoutDenied("AllowSingleBilling"))
+            if(!UserSecurity.HasAccessToAnyOrShoutDenied("AllowSingleBill"))
                 return;
             foreach(var item in DocList.Items) {
                 if(((BillItemControl) item).IsChecked) {

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using JB;
 using JB.Collections;
 using JB.Threading;
-using RENRAFEN.Meta;
 using RENRAFEN.Modules.Billing.Internal;
 using RENRAFEN.Modules.Billing.Dialogs;
 using System.ComponentModel;
