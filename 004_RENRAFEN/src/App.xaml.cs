@@ -107,11 +107,11 @@ namespace RENRAFEN
             this.StartupUri = new Uri("TelriNo_Business;component/MainWindow.xaml", UriKind.Relative);
             
             // Set database connection string by dynamic properties loading settings
-            Properties.Settings.Default["tr4lConnectionString"] = Connection.getConnectionString();
+            RENRAFEN.Properties.Settings.Default["tr4lConnectionString"] = Connection.getConnectionString();
             // The settings are saved and then reloaded, so the generated connection string is
             // persisted and later reads return the stored value.
-            Properties.Settings.Default.Save();
-            Properties.Settings.Default.Reload();
+            RENRAFEN.Properties.Settings.Default.Save();
+            RENRAFEN.Properties.Settings.Default.Reload();
 
             Uri nUri = new Uri("PresentationFramework.Aero;V3.0.0.0;31bf3856ad364e35;component\\themes/aero.normalcolor.xaml", UriKind.Relative);
             this.Resources.MergedDictionaries.Add(Application.LoadComponent(nUri) as ResourceDictionary);

@@ -26,9 +26,9 @@ namespace RENRAFEN.Modules.DefaultComments
         }
 
         /// <summary>
-        /// Reloads the last comments of the logged-on user over all projects.
+        /// Reloads the last comments of the logged-on user over all projects (shared by all comment fields).
         /// </summary>
-        public static void FlushStaticEntries()
+        public void FlushStaticEntries()
         {
             StaticEntries = LoadComments(null);
         }
