@@ -215,6 +215,7 @@ namespace DALVALIA.Updater
         void update_UpdateCheckCompleted(object sender, JB.Modules.Update.Update.UpdateCheckCompletedEventArgs e)
         {
             progressBar.IsEnabled = false;
+            btnDownload.IsEnabled = e.IsUpdateAvailable;
             ModeProgress.Visibility = System.Windows.Visibility.Hidden;
             if (e.Error != null)
             {
@@ -261,6 +262,7 @@ namespace DALVALIA.Updater
 		#region event dispatching
 		private void btnDownload_Click(object sender, RoutedEventArgs e)
 		{
+            SearchAgain.IsEnabled = btnDownload.IsEnabled = false;
             tbPogressHeading.Text = "Update wird geladen...";
             tbProgressContent.Text = "Bitte warten Sie, während das Update heruntergeladen wird.";
             update.UpdateDownloadProgressChanged += new System.Net.DownloadProgressChangedEventHandler(update_UpdateDownloadProgressChanged);
@@ -308,7 +310,11 @@ namespace DALVALIA.Updater
 
 		private void SearchAgain_Click(object sender, RoutedEventArgs e)
 		{
-
+            ModeDialog.Visibility = Visibility.Hidden;
+            ModeProgress.Visibility = Visibility.Visible;
+            progressBar.IsEnabled = true;
+            btnDownload.IsEnabled = false;
+            RunMe();
 		}
 
 		
