@@ -499,8 +499,9 @@ namespace RENRAFEN
                             string endCell = "(E" + (i + 5).ToString() + "*1440)";
                             string startCell = "(D" + (i + 5).ToString() + "*1440)";
                             // Rounds up to a whole multiple of the rounding. Example: 37 minutes
-                            // with a rounding of 15 gives ROUNDUP(37/15,0)*15 = 45.
-                            Row.Cells[u].SetCellFormula("ROUNDUP((" + endCell + "-" + startCell + ")/" + roundingMinutes.ToString() + ",0)*" + roundingMinutes.ToString());
+                            // with a rounding of 15 gives ROUNDUP(37/15,0)*15 = 45. The minutes are rounded to
+                            // 6 places first, so a float remainder (15.0000000001) does not add a step.
+                            Row.Cells[u].SetCellFormula("ROUNDUP(ROUND(" + endCell + "-" + startCell + ",6)/" + roundingMinutes.ToString() + ",0)*" + roundingMinutes.ToString());
                             Row.Cells[u].CellStyle = isOdd ? RecordsCellStylePrimary3 : RecordsCellStyleSecundary3;
                             break;
 
