@@ -109,6 +109,9 @@ namespace RENRAFEN.Data
         {
             if (callBack != null)
                 TextConnectionCallBack = callBack;
+            // The result of this test goes to the callback in use now, even if another test starts
+            // meanwhile (e.g. "/connectto" and the main window's start-up test).
+            ConnectionEventHandler currentCallBack = TextConnectionCallBack;
 
             if (connectionString == null)
                 connectionString = getConnectionString();
@@ -159,8 +162,8 @@ WHERE TABLE_TYPE = 'BASE TABLE'", con);
 
                 }, (s, e) =>
                 {
-                    if (TextConnectionCallBack != null)
-                        TextConnectionCallBack(e.Result is bool ? (bool)e.Result : false,
+                    if (currentCallBack != null)
+                        currentCallBack(e.Result is bool ? (bool)e.Result : false,
                             e.Result is Exception ? (e.Result as Exception).Message : string.Empty);
                 }, connectionString);
             }
@@ -203,8 +206,8 @@ WHERE TABLE_TYPE = 'BASE TABLE'", con);
                     },
                     (s, e) =>
                         {
-                            if (TextConnectionCallBack != null)
-                                TextConnectionCallBack(e.Result is bool ? (bool)e.Result : false,
+                            if (currentCallBack != null)
+                                currentCallBack(e.Result is bool ? (bool)e.Result : false,
                                     e.Result is Exception ? (e.Result as Exception).Message : string.Empty);
                         }, 
                     connectionString);
