@@ -32,6 +32,7 @@ namespace TR4L.PRINT2
 
         private const double PageWidth = 793.7, PageHeight = 1122.5;
         private readonly FlowDocumentReader Viewer = new FlowDocumentReader { ViewingMode = FlowDocumentReaderViewingMode.Page };
+        /// <summary>The document being built by CreateDocument.</summary>
         private FlowDocument Document;
 
         public PrintManager()
@@ -59,6 +60,12 @@ namespace TR4L.PRINT2
         /// </summary>
         public void printMassProjekts()
         {
+            Viewer.Document = CreateDocument();
+            SizeDocument();
+        }
+
+        private FlowDocument CreateDocument()
+        {
             double f = 96 / 2.54;
             Document = new FlowDocument
             {
@@ -75,9 +82,7 @@ namespace TR4L.PRINT2
                 Document.Blocks.Add(new Paragraph(new Bold(new Run("Projekte ohne Aufzeichnungen:"))) { BreakPageBefore = Document.Blocks.Count > 0 });
                 Document.Blocks.Add(new Paragraph(new Run(ErrorMessage)));
             }
-
-            Viewer.Document = Document;
-            SizeDocument();
+            return Document;
         }
 
         private void AddProject(PrintData _Project, bool _NewPage)
@@ -127,12 +132,13 @@ namespace TR4L.PRINT2
         /// </summary>
         private void Print()
         {
-            if (Document == null)
+            if (Viewer.Document == null)
                 return;
             PrintDialog dialog = new PrintDialog();
             if (dialog.ShowDialog() != true)
                 return;
-            dialog.PrintDocument(((IDocumentPaginatorSource)Document).DocumentPaginator, "Projektbericht");
+            // A fresh copy is paginated for the printer, so the preview keeps its pages.
+            dialog.PrintDocument(((IDocumentPaginatorSource)CreateDocument()).DocumentPaginator, "Projektbericht");
             if (statusDataEvent != null)
                 statusDataEvent(RecordIDs ?? new List<long>(), this);
         }
