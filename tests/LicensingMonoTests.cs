@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 using DALVALIA.Licensing;
 using Microsoft.Win32;
 using Xunit;
@@ -15,13 +16,17 @@ namespace telriNo.Tests
         const string NoChanges = "No Changes in Machinefingerprints dected.";
 
         /// <summary>
-        /// On Mono, closing one key of a path invalidates every open key of that path, and RegistryStorage's
-        /// finalizer closes its key: finalize the storages of earlier tests before this one opens its own.
+        /// On Mono, closing one key of a path breaks every key of that path opened before, and RegistryStorage's
+        /// finalizer closes its key at a time the (conservative) GC chooses: keep the finalizers of the storages a
+        /// test makes from running, so no storage of an earlier test closes the key under a later one.
         /// </summary>
-        public LicensingMonoTests()
+        static T NeverFinalized<T>(T storageOrController)
         {
-            GC.Collect();
-            GC.WaitForPendingFinalizers();
+            object storage = storageOrController is DALVALIALicenseController
+                ? typeof(DALVALIALicenseController).GetField("Registry", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(storageOrController)
+                : storageOrController;
+            GC.SuppressFinalize(storage);
+            return storageOrController;
         }
 
         static void ForgetStoredFingerprint()
@@ -48,16 +53,15 @@ namespace telriNo.Tests
             ForgetStoredFingerprint();
             string current = DALVALIALicenseFingerprint.GetFingerprint().ToString();
 
-            var first = new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test");
+            var first = NeverFinalized(new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test"));
             Assert.Empty(first.Errors);
             Assert.Equal(2, first.Warnings.Count);
             Assert.EndsWith($"{current} was save to Registry.", first.Warnings[0]);
             Assert.EndsWith(NoChanges, first.Warnings[1]);
 
-            var second = new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test");
+            var second = NeverFinalized(new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test"));
             Assert.Empty(second.Errors);
             Assert.EndsWith(NoChanges, Assert.Single(second.Warnings));
-            GC.KeepAlive(first);
         }
 
         [Fact]
@@ -65,16 +69,15 @@ namespace telriNo.Tests
         {
             var changed = DALVALIALicenseFingerprint.GetFingerprint();
             changed.BiosIdent = "another bios";
-            var storage = new RegistryStorage(); // the controller's key and salt
+            var storage = NeverFinalized(new RegistryStorage()); // the controller's key and salt
             storage["Fingerprint"] = changed.Save();
 
-            var controller = new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test");
+            var controller = NeverFinalized(new DALVALIALicenseController("http://127.0.0.1:1/timeweb/web", "test"));
 
             Assert.EndsWith("was updated in Webservice due to Hardware changes.", Assert.Single(controller.Warnings));
             var stored = new DALVALIALicenseFingerprint();
             stored.LoadFromXmlString(storage["Fingerprint"]);
             Assert.True(stored.Identic(DALVALIALicenseFingerprint.GetFingerprint()));
-            GC.KeepAlive(controller);
         }
     }
 }
