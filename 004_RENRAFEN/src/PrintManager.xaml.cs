@@ -491,8 +491,10 @@ namespace RENRAFEN
 
                     // The converter reports failures through IsSuccessfull. Exceptions thrown
                     // while collecting the data are caught below, and both cases show the error
-                    // state.
-                    if (excelExport.IsSuccessfull)
+                    // state. A cancelled save dialog leaves FileName empty and shows nothing.
+                    if (excelExport.FileName == string.Empty)
+                        this.Status = ExcelStatus.none;
+                    else if (excelExport.IsSuccessfull)
                         this.Status = ExcelStatus.succesfull;
                     else
                         this.Status = ExcelStatus.error;
