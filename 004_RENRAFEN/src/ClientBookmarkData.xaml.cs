@@ -1,4 +1,3 @@
-using JB.Data.Forms;
 
 using System;
 using System.Linq;

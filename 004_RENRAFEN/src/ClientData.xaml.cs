@@ -114,16 +114,16 @@ namespace RENRAFEN
 
             string Dir = System.IO.Directory.GetCurrentDirectory() + @"\Colors.ini";
 
-            TR4LColorReader CR = new TR4LColorReader(Dir);
+            RALDAVELColorReader CR = new RALDAVELColorReader(Dir);
 
-            ObservableCollection<TR4LColorReader.ColorGroup> Col = CR.getCollection();
+            ObservableCollection<RALDAVELColorReader.ColorGroup> Col = CR.getCollection();
 
             tr4lData.tbl_clientsDataTable DT = tr4lDatatbl_clientsTableAdapter.GetData();
 
             ColorList = new List<string>();
             UsedColors = new List<string>();
 
-            foreach (TR4LColorReader.ColorGroup c in Col)
+            foreach (RALDAVELColorReader.ColorGroup c in Col)
             {
                 // Converts "#RRGGBB" codes from the ini file to "#FFRRGGBB" so they compare equal
                 // to the colour strings stored for clients.
@@ -192,7 +192,7 @@ namespace RENRAFEN
             // Before the window is loaded CanExecute stays false, since the controls it reads may
             // not be ready.
             if (IsLoaded)
-                e.CanExecute = ((ColorSelection.SelectedColorAsString != "#0FFFFFF") && (captionTextBox.Text.Length > 0));
+                e.CanExecute = ((ColorSelection.SelectedColorAsString != "#00FFFFFF") && (captionTextBox.Text.Length > 0));
         }
 
         private void ueberCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using JB.UI;
 using RENRAFEN.tr4lDataTableAdapters;
 using System.ComponentModel;
 using JB.Interfaces;

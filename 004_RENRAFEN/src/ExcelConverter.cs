@@ -303,7 +303,7 @@ namespace RENRAFEN
             string newSheetName = _Project.ProjektName.Replace(" ", "_");
             // Only these characters survive into the sheet name; umlauts and other punctuation are
             // dropped.
-            string allowedChart = "ABCDEFGHIJKLNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890_";
+            string allowedChart = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890_";
             string leegSheetName = string.Empty;
 
             foreach (char chr in newSheetName)
@@ -337,7 +337,7 @@ namespace RENRAFEN
             ProjektnameRow.CreateCell(0).SetCellValue(_Project.ProjektName);
             HSSFFont ProjektnameStyle = (HSSFFont)_Arbeitsmappe.CreateFont();
             ProjektnameStyle.FontHeightInPoints = 18;
-            ProjektnameStyle.Boldweight = (short)FontBoldWeight.BOLD;
+            ProjektnameStyle.Boldweight = (short)FontBoldWeight.Bold;
             ProjektnameRow.Cells[0].CellStyle = _Arbeitsmappe.CreateCellStyle();
             ProjektnameRow.Cells[0].CellStyle.SetFont(ProjektnameStyle);
             // The title cell is merged across all data columns, so the table must have at least
@@ -361,30 +361,30 @@ namespace RENRAFEN
 
             HSSFFont AktennameStyle = (HSSFFont)_Arbeitsmappe.CreateFont();
             AktennameStyle.FontHeightInPoints = 12;
-            AktennameStyle.Boldweight = (short)FontBoldWeight.BOLD;
+            AktennameStyle.Boldweight = (short)FontBoldWeight.Bold;
             AktennameRow.Cells[0].CellStyle = _Arbeitsmappe.CreateCellStyle();
             AktennameRow.Cells[0].CellStyle.SetFont(AktennameStyle);
             Arbeitsblatt.AddMergedRegion(new CellRangeAddress(1, 1, 0, _Project.Records.Columns.Count - 1));
 
             /////////////////////////// Überschrift ///////////////////
             HSSFFont HeaderFont = (HSSFFont)_Arbeitsmappe.CreateFont();
-            HeaderFont.Boldweight = (short)FontBoldWeight.BOLD;
-            HeaderFont.Color = HSSFColor.WHITE.index;
+            HeaderFont.Boldweight = (short)FontBoldWeight.Bold;
+            HeaderFont.Color = HSSFColor.White.Index;
 
             HSSFCellStyle HeaderCellStyle = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
-            HeaderCellStyle.Alignment = HorizontalAlignment.CENTER;
+            HeaderCellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             HeaderCellStyle.SetFont(HeaderFont);
-            HeaderCellStyle.FillForegroundColor = HSSFColor.GREY_80_PERCENT.index;
-            HeaderCellStyle.FillPattern = FillPatternType.SOLID_FOREGROUND;
+            HeaderCellStyle.FillForegroundColor = HSSFColor.Grey80Percent.Index;
+            HeaderCellStyle.FillPattern = FillPattern.SolidForeground;
 
-            HeaderCellStyle.BorderBottom = NPOI.SS.UserModel.BorderStyle.THIN;
-            HeaderCellStyle.BorderLeft = NPOI.SS.UserModel.BorderStyle.THIN;
-            HeaderCellStyle.BorderRight = NPOI.SS.UserModel.BorderStyle.THIN;
-            HeaderCellStyle.BorderTop = NPOI.SS.UserModel.BorderStyle.THIN;
-            HeaderCellStyle.BottomBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            HeaderCellStyle.RightBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            HeaderCellStyle.TopBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            HeaderCellStyle.LeftBorderColor = HSSFColor.GREY_80_PERCENT.index;
+            HeaderCellStyle.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
+            HeaderCellStyle.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
+            HeaderCellStyle.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
+            HeaderCellStyle.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
+            HeaderCellStyle.BottomBorderColor = HSSFColor.Grey80Percent.Index;
+            HeaderCellStyle.RightBorderColor = HSSFColor.Grey80Percent.Index;
+            HeaderCellStyle.TopBorderColor = HSSFColor.Grey80Percent.Index;
+            HeaderCellStyle.LeftBorderColor = HSSFColor.Grey80Percent.Index;
 
 
             // Row 2 (index 2) is left empty as a gap; the data starts at index 4, which is row 5
@@ -413,22 +413,22 @@ namespace RENRAFEN
 
             /////////////////////////// Zelle Arbeitszeit ///////////////////
             HSSFFont RecordsFont = (HSSFFont)_Arbeitsmappe.CreateFont();
-            RecordsFont.Boldweight = (short)FontBoldWeight.NORMAL;
+            RecordsFont.Boldweight = (short)FontBoldWeight.Normal;
 
             HSSFCellStyle RecordsCellStylePrimary0 = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
-            RecordsCellStylePrimary0.FillForegroundColor = HSSFColor.WHITE.index;
-            RecordsCellStylePrimary0.FillPattern = FillPatternType.SOLID_FOREGROUND;
-            RecordsCellStylePrimary0.BorderBottom = NPOI.SS.UserModel.BorderStyle.THIN;
-            RecordsCellStylePrimary0.BorderLeft = NPOI.SS.UserModel.BorderStyle.THIN;
-            RecordsCellStylePrimary0.BorderRight = NPOI.SS.UserModel.BorderStyle.THIN;
-            RecordsCellStylePrimary0.BorderTop = NPOI.SS.UserModel.BorderStyle.THIN;
-            RecordsCellStylePrimary0.BottomBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            RecordsCellStylePrimary0.RightBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            RecordsCellStylePrimary0.TopBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            RecordsCellStylePrimary0.LeftBorderColor = HSSFColor.GREY_80_PERCENT.index;
+            RecordsCellStylePrimary0.FillForegroundColor = HSSFColor.White.Index;
+            RecordsCellStylePrimary0.FillPattern = FillPattern.SolidForeground;
+            RecordsCellStylePrimary0.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
+            RecordsCellStylePrimary0.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
+            RecordsCellStylePrimary0.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
+            RecordsCellStylePrimary0.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
+            RecordsCellStylePrimary0.BottomBorderColor = HSSFColor.Grey80Percent.Index;
+            RecordsCellStylePrimary0.RightBorderColor = HSSFColor.Grey80Percent.Index;
+            RecordsCellStylePrimary0.TopBorderColor = HSSFColor.Grey80Percent.Index;
+            RecordsCellStylePrimary0.LeftBorderColor = HSSFColor.Grey80Percent.Index;
 
-            RecordsCellStylePrimary0.Alignment = HorizontalAlignment.CENTER;
-            RecordsCellStylePrimary0.VerticalAlignment = VerticalAlignment.CENTER;
+            RecordsCellStylePrimary0.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            RecordsCellStylePrimary0.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
             RecordsCellStylePrimary0.SetFont(RecordsFont);
             RecordsCellStylePrimary0.WrapText = true;
             // Every other style is cloned from this one, so changes here reach all data cells
@@ -439,7 +439,7 @@ namespace RENRAFEN
             // The Secundary styles are the grey stripe; they are used for every second row through
             // isOdd.
             RecordsCellStyleSecundary0.CloneStyleFrom(RecordsCellStylePrimary0);
-            RecordsCellStyleSecundary0.FillForegroundColor = HSSFColor.GREY_25_PERCENT.index;
+            RecordsCellStyleSecundary0.FillForegroundColor = HSSFColor.Grey25Percent.Index;
 
             /////////////////////////// Zelle Datum ///////////////////
 
@@ -586,7 +586,7 @@ namespace RENRAFEN
         {
             //Namensvorschläge bereinigen////////////////////////////////
             string newSheetName = _SheetName.Replace(" ", "_");
-            string allowedChart = "ABCDEFGHIJKLNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890_";
+            string allowedChart = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890_";
             string leegSheetName = string.Empty;
 
             foreach (char chr in newSheetName)
@@ -605,23 +605,23 @@ namespace RENRAFEN
             HSSFSheet Arbeitsblatt = (HSSFSheet)_Arbeitsmappe.CreateSheet(leegSheetName);
 
             HSSFFont HeaderFont = (HSSFFont)_Arbeitsmappe.CreateFont();
-            HeaderFont.Boldweight = (short)FontBoldWeight.BOLD;
-            HeaderFont.Color = HSSFColor.WHITE.index;
+            HeaderFont.Boldweight = (short)FontBoldWeight.Bold;
+            HeaderFont.Color = HSSFColor.White.Index;
 
             HSSFCellStyle HeaderCellStyle = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
-            HeaderCellStyle.Alignment = HorizontalAlignment.CENTER;
+            HeaderCellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
             HeaderCellStyle.SetFont(HeaderFont);
-            HeaderCellStyle.FillForegroundColor = HSSFColor.GREY_80_PERCENT.index;
-            HeaderCellStyle.FillPattern = FillPatternType.SOLID_FOREGROUND;
+            HeaderCellStyle.FillForegroundColor = HSSFColor.Grey80Percent.Index;
+            HeaderCellStyle.FillPattern = FillPattern.SolidForeground;
 
-            HeaderCellStyle.BorderBottom = NPOI.SS.UserModel.BorderStyle.THIN;
-            HeaderCellStyle.BorderLeft = NPOI.SS.UserModel.BorderStyle.THIN;
-            HeaderCellStyle.BorderRight = NPOI.SS.UserModel.BorderStyle.THIN;
-            HeaderCellStyle.BorderTop = NPOI.SS.UserModel.BorderStyle.THIN;
-            HeaderCellStyle.BottomBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            HeaderCellStyle.RightBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            HeaderCellStyle.TopBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            HeaderCellStyle.LeftBorderColor = HSSFColor.GREY_80_PERCENT.index;
+            HeaderCellStyle.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
+            HeaderCellStyle.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
+            HeaderCellStyle.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
+            HeaderCellStyle.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
+            HeaderCellStyle.BottomBorderColor = HSSFColor.Grey80Percent.Index;
+            HeaderCellStyle.RightBorderColor = HSSFColor.Grey80Percent.Index;
+            HeaderCellStyle.TopBorderColor = HSSFColor.Grey80Percent.Index;
+            HeaderCellStyle.LeftBorderColor = HSSFColor.Grey80Percent.Index;
 
 
             /////////////////////////// Überschrift ///////////////////
@@ -636,40 +636,40 @@ namespace RENRAFEN
 
             /////////////////////////// Spalten ///////////////////
             HSSFFont RecordsFont = (HSSFFont)_Arbeitsmappe.CreateFont();
-            RecordsFont.Boldweight = (short)FontBoldWeight.NORMAL;
+            RecordsFont.Boldweight = (short)FontBoldWeight.Normal;
 
             HSSFCellStyle RecordsCellStylePrimary0 = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
-            RecordsCellStylePrimary0.FillForegroundColor = HSSFColor.WHITE.index;
-            RecordsCellStylePrimary0.FillPattern = FillPatternType.SOLID_FOREGROUND;
-            RecordsCellStylePrimary0.BorderBottom = NPOI.SS.UserModel.BorderStyle.THIN;
-            RecordsCellStylePrimary0.BorderLeft = NPOI.SS.UserModel.BorderStyle.THIN;
-            RecordsCellStylePrimary0.BorderRight = NPOI.SS.UserModel.BorderStyle.THIN;
-            RecordsCellStylePrimary0.BorderTop = NPOI.SS.UserModel.BorderStyle.THIN;
-            RecordsCellStylePrimary0.BottomBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            RecordsCellStylePrimary0.RightBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            RecordsCellStylePrimary0.TopBorderColor = HSSFColor.GREY_80_PERCENT.index;
-            RecordsCellStylePrimary0.LeftBorderColor = HSSFColor.GREY_80_PERCENT.index;
+            RecordsCellStylePrimary0.FillForegroundColor = HSSFColor.White.Index;
+            RecordsCellStylePrimary0.FillPattern = FillPattern.SolidForeground;
+            RecordsCellStylePrimary0.BorderBottom = NPOI.SS.UserModel.BorderStyle.Thin;
+            RecordsCellStylePrimary0.BorderLeft = NPOI.SS.UserModel.BorderStyle.Thin;
+            RecordsCellStylePrimary0.BorderRight = NPOI.SS.UserModel.BorderStyle.Thin;
+            RecordsCellStylePrimary0.BorderTop = NPOI.SS.UserModel.BorderStyle.Thin;
+            RecordsCellStylePrimary0.BottomBorderColor = HSSFColor.Grey80Percent.Index;
+            RecordsCellStylePrimary0.RightBorderColor = HSSFColor.Grey80Percent.Index;
+            RecordsCellStylePrimary0.TopBorderColor = HSSFColor.Grey80Percent.Index;
+            RecordsCellStylePrimary0.LeftBorderColor = HSSFColor.Grey80Percent.Index;
 
-            RecordsCellStylePrimary0.Alignment = HorizontalAlignment.LEFT;
-            RecordsCellStylePrimary0.VerticalAlignment = VerticalAlignment.CENTER;
+            RecordsCellStylePrimary0.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Left;
+            RecordsCellStylePrimary0.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
             RecordsCellStylePrimary0.SetFont(RecordsFont);
             RecordsCellStylePrimary0.WrapText = true;
             RecordsCellStylePrimary0.DataFormat = HSSFDataFormat.GetBuiltinFormat("text");
 
             HSSFCellStyle RecordsCellStyleSecundary0 = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
             RecordsCellStyleSecundary0.CloneStyleFrom(RecordsCellStylePrimary0);
-            RecordsCellStyleSecundary0.FillForegroundColor = HSSFColor.GREY_25_PERCENT.index;
+            RecordsCellStyleSecundary0.FillForegroundColor = HSSFColor.Grey25Percent.Index;
 
             /////////////////////////// Zelle Zahlenwert ///////////////////
             HSSFCellStyle RecordsCellStylePrimary1 = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
             RecordsCellStylePrimary1.CloneStyleFrom(RecordsCellStylePrimary0);
-            RecordsCellStylePrimary1.Alignment = HorizontalAlignment.RIGHT;
+            RecordsCellStylePrimary1.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Right;
             RecordsCellStylePrimary1.DataFormat = HSSFDataFormat.GetBuiltinFormat("0");
 
             HSSFCellStyle RecordsCellStyleSecundary1 = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
             // Cloned from the right-aligned number style, so only the fill has to change.
             RecordsCellStyleSecundary1.CloneStyleFrom(RecordsCellStylePrimary1);
-            RecordsCellStyleSecundary1.FillForegroundColor = HSSFColor.GREY_25_PERCENT.index;
+            RecordsCellStyleSecundary1.FillForegroundColor = HSSFColor.Grey25Percent.Index;
             RecordsCellStyleSecundary1.DataFormat = HSSFDataFormat.GetBuiltinFormat("0");
 
             bool isOdd = true;

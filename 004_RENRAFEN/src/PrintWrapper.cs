@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using RENRAFEN.Data.DataSets;
 using System.Data.Sql;
 
 namespace RENRAFEN

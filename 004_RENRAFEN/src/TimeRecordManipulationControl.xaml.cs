@@ -1,7 +1,5 @@
 using JB;
-using TaldaRio.Data;
 using TaldaRio.WPF.UI;
-using TaldaRio.WPF.UI.Messages;
 using System;
 using System.Collections.Generic;
 using System.Data;

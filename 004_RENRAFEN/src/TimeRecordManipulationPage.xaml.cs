@@ -10,7 +10,6 @@ using System.Drawing.Imaging;
 using System.Drawing;
 using System.Windows.Controls;
 using JB.GUI.WPF.Controls;
-using TR4L.PRINT2;
 using JB;
 using JB.Threading;
 using RENRAFEN;
@@ -351,7 +350,7 @@ namespace RENRAFEN
         }
         private void PrintSelected()
         {
-            if (!PrintManager.HasPrinters())
+            if (!JB.IO.Print.Queues.HasPrinters)
             {
                 MessageBox.Show(
                     "Auf Ihrem Computer sind aktuell keine Drucker installiert.\r\n" +
@@ -365,7 +364,7 @@ namespace RENRAFEN
         }
         private void PrintAll()
         {
-            if (!PrintManager.HasPrinters())
+            if (!JB.IO.Print.Queues.HasPrinters)
             {
                 MessageBox.Show(
                     "Auf Ihrem Computer sind aktuell keine Drucker installiert.\r\n" +

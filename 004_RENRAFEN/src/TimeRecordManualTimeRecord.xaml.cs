@@ -1,4 +1,3 @@
-using BillSOS.Business;
 using TaldaRio.WPF.UI;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using JB.Extensions;
 using JB.Modules.WindowPositioning;
 using JB.Threading;
 using TaldaRio.WPF.UI;
@@ -11,7 +10,6 @@ using System.Windows.Input;
 using System.Data;
 using System.Data.SqlClient;
 using System.ComponentModel;
-using TR4L.PRINT2;
 using RENRAFEN.Dialogs;
 using System.IO;
 using System.Diagnostics;
@@ -282,7 +280,7 @@ namespace RENRAFEN.Dialogs
             {
                 // The print window is opened only when a printer is installed. Otherwise the user
                 // is pointed to the Excel export.
-                if (!PrintManager.HasPrinters())
+                if (!JB.IO.Print.Queues.HasPrinters)
                 {
                     MessageBox.Show("Auf Ihrem Computer ist derzeit kein Drucker installiert.\r\nBitte installieren Sie einen Drucker, bevor Sie die Druckvorschau starten. Alternativ zum Druck können Sie Ihre Aufzeichnungen nach Excel exportieren.", "Hinweis", MessageBoxButton.OK, MessageBoxImage.Information);
                     return;

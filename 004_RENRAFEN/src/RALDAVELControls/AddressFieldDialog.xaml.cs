@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
+using RENRAFEN.TR4LControls;
 
 namespace RENRAFEN.RALDAVELControls
 {

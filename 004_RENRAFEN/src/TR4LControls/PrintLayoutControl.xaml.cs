@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using JB.Collections.Reflection;
 using System.Windows.Xps.Packaging;
-using JB.XML;
 
 namespace RENRAFEN.TR4LControls {
   /// <summary>

@@ -9,7 +9,7 @@ using System.Windows.Xps;
 using System.Windows.Xps.Packaging;
 using System.Data;
 using Microsoft.Win32;
-using JB.XML;
+using RENRAFEN.RALDAVELControls;
 
 namespace RENRAFEN.TR4LControls {
   /// <summary>

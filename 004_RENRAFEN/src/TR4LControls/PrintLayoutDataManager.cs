@@ -1,4 +1,4 @@
-using TORVIRIA.IO;
+using DALVALIA.Licensing;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,5 +1,4 @@
 using TaldaRio.WPF.UI;
-using TaldaRio.WPF.UI.Class;
 using System;
 using System.ComponentModel;
 using System.Data;

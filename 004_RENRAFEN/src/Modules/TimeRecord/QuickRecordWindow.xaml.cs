@@ -8,11 +8,9 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Shapes;
 using System.Windows.Controls.Primitives;
-using RENRAFEN.Modules.UserSecurity.Users;
 using RENRAFEN.Modules.Data;
-using TORVIRIA.Modules.WindowFocusWatcher;
-using TORVIRIA.Modules.Networking;
-using TORVIRIA.IO;
+using JB.Modules.WindowFocusWatcher;
+using JB.Modules.Networking;
 using System.Reflection;
 using System.Windows.Threading;
 using System.Data;
@@ -29,7 +27,7 @@ namespace RENRAFEN.Modules.TimeRecord
         /// Created only after the one-second delay in CloseBlocker_Tick, so it stays null until
         /// then and QuickRecordWindow_Closed checks for null before unsubscribing.
         /// </summary>
-        TORVIRIA.Modules.WindowFocusWatcher.WindowFocusWatcher WFW;
+        JB.Modules.WindowFocusWatcher.WindowFocusWatcher WFW;
         /// <summary>
         /// The current window instance
         /// </summary>
@@ -39,8 +37,8 @@ namespace RENRAFEN.Modules.TimeRecord
         /// Accepts one connection, as set in InitializeWindow; other processes reach it through
         /// RequireLauchWindow.
         /// </summary>
-        public static TORVIRIA.Modules.Networking.NamedPipeServer Server;
-        private static TORVIRIA.IO.RegistryStorage RegStorage = new TORVIRIA.IO.RegistryStorage(TORVIRIA.IO.RegistryStorage.RegistryTarget.CURRENT_USER, @"SOFTWARE\DALVALIA\telriNo\ServerConfig", "YOUR_REGISTRY_SALT");
+        public static JB.Modules.Networking.NamedPipeServer Server;
+        private static DALVALIA.Licensing.RegistryStorage RegStorage = new DALVALIA.Licensing.RegistryStorage(DALVALIA.Licensing.RegistryStorage.RegistryTarget.User, @"SOFTWARE\DALVALIA\telriNo\ServerConfig", "YOUR_REGISTRY_SALT");
 
         /// <summary>
         /// Gets the pipe name
@@ -118,7 +116,7 @@ namespace RENRAFEN.Modules.TimeRecord
         {
             // Pipename is read from the registry, so a separate process can find the pipe that the
             // running instance published in InitializeWindow.
-            TORVIRIA.Modules.Networking.NamedPipeClient Client = new NamedPipeClient(Pipename, "localhost");
+            JB.Modules.Networking.NamedPipeClient Client = new NamedPipeClient(Pipename, "localhost");
             Client.SendData(Token);
             Client.Disconnect();
         }
@@ -128,7 +126,7 @@ namespace RENRAFEN.Modules.TimeRecord
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private static void Server_DataReceived(object sender, TORVIRIA.Modules.Networking.CommonNetworking.NetworkDataReceivedEventArgs e)
+        private static void Server_DataReceived(object sender, JB.Modules.Networking.CommonNetworking.NetworkDataReceivedEventArgs e)
         {
             if (!(e.ReceivedMessage is string))
                 return;
@@ -149,12 +147,12 @@ namespace RENRAFEN.Modules.TimeRecord
         {
             // Each start writes a new random pipe name, so a name left over from an earlier run no
             // longer matches a live server.
-            Pipename = "DALVALIATelriNoQRWPipe" + TORVIRIA.IO.Crypt.RandomString(10, "ABCEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890");
+            Pipename = "DALVALIATelriNoQRWPipe" + DALVALIA.Licensing.Crypt.RandomString(10, "ABCEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890");
             ProcessId = Process.GetCurrentProcess().Id.ToString();
             // The name and process id are stored before the server starts, which lets clients read
             // them as soon as it begins listening.
-            Server = new TORVIRIA.Modules.Networking.NamedPipeServer(Pipename, 1);
-            Server.DataReceived += new TORVIRIA.Modules.Networking.CommonNetworking.NetworkDataReceivedHandler(Server_DataReceived);
+            Server = new JB.Modules.Networking.NamedPipeServer(Pipename, 1);
+            Server.DataReceived += new JB.Modules.Networking.CommonNetworking.NetworkDataReceivedHandler(Server_DataReceived);
             Server.Start();
             // Created before any request can be handled, because Server_DataReceived uses
             // Instance.Dispatcher.
@@ -210,7 +208,7 @@ namespace RENRAFEN.Modules.TimeRecord
             this.Closed += new EventHandler(QuickRecordWindow_Closed);
             
             //Populate Items
-            TORVIRIA.Threading.Async.RunAsyncWait(new System.ComponentModel.DoWorkEventHandler((ss, ee) =>
+            JB.Threading.Async.RunAsyncWait(new System.ComponentModel.DoWorkEventHandler((ss, ee) =>
             {
                 ee.Result = QuickRecordWindowData.GetListContent((long)ee.Argument);
             })
@@ -390,7 +388,7 @@ namespace RENRAFEN.Modules.TimeRecord
                 Server.Stop();
 
             // Static dispose of the focus-watcher module when the application exits.
-            TORVIRIA.Modules.WindowFocusWatcher.WindowFocusWatcher.Dispose();
+            JB.Modules.WindowFocusWatcher.WindowFocusWatcher.Dispose();
 
             // Errors while closing the launcher process handle are ignored so that shutdown
             // continues.

@@ -1,6 +1,5 @@
 using JB.Interfaces;
 using JB.Modules.WindowPositioning;
-using JB.Modules.WindowPositioning.Events;
 using System;
 using System.ComponentModel;
 using System.Data;
@@ -85,7 +84,7 @@ namespace RENRAFEN.Modules.UserManagement
             if (dr["Model"].ToString() == "Group")
                 new GroupWindow(groupId: dr.Field<long>("RealID")).Show();
             else
-                new UserWindow(userId: dr.Field<long>("RealID")).Show();
+                new UserWindow(_UserID: dr.Field<long>("RealID")).Show();
         }
 
         /// <summary>
@@ -102,7 +101,7 @@ namespace RENRAFEN.Modules.UserManagement
             if (dr["Model"].ToString() == "Group")
                 new GroupWindow(groupId: dr.Field<long>("RealID")).Show();
             else
-                new UserWindow(userId: dr.Field<long>("RealID")).Show();
+                new UserWindow(_UserID: dr.Field<long>("RealID")).Show();
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Security.Cryptography;
 using System.Windows.Input;
 using System.Windows.Controls;
-using RENRAFEN.Modules.Main;
 
 namespace RENRAFEN.Modules.UserManagement
 {

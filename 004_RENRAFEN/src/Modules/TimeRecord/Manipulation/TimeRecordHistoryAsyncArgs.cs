@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using tr4lData;
+using static RENRAFEN.tr4lData;
 
 namespace RENRAFEN.Modules.TimeRecord.Manipulation
 {

@@ -17,7 +17,6 @@ using TaldaRio.WPF.UI;
 
 namespace RENRAFEN.Modules.TimeRecord.Manipulation
 {
-    using ColorConverter = TaldaRio.WPF.UI.ColorConverter;
 
     /// <summary>
     /// Interaction logic for TimeRecordHistoryPage.xaml

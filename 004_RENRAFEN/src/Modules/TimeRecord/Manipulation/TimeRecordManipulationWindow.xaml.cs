@@ -4,15 +4,10 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using JB;
-using JB.Collections.Generic;
 using JB.Collections;
-using JB.Collections.Reflection;
-using JB.Lambda;
-using JB.Lambda.Linq;
 
 namespace RENRAFEN.Modules.TimeRecord.Manipulation
 {
-    using Query = JB.Collections.Reflection.Query;
 
     /// <summary>
     /// Interaktionslogik für TimeRecordManipulationWindow.xaml
