@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using System.Linq;
+using System.Data.SqlClient;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -7,13 +7,14 @@ using System.Windows.Input;
 namespace RENRAFEN.Modules.DefaultComments
 {
     /// <summary>
-    /// Comment box of a time record. Its context menu offers the comments last used by the logged-on user on the
-    /// project (as many as UserConfig.LastUsedCommentsCount); picking one puts it into the box.
+    /// Comment field of a time record. Its context menu offers the user's last comments: those of the current project
+    /// (FlushHistoryList) and those of all projects (FlushStaticEntries, shared by every comment field), at most
+    /// UserConfig.LastUsedCommentsCount each. Choosing one puts it into the field.
     /// </summary>
     public class CommentTextBox : TextBox
     {
-        /// <summary>Comments per project, loaded once and shared by every comment box until FlushStaticEntries.</summary>
-        private static Dictionary<long, List<string>> entries = new Dictionary<long, List<string>>();
+        private static List<string> StaticEntries = new List<string>();
+        private List<string> HistoryEntries = new List<string>();
 
         public CommentTextBox()
         {
@@ -21,42 +22,83 @@ namespace RENRAFEN.Modules.DefaultComments
             TextWrapping = TextWrapping.Wrap;
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
             ContextMenu = new ContextMenu();
+            ContextMenuOpening += CommentTextBox_ContextMenuOpening;
         }
 
-        /// <summary>Forgets the loaded comments of all projects (e.g. after a new logon).</summary>
+        /// <summary>
+        /// Reloads the last comments of the logged-on user over all projects (shared by all comment fields).
+        /// </summary>
         public void FlushStaticEntries()
         {
-            entries.Clear();
+            StaticEntries = LoadComments(null);
         }
 
-        /// <summary>Fills the context menu with the last comments of the project.</summary>
+        /// <summary>
+        /// Reloads the last comments of the logged-on user for this project.
+        /// </summary>
         public void FlushHistoryList(long projectId)
         {
-            List<string> list;
-            if (!entries.TryGetValue(projectId, out list))
-            {
-                tr4lDataTableAdapters.tbl_timerecordsTableAdapter adapter = new tr4lDataTableAdapters.tbl_timerecordsTableAdapter();
-                list = adapter.GetDataByProjectUser(UserSecurity.Users.AuthenticatedUser.ID, projectId)
-                    .Where(r => !r.IsNull("Comment") && r.Comment.Trim().Length > 0)
-                    .Reverse().Select(r => r.Comment).Distinct()
-                    .Take((int)UserConfig.Current.LastUsedCommentsCount).ToList();
-                entries[projectId] = list;
-            }
-            ContextMenu.Items.Clear();
-            foreach (string comment in list)
-            {
-                MenuItem item = new MenuItem { Header = comment.Replace("_", "__") };
-                item.Click += (s, e) => { Text = comment; CaretIndex = Text.Length; };
-                ContextMenu.Items.Add(item);
-            }
+            HistoryEntries = LoadComments(projectId);
         }
 
-        /// <summary>Puts the keyboard focus into the box, the caret after the text.</summary>
         public void SetTextFocus()
         {
             Focus();
             Keyboard.Focus(this);
-            CaretIndex = Text.Length;
+        }
+
+        private static List<string> LoadComments(long? projectId)
+        {
+            var comments = new List<string>();
+            using (var connection = new SqlConnection(Properties.Settings.Default.tr4lConnectionString))
+            {
+                var command = new SqlCommand(
+                    "SELECT TOP (@Count) Comment FROM tbl_timerecords " +
+                    "WHERE User_ID = @User_ID AND (@Project_ID IS NULL OR Project_ID = @Project_ID) AND Comment IS NOT NULL AND Comment <> '' " +
+                    "GROUP BY Comment ORDER BY MAX(StartTime) DESC", connection);
+                command.Parameters.AddWithValue("@Count", UserConfig.Current.LastUsedCommentsCount);
+                command.Parameters.AddWithValue("@User_ID", UserSecurity.Users.AuthenticatedUser.ID);
+                command.Parameters.Add("@Project_ID", System.Data.SqlDbType.BigInt).Value = (object)projectId ?? System.DBNull.Value;
+                connection.Open();
+                using (SqlDataReader reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                        comments.Add(reader.GetString(0));
+                }
+            }
+            return comments;
+        }
+
+        private void CommentTextBox_ContextMenuOpening(object sender, ContextMenuEventArgs e)
+        {
+            ContextMenu.Items.Clear();
+            ContextMenu.Items.Add(new MenuItem { Header = "Ausschneiden", Command = ApplicationCommands.Cut });
+            ContextMenu.Items.Add(new MenuItem { Header = "Kopieren", Command = ApplicationCommands.Copy });
+            ContextMenu.Items.Add(new MenuItem { Header = "Einfügen", Command = ApplicationCommands.Paste });
+
+            AddEntries("Letzte Kommentare zum Projekt", HistoryEntries);
+            AddEntries("Letzte Kommentare", StaticEntries);
+        }
+
+        private void AddEntries(string caption, List<string> entries)
+        {
+            if (entries.Count == 0)
+                return;
+
+            ContextMenu.Items.Add(new Separator());
+            ContextMenu.Items.Add(new MenuItem { Header = caption, IsEnabled = false });
+            foreach (string entry in entries)
+            {
+                var item = new MenuItem { Header = entry.Replace("_", "__") };
+                string comment = entry;
+                item.Click += (s, e) =>
+                {
+                    Text = comment;
+                    CaretIndex = Text.Length;
+                    SetTextFocus();
+                };
+                ContextMenu.Items.Add(item);
+            }
         }
     }
 }
