@@ -95,9 +95,9 @@ namespace RENRAFEN
             if (existingBookmarks.Length == 1)
             {
                 Bezeichnung.Text = (string)existingBookmarks[0]["ClientUserCaption"];
-                // A NULL colour is passed as an empty string because the cast to string would
-                // throw on DBNull.
-                ColorSelection.SelectedColorAsString = (existingBookmarks[0]["Color"] is DBNull) ? "" : (string)existingBookmarks[0]["Color"];
+                // A NULL colour is passed as the picker's "no colour" (transparent) because the cast to
+                // string would throw on DBNull.
+                ColorSelection.SelectedColorAsString = (existingBookmarks[0]["Color"] is DBNull) ? "#00FFFFFF" : (string)existingBookmarks[0]["Color"];
                 // Reads the colour back from the picker so the swatch shows what the picker
                 // parsed, not the raw string.
                 Farbe.Background = new SolidColorBrush(ColorSelection.SelectedColor);

@@ -90,7 +90,7 @@ namespace RENRAFEN
                                      "AllowContractDelete",
                                      "AllowContractView",
                                      "AllowCurrencyManagement",
-                                     "AllowProductManagment",
+                                     "AllowProductManagement",
                                      "AllowProductPackageManagement",
                                      "AllowSentenceManagement",
                                      "AllowVATManagement");

@@ -216,8 +216,8 @@ namespace RENRAFEN
         public void exportSingleData(project _Project)
         {
             getFileName();
-            if (FileName == string.Empty)
-                return;
+            // Cancelling the save dialog is no error.
+            if (FileName == string.Empty) { IsSuccessfull = true; return; }
 
 
             // Stops before building anything when the target file is locked, so nothing is
@@ -246,8 +246,8 @@ namespace RENRAFEN
         public void exportMultiData(List<project> _Projects)
         {
             getFileName();
-            if (FileName == string.Empty)
-                return;
+            // Cancelling the save dialog is no error.
+            if (FileName == string.Empty) { IsSuccessfull = true; return; }
 
             if (IsFileInUse(FileName)) return;
             
@@ -567,8 +567,8 @@ namespace RENRAFEN
         public void exportDataTable(DataTable _DataTable, string _SheetName)
         {
             getFileName();
-            if (FileName == string.Empty)
-                return;
+            // Cancelling the save dialog is no error.
+            if (FileName == string.Empty) { IsSuccessfull = true; return; }
 
             if (IsFileInUse(FileName)) return;
 

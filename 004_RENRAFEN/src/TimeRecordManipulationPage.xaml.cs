@@ -392,7 +392,7 @@ namespace RENRAFEN
         {
             DataTable dt = this.TRCList.getPrintData(_isSelected, ClientID, ProjektID);
             // With no rows, only a message is shown and no print window opens.
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 new TR4LPrintWindow(this.color)
                 {

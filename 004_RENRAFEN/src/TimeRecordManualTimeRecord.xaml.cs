@@ -195,12 +195,14 @@ namespace RENRAFEN
 
         private void SaveCommandBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
+            if (!IsDataValid()) return;
             this.save();
             this.Close();
         }
 
         private void SaveNextCommandBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
+            if (!IsDataValid()) return;
             this.save();
             this.clear();
         }

@@ -72,12 +72,10 @@ namespace RENRAFEN.TR4LControls
         {
             get
             {
-                // Falls back to the first layout when SelectedID is past the end; with SelectedID
-                // 3 and two layouts, index 0 is returned. A negative SelectedID is not caught.
-                if (PrintLayoutSettings.Count() > 0 && PrintLayoutSettings.Count() - 1 >= SelectedID)
-                    return PrintLayoutSettings[SelectedID];
-                else
-                    return PrintLayoutSettings[0];
+                // SelectedID is the layout's ID (not its list position); falls back to the first layout
+                // when no layout has that ID.
+                PrintLayoutRecord layout = PrintLayoutSettings.FirstOrDefault(l => l.ID == SelectedID);
+                return layout ?? PrintLayoutSettings[0];
             }
         }
         #endregion

@@ -31,7 +31,7 @@ namespace RENRAFEN.Modules.WorkTime.Pages
             // Preselects the current year and month; both exist in YearList and MonthList, so
             // SelectedValue matches an item.
             this.cbYear.SelectedValue = DateTime.Now.Year;
-            this.cbMonth.SelectedValue = DateTime.Now.Month;
+            this.cbMonth.SelectedValue = (byte)DateTime.Now.Month;
             
             Async.RunAsyncWait(
                 (ss, ee) =>
