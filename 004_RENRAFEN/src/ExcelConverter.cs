@@ -12,6 +12,8 @@ using NPOI.HSSF.UserModel;
 using NPOI.HSSF.Util;
 using NPOI.SS.UserModel;
 using NPOI.SS.Util;
+using HorizontalAlignment = NPOI.SS.UserModel.HorizontalAlignment;
+using VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment;
 
 namespace RENRAFEN
 {
@@ -372,7 +374,7 @@ namespace RENRAFEN
             HeaderFont.Color = HSSFColor.White.Index;
 
             HSSFCellStyle HeaderCellStyle = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
-            HeaderCellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            HeaderCellStyle.Alignment = HorizontalAlignment.Center;
             HeaderCellStyle.SetFont(HeaderFont);
             HeaderCellStyle.FillForegroundColor = HSSFColor.Grey80Percent.Index;
             HeaderCellStyle.FillPattern = FillPattern.SolidForeground;
@@ -427,8 +429,8 @@ namespace RENRAFEN
             RecordsCellStylePrimary0.TopBorderColor = HSSFColor.Grey80Percent.Index;
             RecordsCellStylePrimary0.LeftBorderColor = HSSFColor.Grey80Percent.Index;
 
-            RecordsCellStylePrimary0.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
-            RecordsCellStylePrimary0.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
+            RecordsCellStylePrimary0.Alignment = HorizontalAlignment.Center;
+            RecordsCellStylePrimary0.VerticalAlignment = VerticalAlignment.Center;
             RecordsCellStylePrimary0.SetFont(RecordsFont);
             RecordsCellStylePrimary0.WrapText = true;
             // Every other style is cloned from this one, so changes here reach all data cells
@@ -609,7 +611,7 @@ namespace RENRAFEN
             HeaderFont.Color = HSSFColor.White.Index;
 
             HSSFCellStyle HeaderCellStyle = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
-            HeaderCellStyle.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Center;
+            HeaderCellStyle.Alignment = HorizontalAlignment.Center;
             HeaderCellStyle.SetFont(HeaderFont);
             HeaderCellStyle.FillForegroundColor = HSSFColor.Grey80Percent.Index;
             HeaderCellStyle.FillPattern = FillPattern.SolidForeground;
@@ -650,8 +652,8 @@ namespace RENRAFEN
             RecordsCellStylePrimary0.TopBorderColor = HSSFColor.Grey80Percent.Index;
             RecordsCellStylePrimary0.LeftBorderColor = HSSFColor.Grey80Percent.Index;
 
-            RecordsCellStylePrimary0.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Left;
-            RecordsCellStylePrimary0.VerticalAlignment = NPOI.SS.UserModel.VerticalAlignment.Center;
+            RecordsCellStylePrimary0.Alignment = HorizontalAlignment.Left;
+            RecordsCellStylePrimary0.VerticalAlignment = VerticalAlignment.Center;
             RecordsCellStylePrimary0.SetFont(RecordsFont);
             RecordsCellStylePrimary0.WrapText = true;
             RecordsCellStylePrimary0.DataFormat = HSSFDataFormat.GetBuiltinFormat("text");
@@ -663,7 +665,7 @@ namespace RENRAFEN
             /////////////////////////// Zelle Zahlenwert ///////////////////
             HSSFCellStyle RecordsCellStylePrimary1 = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();
             RecordsCellStylePrimary1.CloneStyleFrom(RecordsCellStylePrimary0);
-            RecordsCellStylePrimary1.Alignment = NPOI.SS.UserModel.HorizontalAlignment.Right;
+            RecordsCellStylePrimary1.Alignment = HorizontalAlignment.Right;
             RecordsCellStylePrimary1.DataFormat = HSSFDataFormat.GetBuiltinFormat("0");
 
             HSSFCellStyle RecordsCellStyleSecundary1 = (HSSFCellStyle)_Arbeitsmappe.CreateCellStyle();

@@ -10,6 +10,7 @@ using System.Drawing.Imaging;
 using System.Drawing;
 using System.Windows.Controls;
 using JB.GUI.WPF.Controls;
+using TR4L.PRINT2;
 using JB;
 using JB.Threading;
 using RENRAFEN;
@@ -350,7 +351,7 @@ namespace RENRAFEN
         }
         private void PrintSelected()
         {
-            if (!JB.IO.Print.Queues.HasPrinters)
+            if (!TR4L.PRINT2.PrintManager.HasPrinters())
             {
                 MessageBox.Show(
                     "Auf Ihrem Computer sind aktuell keine Drucker installiert.\r\n" +
@@ -364,7 +365,7 @@ namespace RENRAFEN
         }
         private void PrintAll()
         {
-            if (!JB.IO.Print.Queues.HasPrinters)
+            if (!TR4L.PRINT2.PrintManager.HasPrinters())
             {
                 MessageBox.Show(
                     "Auf Ihrem Computer sind aktuell keine Drucker installiert.\r\n" +

@@ -72,10 +72,9 @@ namespace RENRAFEN.TR4LControls
         {
             get
             {
-                // SelectedID is the layout's ID (not its list position); falls back to the first layout
-                // when no layout has that ID.
-                PrintLayoutRecord layout = PrintLayoutSettings.FirstOrDefault(l => l.ID == SelectedID);
-                return layout ?? PrintLayoutSettings[0];
+                // The layout whose ID is SelectedID; falls back to the first layout when no layout
+                // has that ID.
+                return PrintLayoutSettings.FirstOrDefault(p => p.ID == SelectedID) ?? PrintLayoutSettings[0];
             }
         }
         #endregion

@@ -4,30 +4,46 @@ using System.Windows.Media;
 namespace RENRAFEN.TR4LControls
 {
     /// <summary>
-    /// Text box for a number (margins in cm): IsTextValid tells whether the text reads as a number in the
-    /// current culture, GetValue gives it (0 when it does not). Invalid text is shown red.
+    /// A text box for a decimal number (in the current culture, e.g. "2,5"); an entry that is no
+    /// number is marked red.
     /// </summary>
     public class TypeSecureTextBox : TextBox
     {
+        private Brush defaultBorder;
+
+        public TypeSecureTextBox()
+        {
+            TextChanged += (s, e) =>
+            {
+                if (defaultBorder == null)
+                    defaultBorder = BorderBrush;
+                BorderBrush = IsTextValid ? defaultBorder : Brushes.Red;
+            };
+        }
+
         public bool IsTextValid
         {
-            get
-            {
-                double value;
-                return double.TryParse(Text, out value);
-            }
+            get { double d; return double.TryParse(Text, out d); }
         }
 
+        /// <summary>
+        /// The number entered, 0 if the text is no number.
+        /// </summary>
         public double GetValue()
         {
-            double value;
-            return double.TryParse(Text, out value) ? value : 0;
+            double d;
+            double.TryParse(Text, out d);
+            return d;
         }
+    }
+}
 
-        protected override void OnTextChanged(TextChangedEventArgs e)
-        {
-            Foreground = IsTextValid ? Brushes.Black : Brushes.Red;
-            base.OnTextChanged(e);
-        }
+namespace RENRAFEN.RALDAVELControls
+{
+    /// <summary>
+    /// The same box under the name AddressFieldDialog uses.
+    /// </summary>
+    public class TypeSecureTextBox : RENRAFEN.TR4LControls.TypeSecureTextBox
+    {
     }
 }

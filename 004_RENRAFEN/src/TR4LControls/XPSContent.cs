@@ -1,61 +1,70 @@
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Shapes;
 
 namespace RENRAFEN.TR4LControls
 {
     /// <summary>
-    /// Preview of an A4 page of a print layout: the print area inside the margins, the sender line and the
-    /// address field (all given in cm), and the fold and punch marks, scaled to the control.
+    /// Preview of an A4 page of a print layout (in cm, scaled to the control): the margins, the sender
+    /// line and the recipient field, and the fold marks.
     /// </summary>
-    public class XPSContent : FrameworkElement
+    public class XPSContent : Viewbox
     {
-        private const double PageWidth = 21.0, PageHeight = 29.7;
-        private double[] values = new double[12];
-        private bool hideBorder, hideFoldMarks;
+        private readonly Canvas page = new Canvas { Width = 21, Height = 29.7, Background = Brushes.White };
+        private readonly Rectangle border = Frame(Brushes.Gray), sender = Frame(Brushes.SteelBlue), recipient = Frame(Brushes.SteelBlue);
+        private readonly Line[] foldMarks = { Mark(10.5), Mark(14.85), Mark(21) };
 
-        public bool HideBorder { get { return hideBorder; } set { hideBorder = value; InvalidateVisual(); } }
-        public bool HideFoldMarks { get { return hideFoldMarks; } set { hideFoldMarks = value; InvalidateVisual(); } }
+        public XPSContent()
+        {
+            page.Children.Add(border);
+            page.Children.Add(sender);
+            page.Children.Add(recipient);
+            foreach (Line l in foldMarks)
+                page.Children.Add(l);
+            Child = new Border { BorderBrush = Brushes.Black, BorderThickness = new Thickness(0.02), Child = page };
+        }
+
+        private static Rectangle Frame(Brush _Brush)
+        {
+            return new Rectangle { Stroke = _Brush, StrokeThickness = 0.03 };
+        }
+
+        private static Line Mark(double _Top)
+        {
+            return new Line { X1 = 0.3, X2 = 0.8, Y1 = _Top, Y2 = _Top, Stroke = Brushes.Black, StrokeThickness = 0.03 };
+        }
+
+        private static void Place(Rectangle _Rect, double _Left, double _Top, double _Width, double _Height)
+        {
+            Canvas.SetLeft(_Rect, _Left);
+            Canvas.SetTop(_Rect, _Top);
+            _Rect.Width = _Width < 0 ? 0 : _Width;
+            _Rect.Height = _Height < 0 ? 0 : _Height;
+        }
 
         /// <summary>
-        /// Margins (left, right, top, bottom), then the sender line and the address field, each as left, top,
-        /// width, height.
+        /// Margins left, right, top, bottom, then sender and recipient field (left, top, width, height), all in cm.
         /// </summary>
-        public void SetCollection(double marginLeft, double marginRight, double marginTop, double marginBottom,
-            double absLeft, double absTop, double absWidth, double absHeight,
-            double empfLeft, double empfTop, double empfWidth, double empfHeight)
+        public void SetCollection(double _Left, double _Right, double _Top, double _Bottom,
+            double _AbsLeft, double _AbsTop, double _AbsWidth, double _AbsHeight,
+            double _EmpfLeft, double _EmpfTop, double _EmpfWidth, double _EmpfHeight)
         {
-            values = new double[] { marginLeft, marginRight, marginTop, marginBottom, absLeft, absTop, absWidth, absHeight,
-                empfLeft, empfTop, empfWidth, empfHeight };
-            InvalidateVisual();
+            Place(border, _Left, _Top, page.Width - _Left - _Right, page.Height - _Top - _Bottom);
+            Place(sender, _AbsLeft, _AbsTop, _AbsWidth, _AbsHeight);
+            Place(recipient, _EmpfLeft, _EmpfTop, _EmpfWidth, _EmpfHeight);
         }
 
-        protected override Size MeasureOverride(Size availableSize)
+        public bool HideBorder
         {
-            return new Size(200, 200 * PageHeight / PageWidth);
+            get { return border.Visibility != Visibility.Visible; }
+            set { border.Visibility = value ? Visibility.Hidden : Visibility.Visible; }
         }
 
-        protected override void OnRender(DrawingContext dc)
+        public bool HideFoldMarks
         {
-            double scale = System.Math.Min(ActualWidth / PageWidth, ActualHeight / PageHeight);
-            if (double.IsNaN(scale) || scale <= 0)
-                return;
-            Pen pagePen = new Pen(Brushes.Gray, 1), boxPen = new Pen(Brushes.SteelBlue, 1), markPen = new Pen(Brushes.Black, 1);
-            dc.DrawRectangle(Brushes.White, pagePen, new Rect(0, 0, PageWidth * scale, PageHeight * scale));
-            if (!hideBorder)
-            {
-                double w = PageWidth - values[0] - values[1], h = PageHeight - values[2] - values[3];
-                if (w > 0 && h > 0)
-                    dc.DrawRectangle(null, new Pen(Brushes.LightGray, 1) { DashStyle = DashStyles.Dash },
-                        new Rect(values[0] * scale, values[2] * scale, w * scale, h * scale));
-            }
-            dc.DrawRectangle(null, boxPen, new Rect(values[4] * scale, values[5] * scale, values[6] * scale, values[7] * scale));
-            dc.DrawRectangle(null, boxPen, new Rect(values[8] * scale, values[9] * scale, values[10] * scale, values[11] * scale));
-            if (!hideFoldMarks)
-            {
-                // DIN 5008: fold marks at 10.5 and 21 cm, punch mark at 14.85 cm
-                foreach (double y in new double[] { 10.5, 14.85, 21.0 })
-                    dc.DrawLine(markPen, new Point(0, y * scale), new Point((y == 14.85 ? 0.8 : 0.5) * scale, y * scale));
-            }
+            get { return foldMarks[0].Visibility != Visibility.Visible; }
+            set { foreach (Line l in foldMarks) l.Visibility = value ? Visibility.Hidden : Visibility.Visible; }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -8,41 +9,31 @@ using System.Windows.Xps.Packaging;
 namespace RENRAFEN.TR4LControls
 {
     /// <summary>
-    /// Opens an XPS document from its stored bytes (through a temporary file) or from a file; keeps the bytes
-    /// and a picture of the first page (ImagePath, a PNG file) for the letterhead of a print layout.
+    /// Opens an XPS document from its stored bytes (through a temporary file) and keeps the bytes
+    /// and a picture of its first page (also as a PNG file under ImagePath).
     /// </summary>
     public class XpsContainer
     {
         public XpsDocument XpsDocument { get; private set; }
-
-        /// <summary>The bytes of the document file; null when there is none.</summary>
         public byte[] XpsDocumentAsBytes { get; private set; }
-
-        /// <summary>PNG file of the first page; null when there is no document.</summary>
+        public Image XpsDocumentAsImage { get; private set; }
         public string ImagePath { get; private set; }
-
-        /// <summary>The first page as an Image; null when there is no document.</summary>
-        public Image XpsDocumentAsImage
-        {
-            get
-            {
-                if (ImagePath == null)
-                    return null;
-                return new Image() { Source = new BitmapImage(new System.Uri(ImagePath)) };
-            }
-        }
 
         public void SetXpsDoc(byte[] _Data)
         {
-            SetXpsDocNull();
+            if (XpsDocument != null)
+                XpsDocument.Close();
+            XpsDocument = null;
+            XpsDocumentAsBytes = _Data;
+            XpsDocumentAsImage = null;
+            ImagePath = null;
             if (_Data == null)
                 return;
 
             string path = Path.GetTempFileName();
             File.WriteAllBytes(path, _Data);
-            XpsDocumentAsBytes = _Data;
             XpsDocument = new XpsDocument(path, FileAccess.Read);
-            renderImage();
+            RenderFirstPage();
         }
 
         public void SetXpsDoc(string _FileName)
@@ -52,21 +43,25 @@ namespace RENRAFEN.TR4LControls
 
         public void SetXpsDocNull()
         {
-            if (XpsDocument != null)
-                XpsDocument.Close();
-            XpsDocument = null;
-            XpsDocumentAsBytes = null;
-            ImagePath = null;
+            SetXpsDoc((byte[])null);
         }
 
-        private void renderImage()
+        /// <summary>
+        /// Renders page 1 at 96 dpi into XpsDocumentAsImage and a PNG in the program's temp folder
+        /// (which PrintLayoutDataManager clears at start).
+        /// </summary>
+        private void RenderFirstPage()
         {
             DocumentPage page = XpsDocument.GetFixedDocumentSequence().DocumentPaginator.GetPage(0);
             RenderTargetBitmap bitmap = new RenderTargetBitmap((int)page.Size.Width, (int)page.Size.Height, 96, 96, PixelFormats.Pbgra32);
             bitmap.Render(page.Visual);
+            XpsDocumentAsImage = new Image { Source = bitmap };
+
+            string directory = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\DALVALIA\\TelriNo\\2\\Temp";
+            Directory.CreateDirectory(directory);
+            ImagePath = Path.Combine(directory, Guid.NewGuid().ToString() + ".png");
             PngBitmapEncoder encoder = new PngBitmapEncoder();
             encoder.Frames.Add(BitmapFrame.Create(bitmap));
-            ImagePath = Path.GetTempFileName();
             using (FileStream fs = File.Create(ImagePath))
                 encoder.Save(fs);
         }

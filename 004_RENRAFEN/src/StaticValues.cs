@@ -1,15 +1,16 @@
 using System.Data;
 
-namespace RENRAFEN.TR4LControls
+namespace RENRAFEN
 {
     /// <summary>
-    /// Fixed values of the print layouts.
+    /// Fixed default values of the program.
     /// </summary>
     public static class StaticValues
     {
         /// <summary>
-        /// The address field positions a layout offers (cm from the page's top left corner): DIN 5008 form A and
-        /// form B windows. Abs* is the sender line, Empf* the recipient's address.
+        /// The address field positions a print layout starts with (DIN 5008 form A and B, window
+        /// envelope): sender line and recipient field, positions and sizes in cm from the page's
+        /// top left corner. The row ID is its position in the list.
         /// </summary>
         public static DataTable DefaultAddressFieldPositionTable()
         {
@@ -29,8 +30,9 @@ namespace RENRAFEN.TR4LControls
             table.Columns.Add("EmpfRandOben", typeof(double));
             table.Columns.Add("EmpfBreite", typeof(double));
             table.Columns.Add("EmpfHoehe", typeof(double));
-            table.Rows.Add(0, "DIN 5008 Form A", "Segoe UI", 7, false, 2.5, 2.7, 8.0, 0.5, "Segoe UI", 11, 2.5, 3.9, 8.0, 2.7);
-            table.Rows.Add(1, "DIN 5008 Form B", "Segoe UI", 7, false, 2.5, 4.5, 8.0, 0.5, "Segoe UI", 11, 2.5, 5.7, 8.0, 2.7);
+
+            table.Rows.Add(0, "DIN 5008 Form A", "Segoe UI", 7, false, 2.0, 2.7, 8.5, 0.5, "Segoe UI", 11, 2.0, 4.4, 8.5, 2.7);
+            table.Rows.Add(1, "DIN 5008 Form B", "Segoe UI", 7, false, 2.0, 4.5, 8.5, 0.5, "Segoe UI", 11, 2.0, 6.2, 8.5, 2.7);
             return table;
         }
     }
