@@ -351,7 +351,7 @@ namespace RENRAFEN
         }
         private void PrintSelected()
         {
-            if (!PrintManager.HasPrinters())
+            if (!TR4L.PRINT2.PrintManager.HasPrinters())
             {
                 MessageBox.Show(
                     "Auf Ihrem Computer sind aktuell keine Drucker installiert.\r\n" +
@@ -365,7 +365,7 @@ namespace RENRAFEN
         }
         private void PrintAll()
         {
-            if (!PrintManager.HasPrinters())
+            if (!TR4L.PRINT2.PrintManager.HasPrinters())
             {
                 MessageBox.Show(
                     "Auf Ihrem Computer sind aktuell keine Drucker installiert.\r\n" +
@@ -393,7 +393,7 @@ namespace RENRAFEN
         {
             DataTable dt = this.TRCList.getPrintData(_isSelected, ClientID, ProjektID);
             // With no rows, only a message is shown and no print window opens.
-            if (dt.Rows.Count > 0)
+            if (dt != null && dt.Rows.Count > 0)
             {
                 new TR4LPrintWindow(this.color)
                 {

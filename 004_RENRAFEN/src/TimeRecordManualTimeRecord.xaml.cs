@@ -1,4 +1,3 @@
-using BillSOS.Business;
 using TaldaRio.WPF.UI;
 using System;
 using System.Collections.Generic;
@@ -196,12 +195,14 @@ namespace RENRAFEN
 
         private void SaveCommandBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
+            if (!IsDataValid()) return;
             this.save();
             this.Close();
         }
 
         private void SaveNextCommandBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
+            if (!IsDataValid()) return;
             this.save();
             this.clear();
         }
