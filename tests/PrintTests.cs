@@ -11,26 +11,11 @@ using Xunit;
 namespace telriNo.Tests
 {
     /// <summary>
-    /// Project report, its Excel export and the print layout store of 004 (the parts that run without
-    /// WPF and SQL Server).
+    /// The Excel export of the project report and the print layout store of 004 (the parts that run
+    /// without WPF and SQL Server); the report's duration column is tested in RecordsTests.
     /// </summary>
     public class PrintTests
     {
-        [Fact]
-        public void WrapSingleProject_AddsRoundedDurationAndZeroTravel()
-        {
-            DataTable t = new DataTable();
-            foreach (string c in new[] { "StartTime", "EndTime", "Comment", "User", "TravelCosts", "TravelDistance", "Rounding" })
-                t.Columns.Add(c);
-            t.Rows.Add(new DateTime(2024, 3, 1, 8, 0, 0).ToString(), new DateTime(2024, 3, 1, 8, 37, 10).ToString(), "Besprechung", "Herr A B", null, null, "15");
-
-            DataRow r = PrintWrapper.WrapSingleProject(t).Rows[0];
-
-            Assert.Equal("45", r["Duration"]);
-            Assert.Equal("0", r["TravelDistance"]);
-            Assert.Equal("0", r["TravelCosts"]);
-        }
-
         [Fact]
         public void ExcelConverter_ProjectSheet_DurationsRoundedByContract()
         {
