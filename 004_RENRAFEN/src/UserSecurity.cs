@@ -132,7 +132,7 @@ namespace RENRAFEN
                 ResizeMode = ResizeMode.NoResize;
                 WindowStartupLocation = WindowStartupLocation.CenterScreen;
                 UserList.ItemsSource = users;
-                UserList.SelectedIndex = 0;
+                UserList.SelectedItem = users.FirstOrDefault(u => u.ID == UserConfig.Current.LastLoginUserID) ?? users.FirstOrDefault();
 
                 Button ok = new Button { Content = "Anmelden", IsDefault = true, Width = 80, Margin = new Thickness(0, 0, 6, 0) };
                 ok.Click += (s, e) => DialogResult = true;
