@@ -101,11 +101,10 @@ namespace RENRAFEN
 
         public class tbl_timerecordsDataTable : TypedTable<tbl_timerecordsRow>
         {
-            // Color and Description are filled only by GetDataByEndTimeBetweenAndUserWithColorAndProject.
             public tbl_timerecordsDataTable() : base("tbl_timerecords",
                 "ID", typeof(long), "Project_ID", typeof(long), "User_ID", typeof(long), "StartTime", typeof(DateTime),
                 "EndTime", typeof(DateTime), "Comment", typeof(string), "TravelCosts", typeof(decimal),
-                "TravelDisctance", typeof(double), "Status_ID", typeof(long), "Color", typeof(string), "Description", typeof(string)) { }
+                "TravelDisctance", typeof(double), "Status_ID", typeof(long)) { }
 
             public event tbl_timerecordsRowChangeEventHandler tbl_timerecordsRowChanged;
             public event tbl_timerecordsRowChangeEventHandler tbl_timerecordsRowDeleted;

@@ -176,11 +176,11 @@ namespace RENRAFEN.tr4lDataTableAdapters
                 "@User_ID", User_ID, "@From", From, "@To", To);
         }
 
-        /// <summary>The user's finished records of the range with the client's Color and the project caption as Description.</summary>
+        /// <summary>The user's finished records of the range, with the client's Color and the project's caption (ProjectCaption).</summary>
         public tr4lData.tbl_timerecordsDataTable GetDataByEndTimeBetweenAndUserWithColorAndProject(DateTime From, DateTime To, long User_ID)
         {
             return GetDataBy("SELECT tr.ID, tr.Project_ID, tr.User_ID, tr.StartTime, tr.EndTime, tr.Comment, tr.TravelCosts, tr.TravelDisctance, tr.Status_ID, "
-                + "c.Color, p.Caption AS Description FROM tbl_timerecords tr INNER JOIN tbl_projects p ON p.ID = tr.Project_ID "
+                + "c.Color, p.Caption AS ProjectCaption FROM tbl_timerecords tr INNER JOIN tbl_projects p ON p.ID = tr.Project_ID "
                 + "INNER JOIN tbl_clients c ON c.ID = p.Client_ID WHERE tr.EndTime BETWEEN @From AND @To AND tr.User_ID = @User_ID ORDER BY tr.StartTime",
                 "@From", From, "@To", To, "@User_ID", User_ID);
         }
