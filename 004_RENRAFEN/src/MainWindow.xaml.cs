@@ -495,6 +495,7 @@ namespace RENRAFEN
 			RM.RecordStarted += RM_RecordStarted;
 			RM.RecordStopped += RM_RecordStopped;
 			RM.CommentUpdateRequired += RM_CommentUpdateRequired;
+			lbChooseProject.SelectionChanged += (s, ev) => ChoosenProject_SelectionChangeEvent(s);
 
 			TheMenueButton = (MenueButtonSwitch)UserConfig.Current.MainButton;
 			if (TheMenueButton == MenueButtonSwitch.Global) { rbtnAll.IsChecked = true; }
