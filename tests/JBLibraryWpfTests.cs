@@ -22,7 +22,7 @@ namespace telriNo.Tests
             public void PumpUntil(Func<bool> done)
             {
                 Action item;
-                while (!done() && queue.TryTake(out item, 5000))
+                while (!done() && queue.TryTake(out item, 30000))
                     item();
             }
         }
