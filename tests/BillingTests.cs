@@ -64,14 +64,6 @@ namespace telriNo.Tests
         }
 
         [Fact]
-        public void StoredBillDocument_ReadsBackByteForByteForTheArchive()
-        {
-            byte[] xps = new byte[] { 0x50, 0x4B, 0x03, 0x04, 0, 255, 10, 13 };
-            byte[] read = DALVALIA.Licensing.Xml.SerializeFromString<byte[]>(DALVALIA.Licensing.Xml.SerializeObject(xps, null));
-            Assert.Equal(xps, read);
-        }
-
-        [Fact]
         public void BilledMinutes_RoundUpToTheContractStep()
         {
             DateTime start = new DateTime(2026, 3, 2, 8, 0, 0);

@@ -570,8 +570,8 @@ namespace RENRAFEN
         public void exportDataTable(DataTable _DataTable, string _SheetName)
         {
             getFileName();
-            // Cancelling the save dialog is no error.
-            if (FileName == string.Empty) { IsSuccessfull = true; return; }
+            if (FileName == string.Empty)
+                return;
 
             if (IsFileInUse(FileName)) return;
 

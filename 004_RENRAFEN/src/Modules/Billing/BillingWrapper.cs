@@ -276,7 +276,7 @@ namespace RENRAFEN.Modules.Billing
         }
 
         /// <summary>
-        /// Returns the first tier whose bound is strictly above the given minutes, converted from
+        /// Returns the first tier whose bound (in hours) is strictly above the given minutes, converted from
         /// hundredths. Past the last bound, or with no rows, it returns 0.
         /// </summary>
         private double getHourlyCosts(DateTime _Date, long _ClientID, long _ProjectID, long _UserID, long _Minutes)
