@@ -37,7 +37,11 @@ namespace TR4L.PRINT2
 
         public PrintManager()
         {
-            Content = Viewer;
+            // The reader's toolbar has no print button, so the preview gets one above the pages.
+            Button print = new Button { Content = "Drucken", HorizontalAlignment = HorizontalAlignment.Left, Margin = new Thickness(4), Padding = new Thickness(8, 2, 8, 2) };
+            print.Click += (s, e) => Print();
+            DockPanel.SetDock(print, Dock.Top);
+            Content = new DockPanel { Children = { print, Viewer } };
             Viewer.CommandBindings.Add(new CommandBinding(ApplicationCommands.Print, (s, e) => Print()));
         }
 
