@@ -4,10 +4,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using DALVALIA.Licensing;
 using JB.IO;
 using JB.Modules.CommandLine;
-using JB.Modules.Networking;
 using Xunit;
 
 namespace telriNo.Tests
@@ -54,39 +52,6 @@ namespace telriNo.Tests
             finally
             {
                 System.IO.File.Delete(path);
-            }
-        }
-
-        [Fact]
-        public void NamedPipe_LauncherTokenReachesServerAsString()
-        {
-            // As 004's QuickRecordWindow (server) and 005's Operations (client) use the pipe.
-            const string token = "RequireLaunchQuickRecordWindow";
-            string pipeName = "DALVALIATelriNoQRWPipe" + Crypt.RandomString(10, "ABCEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz1234567890");
-            object received = null;
-            var done = new ManualResetEventSlim();
-            var server = new NamedPipeServer(pipeName, 1);
-            server.DataReceived += (s, e) => { received = e.ReceivedMessage; done.Set(); };
-            server.Start();
-            try
-            {
-                var client = new NamedPipeClient(pipeName, "localhost");
-                client.SendData(token);
-                client.Disconnect();
-                Assert.True(done.Wait(5000));
-                Assert.IsType<string>(received);
-                Assert.Equal(token, received);
-
-                // The server takes the next request after the first client has gone.
-                done.Reset();
-                client = new NamedPipeClient(pipeName, "localhost");
-                client.SendData(token);
-                client.Disconnect();
-                Assert.True(done.Wait(5000));
-            }
-            finally
-            {
-                server.Stop();
             }
         }
 

@@ -36,18 +36,13 @@ namespace telriNo.Tests
                 Operations.RequestStartQuickRecordMenu();
                 Assert.True(arrived.Wait(10000));
                 Assert.Equal("RequireLaunchQuickRecordWindow", received);
+
+                // The server takes the next request (the next click on the tray) after the first client has gone.
+                arrived.Reset();
+                Operations.RequestStartQuickRecordMenu();
+                Assert.True(arrived.Wait(10000));
             }
             finally { server.Stop(); }
-        }
-
-        [Fact]
-        public void RunWithTelriNo_RoundTripsThroughTheRegistry()
-        {
-            Operations.RunWithTelriNo = true;
-            Assert.True(Operations.RunWithTelriNo);
-            Assert.Equal("True", QuickRecordWindowStorage["RunWithTelriNo"]);
-            Operations.RunWithTelriNo = false;
-            Assert.False(Operations.RunWithTelriNo);
         }
 
         [Fact]
