@@ -23,11 +23,6 @@ namespace LogicNP.CryptoLicensing
     /// </summary>
     public class CryptoLicense
     {
-        public CryptoLicense()
-        {
-            LicenseCode = string.Empty;
-        }
-
         public CryptoLicense(string licenseCode, string validationKey)
         {
             LicenseCode = licenseCode ?? string.Empty;
