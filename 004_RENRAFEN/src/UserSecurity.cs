@@ -101,21 +101,6 @@ namespace RENRAFEN
                 if (AuthenticatedUserChanged != null) { AuthenticatedUserChanged(true); }
                 return true;
             }
-
-            /// <summary>Logs the user off; with _AskForConfirmation the user is asked first. True when logged off.</summary>
-            public bool Logout(bool _AskForConfirmation)
-            {
-                if (_AskForConfirmation && MessageBox.Show("Möchten Sie sich wirklich abmelden?", "Abmelden",
-                    MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes)
-                {
-                    return false;
-                }
-
-                AuthenticatedUser = UserInfo.NullUser;
-                Access = new HasUserAccess(-1);
-                if (AuthenticatedUserChanged != null) { AuthenticatedUserChanged(false); }
-                return true;
-            }
         }
 
         /// <summary>Asks for user and password.</summary>

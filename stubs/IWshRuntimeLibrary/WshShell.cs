@@ -10,11 +10,6 @@ namespace IWshRuntimeLibrary
     public interface IWshShortcut
     {
         /// <summary>
-        /// Path of the shortcut file.
-        /// </summary>
-        string FullName { get; }
-
-        /// <summary>
         /// Path the shortcut starts; a file: URI is stored as its local path.
         /// </summary>
         string TargetPath { get; set; }

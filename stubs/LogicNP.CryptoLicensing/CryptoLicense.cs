@@ -23,11 +23,6 @@ namespace LogicNP.CryptoLicensing
     /// </summary>
     public class CryptoLicense
     {
-        public CryptoLicense()
-        {
-            LicenseCode = string.Empty;
-        }
-
         public CryptoLicense(string licenseCode, string validationKey)
         {
             LicenseCode = licenseCode ?? string.Empty;
@@ -37,7 +32,7 @@ namespace LogicNP.CryptoLicensing
         /// <summary>
         /// The public key the codes are checked against.
         /// </summary>
-        public string ValidationKey { get; set; }
+        private string ValidationKey { get; set; }
 
         public string LicenseCode { get; set; }
 

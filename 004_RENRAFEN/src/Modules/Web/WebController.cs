@@ -14,7 +14,7 @@ namespace RENRAFEN.Modules.Web
             return new WebSettings();    
         }
        
-        public static WebResultArgs Synchronize(bool UsersOnly = false)
+        public static WebResultArgs Synchronize()
         {
             WebSettings settings = WebController.LoadSettings();
 
@@ -35,9 +35,6 @@ namespace RENRAFEN.Modules.Web
             // All four transfers always run in this order, even after one fails.
             System.Collections.Generic.List<bool?> results = new System.Collections.Generic.List<bool?>();
             results.Add(controller.TransferUsers());
-            // "Benutzer einrichten" (WebServicePage) sends the users only.
-            if (UsersOnly)
-                return new WebResultArgs(results[0], controller.Errors, controller.Warnings);
             results.Add(controller.TransferClients());
             results.Add(controller.TransferProjects());
             results.Add(controller.TransferTimeRecords());
