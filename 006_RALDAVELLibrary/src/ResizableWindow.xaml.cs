@@ -111,11 +111,6 @@ namespace RALDAVEL.Library {
 
 		private void InitializeComponent() {
 			ResizableWindowDictionary dictionary = new ResizableWindowDictionary();
-			Style = (Style)dictionary["ResizableWindowStyle"];
-			CommandBindings.Add(new CommandBinding(MinimizeCommand, (s, e) => WindowState = WindowState.Minimized));
-			CommandBindings.Add(new CommandBinding(MaximizeRestoreCommand, (s, e) => WindowState = WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized));
-			CommandBindings.Add(new CommandBinding(CloseCommand, Close));
-			new WindowResizeability(this);
 		}
 
 		/// <summary>
