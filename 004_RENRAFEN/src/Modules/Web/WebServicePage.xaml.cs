@@ -64,7 +64,7 @@ namespace RENRAFEN.Modules.Web
         {
             JB.Threading.Async.RunAsyncWait((ss, ee) =>
             {
-                ee.Result = WebController.Synchronize(sender == btnSetupUsers);
+                ee.Result = WebController.Synchronize();
             }, (sss, eee) =>
             {
                 // A null result or any other type leaves the logs unchanged.
