@@ -32,7 +32,7 @@ namespace LogicNP.CryptoLicensing
         /// <summary>
         /// The public key the codes are checked against.
         /// </summary>
-        public string ValidationKey { get; set; }
+        private string ValidationKey { get; set; }
 
         public string LicenseCode { get; set; }
 
