@@ -7,7 +7,7 @@ using Xunit;
 namespace telriNo.Tests
 {
     /// <summary>
-    /// 004's start: where the connection string comes from. Paths are built the way 004
+    /// 004's start: where the connection string comes from, and the user's settings file. Paths are built the way 004
     /// builds them (Windows separators inside the strings).
     /// </summary>
     public class ShellTests
@@ -67,6 +67,40 @@ namespace telriNo.Tests
                 {
                     Directory.Delete(IniFolder, true);
                 }
+            }
+        }
+
+        [Fact]
+        public void UserConfig_ValuesGoToTheIniFileAndReadBack()
+        {
+            var config = UserConfig.Current;
+            var file = new JB.IO.IniFile(UserConfig.GetUserINIFileName());
+            bool? informativ = config.Informativ;
+            System.Windows.Forms.Keys start = config.StartKey, pause = config.PauseKey;
+            long comments = config.LastUsedCommentsCount;
+            try
+            {
+                config.Informativ = null;
+                Assert.Equal("null", new JB.IO.IniFile(UserConfig.GetUserINIFileName())["TimeSettings"]["Informativ"]);
+                Assert.Null(config.Informativ);
+                config.Informativ = false;
+                Assert.False(config.Informativ);
+
+                config.StartKey = System.Windows.Forms.Keys.Q;
+                config.PauseKey = System.Windows.Forms.Keys.F9;
+                Assert.Equal("Q", new JB.IO.IniFile(UserConfig.GetUserINIFileName())["Options"]["StartHotkey"]);
+                Assert.Equal(System.Windows.Forms.Keys.Q, config.StartKey);
+                Assert.Equal(System.Windows.Forms.Keys.F9, config.PauseKey);
+
+                config.LastUsedCommentsCount = 12;
+                Assert.Equal(12, config.LastUsedCommentsCount);
+            }
+            finally
+            {
+                config.Informativ = informativ;
+                config.StartKey = start;
+                config.PauseKey = pause;
+                config.LastUsedCommentsCount = comments;
             }
         }
 
