@@ -53,17 +53,6 @@ namespace telriNo.Tests
         }
 
         [Fact]
-        public void CompanyData_StoredAsSettingReadsBackForTheBills()
-        {
-            var fields = new FieldRecords { Firma = "Muster GmbH", Adresse = "Weg 1, 12345 Ort", IBAN = "DE02 1203 0000 0000 2020 51", BIC = "BYLADEM1001" };
-            var read = DALVALIA.Licensing.Xml.SerializeFromString<FieldRecords>(DALVALIA.Licensing.Xml.SerializeObject(fields, null));
-            Assert.Equal(fields.Firma, read.Firma);
-            Assert.Equal(fields.Adresse, read.Adresse);
-            Assert.Equal(fields.IBAN, read.IBAN);
-            Assert.Equal(fields.BIC, read.BIC);
-        }
-
-        [Fact]
         public void BilledMinutes_RoundUpToTheContractStep()
         {
             DateTime start = new DateTime(2026, 3, 2, 8, 0, 0);

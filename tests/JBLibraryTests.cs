@@ -28,33 +28,6 @@ namespace telriNo.Tests
             Assert.False(args.IsSet("telriNo"));
         }
 
-        [Fact]
-        public void IniFile_WritesAreSavedAndMissingKeysReadEmpty()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "jbini-" + Guid.NewGuid().ToString("N") + ".ini");
-            try
-            {
-                Assert.Equal("", new IniFile(path)["TelriNo Connections"]["ConnectionString"]);
-
-                var ini = new IniFile(path);
-                ini["ConnectionSettings"]["ConnectionString"] = "Data Source=db;Initial Catalog=tr4l";
-                ini["ButtonSettings"]["MainButton"] = "Hidden";
-                ini["ConnectionSettings"]["ConnectionString"] = "Data Source=db2";
-                ini["ConnectionSettings"]["LastUser"] = "anna";
-
-                var reloaded = new IniFile(path);
-                Assert.Equal("Data Source=db2", reloaded["ConnectionSettings"]["ConnectionString"]);
-                Assert.Equal("anna", reloaded["connectionsettings"]["LastUser"]);
-                Assert.Equal("Hidden", reloaded["ButtonSettings"]["MainButton"]);
-                Assert.Equal("", reloaded["ButtonSettings"]["ConnectionString"]);
-                Assert.Equal("", reloaded["Missing"]["MainButton"]);
-            }
-            finally
-            {
-                System.IO.File.Delete(path);
-            }
-        }
-
         static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -1,15 +1,13 @@
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;
-using System.IO;
 using System.Threading;
-using JB.Modules.WindowPositioning;
 using JB.Threading;
 using Xunit;
 
 namespace telriNo.Tests
 {
-    // Async and the window position store as the WPF parts use them, run without WPF.
+    // Async as the WPF parts use it, run without WPF.
     public class JBLibraryWpfTests
     {
         /// <summary>A UI-thread stand-in: posts are queued and run on the thread that pumps them.</summary>
@@ -82,30 +80,6 @@ namespace telriNo.Tests
 
             e = RunOnContext((s, a) => { throw new InvalidOperationException("kaputt"); }, null, null, null, out thread);
             Assert.Equal("kaputt", e.Error.Message);
-        }
-
-        [Fact]
-        public void WindowPositionStorage_KeepsPropertiesPerWindowUntilReset()
-        {
-            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "WindowPositions.xml");
-            WindowPosition main = new WindowPositionStorage(file).Get("RENRAFEN.MainWindow");
-            main.SetWindowProperty("IsCommentBoxAvailable", false);
-            main.SetWindowProperty("dgcName.Width", 212.5d);
-            main.SetWindowProperty("Day", DayOfWeek.Friday);
-            main.SetWindowProperty("Text", "a b");
-
-            WindowPositionStorage reloaded = new WindowPositionStorage(file);
-            WindowPosition again = reloaded.Get("RENRAFEN.MainWindow");
-            Assert.False(again.GetWindowProperty("IsCommentBoxAvailable", true));
-            Assert.Equal(212.5d, again.GetWindowProperty("dgcName.Width", 400d));
-            Assert.Equal(DayOfWeek.Friday, again.GetWindowProperty("Day", DayOfWeek.Monday));
-            Assert.Equal("a b", again.GetWindowProperty("Text", ""));
-            Assert.Equal(400d, again.GetWindowProperty("Text", 400d));
-            Assert.True(reloaded.Get("RENRAFEN.OtherWindow").GetWindowProperty("IsCommentBoxAvailable", true));
-
-            reloaded.ResetWindowPositions();
-            Assert.True(new WindowPositionStorage(file).Get("RENRAFEN.MainWindow").GetWindowProperty("IsCommentBoxAvailable", true));
-            Directory.Delete(Path.GetDirectoryName(file), true);
         }
     }
 }

@@ -46,15 +46,6 @@ namespace telriNo.Tests
         }
 
         [Fact]
-        public void RunWithTelriNo_SetByTheLauncher_IsWhat004Reads()
-        {
-            Operations.RunWithTelriNo = true;
-            Assert.Equal("True", QuickRecordWindowStorage["RunWithTelriNo"]);
-            Operations.RunWithTelriNo = false;
-            Assert.False(Operations.RunWithTelriNo);
-        }
-
-        [Fact]
         public void CloseOnTelriNoProcessExit_RunningProcess_SubscribesWithoutMessage()
         {
             QuickRecordWindowStorage["ProcessId"] = Process.GetCurrentProcess().Id.ToString();

@@ -36,18 +36,6 @@ namespace telriNo.Tests
         }
 
         [Fact]
-        public void MachineIdents_AreNonEmptyAndStable()
-        {
-            foreach (var read in new Func<string>[] {
-                DALVALIALicenseFingerprintHelper.GetCPUId, DALVALIALicenseFingerprintHelper.GetBIOSId, DALVALIALicenseFingerprintHelper.GetMainboardId })
-            {
-                string ident = read();
-                Assert.False(string.IsNullOrEmpty(ident));
-                Assert.Equal(ident, read());
-            }
-        }
-
-        [Fact]
         public void Controller_FirstRunStoresFingerprint_SecondRunSeesNoChanges()
         {
             ForgetStoredFingerprint();

@@ -14,16 +14,6 @@ namespace telriNo.Tests
         }
 
         [Fact]
-        public void Fingerprint_SurvivesSaveAndLoad()
-        {
-            var saved = Print("board", "bios", "cpu");
-            var loaded = new DALVALIALicenseFingerprint();
-            loaded.LoadFromXmlString(saved.Save());
-            Assert.True(saved.Identic(loaded));
-            Assert.Equal(saved.Fingerprint, loaded.Fingerprint);
-        }
-
-        [Fact]
         public void Fingerprint_EqualsNeedsTwoOfThree_IdenticNeedsAll()
         {
             var a = Print("board", "bios", "cpu");

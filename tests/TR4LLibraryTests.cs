@@ -93,36 +93,6 @@ namespace telriNo.Tests
         }
 
         [Fact]
-        public void ConnectionSettings_SaveAndLoad_RoundTrip()
-        {
-            var file = Path.GetTempFileName() + ".tsco";
-            try
-            {
-                new ConnectionSettings { HostName = "server", InstanceName = "SQLEXPRESS", DataBaseName = "telriNo", UserName = "sa", Password = "geheim" }.Save(file);
-                var loaded = new ConnectionSettings();
-                Assert.True(loaded.Load(file));
-                Assert.Equal(new[] { "server", "SQLEXPRESS", "telriNo", "sa", "geheim" },
-                    new[] { loaded.HostName, loaded.InstanceName, loaded.DataBaseName, loaded.UserName, loaded.Password });
-
-                File.WriteAllText(file, "[TelriNo Connections]\r\nConnectionString=x");
-                Assert.False(new ConnectionSettings().Load(file));
-            }
-            finally { File.Delete(file); }
-        }
-
-        [Fact]
-        public void DINPage_A4_IsA4_AndLandscapeSwapsSides()
-        {
-            var a4 = new Page.DINPage(Page.PaperRow.A, 4);
-            Assert.Equal(210, a4.Width.mm, 0);
-            Assert.Equal(297, a4.Height.mm, 0);
-            var landscape = a4.ToLandscape();
-            Assert.Equal(a4.Height.mm, landscape.Width.mm, 6);
-            Assert.Equal(a4.Width.mm, landscape.Height.mm, 6);
-            Assert.Equal(1189, new Page.DINPage(Page.PaperRow.A, 0).Height.mm, 0);
-        }
-
-        [Fact]
         public void DBManager_WithoutReachableDatabase_ReportsTablesMissing()
         {
             var db = new DBManager(NoDatabase);

@@ -45,8 +45,6 @@ namespace System.Management
                     {
                         { "Name", "Base Board" },
                         { "Manufacturer", Dmi("board_vendor") },
-                        { "Product", Dmi("board_name") },
-                        { "Version", Dmi("board_version") },
                         { "SerialNumber", Dmi("board_serial") },
                     }));
                     break;
@@ -147,7 +145,7 @@ namespace System.Management
         {
             try
             {
-                // The device is not seekable: reading from the start gives leaf 0, then leaf 1.
+                // The file offset picks the leaf: 32 bytes from the start are leaf 0, then leaf 1.
                 byte[] regs = new byte[32];
                 using (var cpuid = File.OpenRead($"/dev/cpu/{processor ?? "0"}/cpuid"))
                     if (cpuid.Read(regs, 0, regs.Length) < regs.Length) return null;
