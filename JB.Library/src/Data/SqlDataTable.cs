@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace JB.Data
 {
@@ -23,11 +24,6 @@ namespace JB.Data
         public string ConnectionString { get; private set; }
 
         /// <summary>
-        /// The SELECT the table was filled with.
-        /// </summary>
-        public string SelectQuery { get; private set; }
-
-        /// <summary>
         /// False for a table that is only read.
         /// </summary>
         public bool IsSavingEnabled { get; private set; }
@@ -43,15 +39,15 @@ namespace JB.Data
         public string IdentitySqlType { get; private set; }
 
         /// <summary>
-        /// Fills the table with the given SELECT; tableName is the database table rows are saved to
-        /// (and the name of this DataTable).
+        /// Fills the table with the given SELECT; tableName is the name of this DataTable. Rows are saved to
+        /// the database table the SELECT reads from (the table after its first FROM).
         /// </summary>
         public SqlDataTable(string connectionString, string tableName, string selectQuery, bool isSavingEnabled, string identityColumnName, string identitySqlType)
             : base(tableName)
         {
-            databaseTableName = tableName;
+            Match from = Regex.Match(selectQuery, @"\bFROM\s+([^\s,;()]+)", RegexOptions.IgnoreCase);
+            databaseTableName = from.Success ? from.Groups[1].Value : tableName;
             ConnectionString = connectionString;
-            SelectQuery = selectQuery;
             IsSavingEnabled = isSavingEnabled;
             IdentityColumnName = identityColumnName;
             IdentitySqlType = identitySqlType;
@@ -153,13 +149,15 @@ namespace JB.Data
                             command.Transaction = transaction;
                             if (row.RowState == DataRowState.Added)
                             {
-                                command.CommandText = columns.Count == 0
+                                // Columns without a value are left out, so the database table's defaults apply.
+                                List<string> given = columns.Where(c => !row.IsNull(c)).ToList();
+                                command.CommandText = given.Count == 0
                                     ? string.Format("INSERT INTO {0} DEFAULT VALUES", databaseTableName)
                                     : string.Format("INSERT INTO {0} ({1}) VALUES ({2})", databaseTableName,
-                                        string.Join(", ", columns.Select(c => "[" + c + "]")),
-                                        string.Join(", ", columns.Select((c, i) => "@p" + i)));
+                                        string.Join(", ", given.Select(c => "[" + c + "]")),
+                                        string.Join(", ", given.Select((c, i) => "@p" + i)));
                                 command.CommandText += string.Format("; SELECT CAST(SCOPE_IDENTITY() AS {0})", IdentitySqlType);
-                                AddValues(command, row, columns);
+                                AddValues(command, row, given);
                                 newIdentities[row] = command.ExecuteScalar();
                             }
                             else if (row.RowState == DataRowState.Modified)
