@@ -237,10 +237,8 @@ namespace RENRAFEN.Modules.Billing
             
             if (_Row["TravelDisctance"] != DBNull.Value)
             {
-                long travelDistance = 0;
-                
-                // A value that does not parse adds 0.
-                long.TryParse(_Row["TravelDisctance"].ToString(), out travelDistance);
+                // The distance is a double; it is billed in whole km.
+                long travelDistance = (long)Math.Round(Convert.ToDouble(_Row["TravelDisctance"]), MidpointRounding.AwayFromZero);
 
                 foundProject.TravelDistance += travelDistance;
             }
@@ -276,8 +274,8 @@ namespace RENRAFEN.Modules.Billing
         }
 
         /// <summary>
-        /// Returns the first tier whose bound (in hours) is strictly above the given minutes, converted from
-        /// hundredths. Past the last bound, or with no rows, it returns 0.
+        /// Returns the amount (converted from hundredths) of the first tier whose bound in hours is strictly
+        /// above the given minutes in hours. Past the last bound, or with no rows, it returns 0.
         /// </summary>
         private double getHourlyCosts(DateTime _Date, long _ClientID, long _ProjectID, long _UserID, long _Minutes)
         {
