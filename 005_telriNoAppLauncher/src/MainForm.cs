@@ -5,8 +5,8 @@ using System.Windows.Forms;
 namespace telriNoAppLauncher
 {
 	/// <summary>
-	/// Hidden form of the notification area: its icon opens the quick recording of telriNo,
-	/// it ends with telriNo or by "Beenden"
+	/// Hidden form of the notification area: a left click on its icon opens the quick recording of
+	/// telriNo; it ends with telriNo
 	/// </summary>
 	public class MainForm : Form
 	{
@@ -18,16 +18,13 @@ namespace telriNoAppLauncher
 			FormBorderStyle = FormBorderStyle.None;
 			Opacity = 0;
 
-			ContextMenuStrip menu = new ContextMenuStrip();
-			menu.Items.Add("Schnellaufzeichnung", null, (sender, e) => Operations.RequestStartQuickRecordMenu());
-			menu.Items.Add("Beenden", null, (sender, e) => Application.Exit());
-
-			notifyIcon = new NotifyIcon() { Icon = SystemIcons.Application, Text = "telriNo Schnellaufzeichnung", ContextMenuStrip = menu };
+			notifyIcon = new NotifyIcon() { Icon = SystemIcons.Application, Text = "telriNo Schnellaufzeichnung" };
 			notifyIcon.MouseClick += notifyIcon_MouseClick;
 
 			Load += MainForm_Load;
 			Shown += (sender, e) => Hide();
-			FormClosed += (sender, e) => notifyIcon.Dispose();
+			// Raised on the UI thread when the message loop ends; Mono's Application.Exit raises no FormClosed.
+			Application.ThreadExit += (sender, e) => notifyIcon.Dispose();
 		}
 
 		void MainForm_Load(object sender, EventArgs e)
