@@ -137,8 +137,9 @@ namespace RENRAFEN
             {
                 this.ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown;
                 var connectionDialog = new ConnectionDialog();
+                // Loaded comes after Show() and refills the fields from the stored connection, so the file's follow it.
+                connectionDialog.Loaded += (s, e) => connectionDialog.SetAndCheckConnection(Arguments["/connectto"], true);
                 connectionDialog.Show();
-                connectionDialog.SetAndCheckConnection(Arguments["/connectto"], true);
             }
         }
         #endregion
