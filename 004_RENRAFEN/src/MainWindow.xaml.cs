@@ -1397,12 +1397,22 @@ namespace RENRAFEN
         {
             UserManagementChangeLoginWindow.ShowUserWizardWithVerification(UserID, this);
             closeUserSession();
+
+            if (UserSecurity.Users.Logout(false))
+            {
+                Logon();
+            }
         }
 
         private void LogoffCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
             UserConfig.Current.isAutoLogin = false;
             closeUserSession();
+
+            if (UserSecurity.Users.Logout(false))
+            {
+                Logon();
+            }
         }
 
         private void ExitCommandBinding_Executed(object sender, ExecutedRoutedEventArgs e)

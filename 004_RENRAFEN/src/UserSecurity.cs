@@ -24,9 +24,6 @@ namespace RENRAFEN
 
         private static HasUserAccess Access = new HasUserAccess(-1);
 
-        /// <summary>The row of tbl_password_security, read with the users; null if there is none.</summary>
-        private static tr4lData.tbl_password_securityRow PasswordRules;
-
         #region Users
         public class UserInfo
         {
@@ -57,8 +54,6 @@ namespace RENRAFEN
                         IsGodModeEnabled = r.Field<bool?>("IsGodModeEnabled") == true,
                         Salt = r.Field<string>("Salt")
                     }).ToList();
-                tr4lData.tbl_password_securityDataTable rules = new tr4lDataTableAdapters.tbl_password_securityTableAdapter().GetData();
-                PasswordRules = rules.Count > 0 ? rules[0] : null;
             }
 
             /// <summary>True if tbl_user holds a user (read afresh, so a user the wizard just made counts).</summary>
@@ -100,6 +95,20 @@ namespace RENRAFEN
                 Access = new HasUserAccess(user.ID);
                 if (AuthenticatedUserChanged != null) { AuthenticatedUserChanged(true); }
                 return true;
+            }
+
+            /// <summary>
+            /// Ends the session (with _AskForConfirmation only if the user agrees). True if a logon should follow in
+            /// this instance: not while telriNo closes, as the instance it restarted logs on.
+            /// </summary>
+            public bool Logout(bool _AskForConfirmation)
+            {
+                if (_AskForConfirmation && MessageBox.Show("Möchten Sie sich wirklich abmelden?", "Abmelden",
+                    MessageBoxButton.YesNo, MessageBoxImage.Question) != MessageBoxResult.Yes) { return false; }
+                AuthenticatedUser = UserInfo.NullUser;
+                Access = new HasUserAccess(-1);
+                if (AuthenticatedUserChanged != null) { AuthenticatedUserChanged(false); }
+                return !App.IsTelriNoClosing;
             }
         }
 
@@ -197,10 +206,11 @@ namespace RENRAFEN
             return GetPasswordDeniedMessage(Password).Length == 0;
         }
 
-        /// <summary>What the password lacks under the rules of tbl_password_security; empty if it is fine.</summary>
+        /// <summary>What the password lacks under the rules of tbl_password_security (read now); empty if it is fine.</summary>
         public static string GetPasswordDeniedMessage(string Password)
         {
-            return GetPasswordDeniedMessage(Password, PasswordRules);
+            tr4lData.tbl_password_securityDataTable rules = new tr4lDataTableAdapters.tbl_password_securityTableAdapter().GetData();
+            return GetPasswordDeniedMessage(Password, rules.Count > 0 ? rules[0] : null);
         }
 
         /// <summary>Without a rules row: no character classes, 3 to 128 characters.</summary>
