@@ -278,6 +278,15 @@ namespace DALVALIA.Updater
 
 		void update_UpdateDownloadCompleted(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
 		{
+            if (e.Error != null || e.Cancelled)
+            {
+                if (e.Error != null)
+                {
+                    MessageBox.Show(e.Error.Message);
+                }
+                this.Close();
+                return;
+            }
             tbPogressHeading.Text = "Update wird installiert...";
             tbProgressContent.Text = "Bitte warten Sie während die Installation ausgeführt wird.";
             progressBar.IsIndeterminate = true;
