@@ -55,6 +55,7 @@ namespace TaldaRio.WPF.UI
             InitializeComponent();
 
             this.Loaded += new RoutedEventHandler(ColorPicker_Loaded);
+            this.Unloaded += new RoutedEventHandler(ColorPicker_Unloaded);
         }
 
         /// <summary>
@@ -139,15 +140,25 @@ namespace TaldaRio.WPF.UI
             // picked up by the initial sync below.
             SelectedColorDependencyPropertyDescriptor =
                 DependencyPropertyDescriptor.FromProperty(ColorPicker.SelectedColorProperty, typeof (ColorPicker));
+            SelectedColorDependencyPropertyDescriptor.RemoveValueChanged(this, SelectedColorPropertyChanged);
             SelectedColorDependencyPropertyDescriptor.AddValueChanged(this, SelectedColorPropertyChanged);
 
             SelectedColorStringDependencyPropertyDescriptor =
                 DependencyPropertyDescriptor.FromProperty(ColorPicker.SelectedColorStringProperty, typeof(ColorPicker));
+            SelectedColorStringDependencyPropertyDescriptor.RemoveValueChanged(this, SelectedColorStringPropertyChanged);
             SelectedColorStringDependencyPropertyDescriptor.AddValueChanged(this, SelectedColorStringPropertyChanged);
 
             // Applies the current string once so the combo box reflects a value set before
             // loading.
             SelectedColorStringPropertyChanged(sender, e);
+        }
+
+        private void ColorPicker_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (SelectedColorDependencyPropertyDescriptor != null)
+                SelectedColorDependencyPropertyDescriptor.RemoveValueChanged(this, SelectedColorPropertyChanged);
+            if (SelectedColorStringDependencyPropertyDescriptor != null)
+                SelectedColorStringDependencyPropertyDescriptor.RemoveValueChanged(this, SelectedColorStringPropertyChanged);
         }
 
         /// <summary>
