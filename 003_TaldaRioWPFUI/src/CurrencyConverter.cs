@@ -25,24 +25,24 @@ namespace TaldaRio.WPF.UI
             // a comma-decimal culture.
             value = value.ToString().Replace(" ", "");
             value = value.ToString().Replace("€", "");
-            double db;
-            if (double.TryParse(value.ToString(), out db))
+            decimal dec;
+            if (decimal.TryParse(value.ToString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out dec))
             {
-                return double.Parse(value.ToString(), CultureInfo.CurrentUICulture);
+                return dec;
             }
             // Accepts a leading comma, e.g. ",5" becomes 0,5.
-            if (value.ToString().StartsWith(",") && double.TryParse("0" + value, out db))
+            if (value.ToString().StartsWith(",") && decimal.TryParse("0" + value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out dec))
             {
-                return double.Parse("0" + value, CultureInfo.CurrentUICulture);
+                return dec;
             }
             // Accepts a trailing comma, e.g. "12," becomes 12,00.
-            if (value.ToString().EndsWith(",") && double.TryParse(value + "00", out db))
+            if (value.ToString().EndsWith(",") && decimal.TryParse(value + "00", NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out dec))
             {
-                return double.Parse(value + "00", CultureInfo.CurrentUICulture);
+                return dec;
             }
-            if (value.ToString().StartsWith(".") && double.TryParse(value.ToString().Substring(1), out db))
+            if (value.ToString().StartsWith(".") && decimal.TryParse(value.ToString().Substring(1), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out dec))
             {
-                return double.Parse(value.ToString().Substring(1), CultureInfo.CurrentUICulture);
+                return dec;
             }
 
             // Unparseable text returns null.
