@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Media;
 
 namespace TaldaRio.WPF.UI
@@ -72,16 +73,30 @@ namespace TaldaRio.WPF.UI
     }
     private ImageSource GetIcon(string filename)
     {
-      using (System.Drawing.Icon i = System.Drawing.Icon.FromHandle(
-           System.Drawing.Icon.ExtractAssociatedIcon(filename).ToBitmap().GetHicon()))
+      using (System.Drawing.Icon extracted = System.Drawing.Icon.ExtractAssociatedIcon(filename))
+      using (System.Drawing.Bitmap bmp = extracted.ToBitmap())
       {
-        // Copies a 32 by 32 region of the icon.
-        return System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(
-                             i.Handle,
-                             new System.Windows.Int32Rect(0, 0, 32, 32),
-                             System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+        IntPtr hIcon = bmp.GetHicon();
+        try
+        {
+          using (System.Drawing.Icon i = System.Drawing.Icon.FromHandle(hIcon))
+          {
+            // Copies a 32 by 32 region of the icon.
+            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHIcon(
+                                 i.Handle,
+                                 new System.Windows.Int32Rect(0, 0, 32, 32),
+                                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+          }
+        }
+        finally
+        {
+          DestroyIcon(hIcon);
+        }
       }
     }
+
+    [DllImport("user32.dll", SetLastError = true)]
+    private static extern bool DestroyIcon(IntPtr hIcon);
 
   }
 }
