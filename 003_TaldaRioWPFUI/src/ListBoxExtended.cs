@@ -13,7 +13,7 @@ namespace TaldaRio.WPF.UI
 
         public static readonly DependencyProperty DisplayColorPathProperty =
             DependencyProperty.Register("DisplayColorPath", typeof(string), typeof(ListBoxExtended),
-                                    new PropertyMetadata("Color"));
+                                    new PropertyMetadata("Color", OnPathChanged));
 
         public string DisplayColorPath 
         {
@@ -26,7 +26,7 @@ namespace TaldaRio.WPF.UI
         /// </summary>
         public static readonly DependencyProperty DisplayMemberPathProperty =
             DependencyProperty.Register("Caption", typeof(string), typeof(ListBoxExtended),
-            new PropertyMetadata("Caption"));
+            new PropertyMetadata("Caption", OnPathChanged));
         public string DisplayCaptionPath
         {
             get { return (string)GetValue(DisplayMemberPathProperty); }
@@ -37,13 +37,21 @@ namespace TaldaRio.WPF.UI
         public ListBoxExtended()
         {
             // In the constructor both paths still hold their defaults "Color" and "Caption", so
-            // the template is always built from those; later changes to the paths do not rebuild
-            // it.
+            // the template is first built from those; later changes to the paths rebuild it.
             if (!string.IsNullOrWhiteSpace(DisplayColorPath) && !string.IsNullOrWhiteSpace(DisplayCaptionPath))
             {
                 ItemTemplate = GetItemTemplate(DisplayColorPath, DisplayCaptionPath);
             }
             Loaded += ListBoxExtended_Loaded;
+        }
+
+        private static void OnPathChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            var box = (ListBoxExtended)d;
+            if (!string.IsNullOrWhiteSpace(box.DisplayColorPath) && !string.IsNullOrWhiteSpace(box.DisplayCaptionPath))
+            {
+                box.ItemTemplate = box.GetItemTemplate(box.DisplayColorPath, box.DisplayCaptionPath);
+            }
         }
 
         static public TextToColorConverter TextToColorConverter = new TextToColorConverter();
