@@ -40,6 +40,8 @@ namespace TaldaRio.WPF.UI
 		{
 			InitializeComponent();
 			textPropertyDescriptor.AddValueChanged(this, new EventHandler(TextChanged));
+			Loaded += (s, e) => { textPropertyDescriptor.RemoveValueChanged(this, new EventHandler(TextChanged)); textPropertyDescriptor.AddValueChanged(this, new EventHandler(TextChanged)); TextChanged(this, EventArgs.Empty); };
+			Unloaded += (s, e) => textPropertyDescriptor.RemoveValueChanged(this, new EventHandler(TextChanged));
 		}
 
 		/// <summary>
@@ -90,11 +92,11 @@ namespace TaldaRio.WPF.UI
 		}
 
 		/// <summary>
-		/// Returns 0 for an empty value, otherwise the digits before the first '/'.
+		/// Returns 0 for an empty value or an empty number part, otherwise the digits before the first '/'.
 		/// </summary>
 		public static Int64 ExtractReferenceNumber(string Value)
 		{
-			if (Value == "") return 0;
+			if (Value == "" || Value.StartsWith("/")) return 0;
 			if (Value.Contains('/'))
 				return Int64.Parse(Value.Substring(0, Value.IndexOf('/')));
 			else return Int64.Parse(Value);
@@ -135,6 +137,7 @@ namespace TaldaRio.WPF.UI
 			allowedChars.Add('/');
 
 			bool success = true;
+			if (ValueString == null) return false;
 			foreach (char Char in ValueString)
 			{
 				if (!allowedChars.Contains(Char))
