@@ -182,7 +182,7 @@ namespace TaldaRio.WPF.UI
             }
 
 
-            // Recomputes IsAllSelected against the new visible count.
+            // Recomputes IsAllSelected.
             CheckIsMultiSelected();
         }
 
@@ -309,11 +309,11 @@ namespace TaldaRio.WPF.UI
         /// </summary>
         void CheckIsMultiSelected()
         {
-            // Compares counts only. selectedItems can include checked items the filter hides,
-            // while VisibleItems excludes them.
+            // Counts over all items, hidden ones included: hosts skip their own filter only when
+            // every item is checked.
             if (selectedItems.Count == 0)
                 IsAllSelected = false;
-            else if (selectedItems.Count == VisibleItems.Count)
+            else if (selectedItems.Count == Items.Count)
                 IsAllSelected = true;
             else
                 IsAllSelected = null;
