@@ -172,8 +172,7 @@ namespace TaldaRio.WPF.UI
 
 		/// <summary>
 		/// A CustomFilter handler, if attached, decides for every item. Otherwise an empty or
-		/// whitespace filter shows all items. IsAllSelected is recomputed because the visible count
-		/// may have changed.
+		/// whitespace filter shows all items. IsAllSelected is recomputed.
 		/// </summary>
 		public void ApplyFilter()
 		{
@@ -259,7 +258,7 @@ namespace TaldaRio.WPF.UI
 		}
 
 		/// <summary>
-		/// false when nothing is checked, true when the checked count equals the visible count,
+		/// false when nothing is checked, true when every item, hidden ones included, is checked,
 		/// null otherwise.
 		/// </summary>
 		private void CheckIsMultiSelected()
@@ -268,7 +267,7 @@ namespace TaldaRio.WPF.UI
 			{
 				this.IsAllSelected = false;
 			}
-			else if (selectedItems.Count == VisibleItems.Count)
+			else if (selectedItems.Count == Items.Count)
 			{
 				this.IsAllSelected = true;
 			}
