@@ -257,7 +257,7 @@ namespace TaldaRio.WPF.UI
                     Hours_String = "0";
                 }
 
-                string Minutes_String = s.Length < (Hours_String.Length + 1) ? ("0") : s.Substring(Hours_String.Length + 1, s.Length - Hours_String.Length - 1);
+                string Minutes_String = s.Length < (s.IndexOf(':') + 1) ? ("0") : s.Substring(s.IndexOf(':') + 1, s.Length - s.IndexOf(':') - 1);
                 if (Minutes_String.Length == 0)
                 {
                     Minutes_String = "0";
