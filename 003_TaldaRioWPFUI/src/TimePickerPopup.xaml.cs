@@ -65,9 +65,11 @@ namespace TaldaRio.WPF.UI
         {
             base.OnApplyTemplate();
             listBox_Hours = Template.FindName(ElementListBox_Hours, this) as ListBox;
-            listBox_Hours.SelectionChanged += new SelectionChangedEventHandler(h_SelectionChanged);
+            if (listBox_Hours != null)
+                listBox_Hours.SelectionChanged += new SelectionChangedEventHandler(h_SelectionChanged);
             listBox_Minutes = Template.FindName(ElementListBox_Minutes, this) as ListBox;
-            listBox_Minutes.SelectionChanged += new SelectionChangedEventHandler(m_SelectionChanged);
+            if (listBox_Minutes != null)
+                listBox_Minutes.SelectionChanged += new SelectionChangedEventHandler(m_SelectionChanged);
             popup = Template.FindName(ElementPopup, this) as Popup;
             // Only the popup is mandatory. The button parts are optional and are wired up only
             // when they are present.
