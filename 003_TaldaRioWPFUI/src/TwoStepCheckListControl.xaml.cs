@@ -320,6 +320,12 @@ namespace TaldaRio.WPF.UI
                 (this.DataContext as System.Data.DataView).RowFilter = GetFilterStr();
 
                 (this.GroupDataContext as System.Data.DataView).RowFilter = GetGroupFilterStr(); 
+                if (lbGroup.SelectedItems.Count == 0)
+                    newSel = false;
+                else if (lbGroup.SelectedItems.Count == lbGroup.Items.Count)
+                    newSel = true;
+                else
+                    newSel = null;
                 if (AreAllGroupsSelected != newSel)
                     AreAllGroupsSelected = newSel;
                 // The filter changed the visible item count, so the all-selected state has to be
