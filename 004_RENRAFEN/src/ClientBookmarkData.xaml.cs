@@ -103,6 +103,10 @@ namespace RENRAFEN
                 Farbe.Background = new SolidColorBrush(ColorSelection.SelectedColor);
                 ClientUserID = (long)existingBookmarks[0]["ID"];
             }
+            else
+            {
+                ClientUserID = -1;
+            }
 
             return (existingBookmarks.Length == 1);
         }
@@ -116,6 +120,12 @@ namespace RENRAFEN
 
             UserIDDescriptor = DependencyPropertyDescriptor.FromProperty(UserIDProperty, typeof(ClientBookmarkData));
             UserIDDescriptor.AddValueChanged(this, ClientorUserIDChanged);
+
+            Closed += (s, args) =>
+            {
+                ClientIDDescriptor.RemoveValueChanged(this, ClientorUserIDChanged);
+                UserIDDescriptor.RemoveValueChanged(this, ClientorUserIDChanged);
+            };
 
             // Fills the form for IDs that were set before the handlers existed.
             ClientorUserIDChanged(sender, e);
