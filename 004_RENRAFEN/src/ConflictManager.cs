@@ -164,6 +164,9 @@ namespace RENRAFEN
                                         if (ee.Error != null)
                                         {
                                             System.Windows.MessageBox.Show(ee.Error.Message);
+                                            this.IsCancelled = true;
+                                            this.RunCallback();
+                                            return;
                                         }
                                         if (ee.Result == null)
                                         {
