@@ -32,15 +32,15 @@ namespace RENRAFEN.Converters
 			value = value.ToString().Replace(Waehrung, "");
 
 			double Result;
-			if (double.TryParse(value.ToString(), out Result)) { return double.Parse(value.ToString(), CultureInfo.CurrentUICulture); }
+			if (double.TryParse(value.ToString(), out Result)) { return Result; }
 
 			// ",5" is read as "0,5", "12," as "12,00", and a leading "." is dropped. Anything
 			// still unparsable gives null. Results are double, not decimal.
-			if (value.ToString().StartsWith(",") && double.TryParse("0" + value.ToString(), out Result)) { return double.Parse("0" + value.ToString(), CultureInfo.CurrentUICulture); }
+			if (value.ToString().StartsWith(",") && double.TryParse("0" + value.ToString(), out Result)) { return Result; }
 
-			if (value.ToString().EndsWith(",") && double.TryParse(value.ToString() + "00", out Result)) { return double.Parse(value.ToString() + "00", CultureInfo.CurrentUICulture); }
+			if (value.ToString().EndsWith(",") && double.TryParse(value.ToString() + "00", out Result)) { return Result; }
 
-			if (value.ToString().StartsWith(".") && double.TryParse(value.ToString().Substring(1), out Result)) { return double.Parse(value.ToString().Substring(1), CultureInfo.CurrentUICulture); }
+			if (value.ToString().StartsWith(".") && double.TryParse(value.ToString().Substring(1), out Result)) { return Result; }
 
 			return null;
 		}
