@@ -159,9 +159,9 @@ namespace RENRAFEN.Dialogs
                 },
                 (object sC, RunWorkerCompletedEventArgs eC) =>
                 {
-                    // The result is null when the worker failed, so the message then shows the
-                    // error if one was reported.
-                    if (eC.Result != null)
+                    // When the worker failed or returned nothing, the message shows the error if
+                    // one was reported.
+                    if (eC.Error == null && eC.Result != null)
                     {
                         currentTable = (DataTable)eC.Result;
                         // The table is kept so that export and print can enable themselves once
