@@ -25,6 +25,7 @@ namespace RENRAFEN.Dialogs
         public static RoutedCommand DeleteButtonCommand = new RoutedCommand();
         tr4lData.tbl_timerecordsDataTable DataTable;
         DateTime? LoadThatDate;
+        bool closeAfterSave;
 
         #region IsVirtualizationEnabled
 
@@ -247,9 +248,18 @@ namespace RENRAFEN.Dialogs
             },
                 (ss, eee) =>
                 {
-                    changedRows.Clear();
+                    if (eee.Error != null)
+                    {
+                        closeAfterSave = false;
+                        MessageBox.Show("Die Änderungen konnten nicht gespeichert werden.\r\n\r\n" + eee.Error.Message,
+                            " ", MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
+                    else
+                        changedRows.Clear();
                     InitializeTable();
                     itemsControl.IsEnabled = true;
+                    if (closeAfterSave)
+                        Close();
                 }, changedRows);
         }
 
@@ -341,7 +351,7 @@ namespace RENRAFEN.Dialogs
                 {
                     // A cancelled load leaves changedRows as it was and drops the table, so a
                     // later save returns early.
-                    if (eee.Cancelled)
+                    if (eee.Cancelled || eee.Error != null)
                     {
                         DataTable = null;
                         itemsControl.DataContext = null;
@@ -403,12 +413,16 @@ namespace RENRAFEN.Dialogs
         }
 
         /// <summary>
-        /// The save runs in the background while the window closes.
+        /// The save runs in the background and the window closes once it has completed.
         /// </summary>
         private void commandSaveAndClose_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            if (AreThereChangedRows())
+            if (AreThereChangedRows() && DataTable != null)
+            {
+                closeAfterSave = true;
                 SaveChangedRows();
+                return;
+            }
 
             Close();
         }
