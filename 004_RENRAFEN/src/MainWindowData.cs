@@ -116,7 +116,7 @@ namespace RENRAFEN
                 "    CASE WHEN IPS.Caption = 'Aktiv' AND PE.Value IS NOT NULL AND PE.Value > 1 THEN CAST('True' AS BIT)ELSE CAST('False' AS BIT)END AS IsActive\r\n" +
                 "FROM         \r\n" +
                 "    dbo.tbl_timerecords AS T RIGHT JOIN\r\n" +
-                "    dbo.tbl_projects AS P ON T.Project_ID = P.ID LEFT JOIN\r\n" +
+                "    dbo.tbl_projects AS P ON T.Project_ID = P.ID AND T.EndTime IS NOT NULL AND T.StartTime IS NOT NULL LEFT JOIN\r\n" +
                 "    dbo.tbl_projectsExtension AS PE ON P.ID = PE.Project_ID LEFT JOIN\r\n" +
                 "    dbo.tbl_projectStatus AS PS ON PE.Status_ID = PS.ID LEFT JOIN\r\n" +
                 "    dbo.tbl_internalProjectStatus AS IPS ON PS.InternalStatus_ID = IPS.ID\r\n" +
