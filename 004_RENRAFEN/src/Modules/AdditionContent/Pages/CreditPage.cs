@@ -57,6 +57,12 @@ namespace RENRAFEN.Modules.AdditionContent.Pages
 
         private void NextCommandBinding_Executed(object sender, System.Windows.Input.ExecutedRoutedEventArgs e)
         {
+            if (!this.DPDate.SelectedDate.HasValue)
+            {
+                MessageBox.Show("Bitte ein Belegdatum auswählen.");
+                return;
+            }
+
             // The step is always the same: collapse the settings and show the document. If the
             // user had already expanded both panes, both are reset to that one state.
             if (!this.ExpanderLeft.IsExpanded || !this.ExpanderRight.IsExpanded)
@@ -276,8 +282,8 @@ namespace RENRAFEN.Modules.AdditionContent.Pages
                 this.Document.KundenNr = clientRow["ClientIdentifier"] != DBNull.Value && !string.IsNullOrEmpty(clientRow["ClientIdentifier"].ToString()) ? "Kundennummer: " + clientRow["ClientIdentifier"].ToString() : string.Empty;
             }
 
-            // SelectedDate.Value throws if the user has cleared the date picker. It is set to
-            // today in SetValues.
+            // SelectedDate.Value throws if the user has cleared the date picker, so Next checks
+            // it before calling this. It is set to today in SetValues.
             this.Document.Datum = "Belegdatum: " + this.DPDate.SelectedDate.Value.ToShortDateString();
             // The number is only read, not reserved. Until a document with this number is stored,
             // later calls can offer the same number again.
