@@ -241,7 +241,7 @@ namespace RENRAFEN.Modules.AdditionContent.Pages.InterneControls
 			// A letterhead is only shown when the first page has its own layout.
 			if (layout.FirstPageDifferent == false) { Briefkopf = null; return; }
 			var Doc = loadDocument();
-			if (Doc != null) { Briefkopf = Doc; Doc.Close(); return; }
+			if (Doc != null) { Briefkopf = Doc; return; }
 
 			Briefkopf = null;
 		}
