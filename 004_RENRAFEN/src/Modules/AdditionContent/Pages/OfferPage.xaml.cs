@@ -231,9 +231,9 @@ namespace RENRAFEN.Modules.AdditionContent.Pages
                 ClientRow != null && ClientRow["ClientIdentifier"] != DBNull.Value && !String.IsNullOrEmpty(ClientRow["ClientIdentifier"].ToString())
                     ? "Kundennummer: " + ClientRow["ClientIdentifier"].ToString()
                     : String.Empty;
-            // SelectedDate is set to today in SetValues, but clearing the picker makes it null and
-            // .Value throws here.
-            Document.Datum = "Belegdatum: " + DPDate.SelectedDate.Value.ToShortDateString();
+            // SelectedDate is set to today in SetValues; clearing the picker makes it null, and
+            // today's date is used then.
+            Document.Datum = "Belegdatum: " + (DPDate.SelectedDate ?? DateTime.Today).ToShortDateString();
             // A new document number is requested on every Weiter click.
             Document.BelegNr = DocumentNumberManager.GetDocNumber(DocumentNumberManager.DocumentType.Offer);
             Document.Titel = "Angebot";
