@@ -353,6 +353,8 @@ namespace RENRAFEN.Modules.Billing
             if (foundRows == null || foundRows.Count < 1)
             {
                 TBPreis.Text = string.Empty;
+                USt.Value = 0;
+                TBSummeNetto.Text = Money.SetMoney(0, Waehrung);
                 return;
             }
             else if((bool?)foundRows[0]["cdIsCumulative"] == true)
@@ -421,12 +423,12 @@ namespace RENRAFEN.Modules.Billing
 
                 double preis = 0;
 
-                // A single scale row sets the price directly. Returning here skips DoCalc; the
-                // Menge and price handlers still trigger a calculation.
+                // A single scale row sets the price directly and recalculates the sum.
                 if (foundRows.Count == 1)
                 {
                     preis = ((long)foundRows[0]["cdsAmount"] / 100.00);
                     TBPreis.Text = Money.SetMoney(preis, Waehrung);
+                    DoCalc();
                     return;
                 }
                 else
