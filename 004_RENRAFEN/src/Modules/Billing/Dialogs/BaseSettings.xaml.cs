@@ -236,6 +236,11 @@ namespace RENRAFEN.Modules.Billing.Dialogs
                 }, (object sss, RunWorkerCompletedEventArgs eee) =>
                 {
 
+                    if (eee.Error != null)
+                    {
+                        CheckIsRunning = false;
+                        throw eee.Error;
+                    }
                     ResultSet rs = (ResultSet)eee.Result;
                     products = rs.products;
                     contracts = rs.contracts;
@@ -264,7 +269,7 @@ namespace RENRAFEN.Modules.Billing.Dialogs
         }
         private void GetStepTableStructureResync(object sender, RunWorkerCompletedEventArgs e)
         {
-            bool? isExisting = e.Result as bool?;
+            bool? isExisting = e.Error == null ? e.Result as bool? : null;
             // A missing or non-bool result counts as incomplete tables.
             IsStepTableStructureCompleted = isExisting != null && isExisting.Value;
             RequirementsCheck();
@@ -348,6 +353,7 @@ namespace RENRAFEN.Modules.Billing.Dialogs
                     
                     MessageBox.Show("Ihre Basisverträge weisen keine offene Gültigkeit für Gültig von / Gültig bis auf. Bitte sorgen Sie dafür, je ein Basisvertrag durchgehend gültig ist.", "Hinweis", MessageBoxButton.OK, MessageBoxImage.Error);
                 }
+                SaveClicked = true;
                 WasCanceled = false;
                 Close();
                 // Returning true keeps RequirementsCheck2 from opening the dialog after it was
@@ -433,6 +439,8 @@ namespace RENRAFEN.Modules.Billing.Dialogs
         }
         private void CommandStepBaseContractBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            if (contracts == null)
+                return;
             FrameWindow frame = new FrameWindow(new ContractPage(contracts.NewContract(), StaticTables.ContractTypes.BaseContract));
             frame.Closed += baseContract_Closed;
             frame.Owner = this;
@@ -440,6 +448,8 @@ namespace RENRAFEN.Modules.Billing.Dialogs
         }
         private void CommandStepTimeCostsCompletedBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            if (contractDetails == null || products == null)
+                return;
             // BaseContract is not null here because the command is only enabled after the base
             // contract step.
             QuantityPricePage qPP = new QuantityPricePage(contractDetails.NewContractProductDetail(BaseContract.ID), StaticTables.ReferenceTypes.TypeProduct);
@@ -455,6 +465,8 @@ namespace RENRAFEN.Modules.Billing.Dialogs
         }
         private void CommandStepDistanceCostsCompletedBinding_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            if (contractDetails == null || products == null)
+                return;
             QuantityPricePage qPP = new QuantityPricePage(contractDetails.NewContractProductDetail(BaseContract.ID), StaticTables.ReferenceTypes.TypeProduct);
             qPP.Loaded += StepDistancePage_Loaded;
             FrameWindow frame = new FrameWindow(qPP);
