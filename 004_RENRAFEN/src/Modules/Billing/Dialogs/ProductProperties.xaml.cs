@@ -59,6 +59,7 @@ namespace RENRAFEN.Modules.Billing.Dialogs
             this.Loaded -= new RoutedEventHandler(ProductProperties_Loaded);
 
             ProductNameChangedDescriptor.AddValueChanged(this, ProductNameChanged);
+            this.Closed += (s, args) => ProductNameChangedDescriptor.RemoveValueChanged(this, ProductNameChanged);
         }
 
         private void ProductNameChanged(object sender, EventArgs e)
