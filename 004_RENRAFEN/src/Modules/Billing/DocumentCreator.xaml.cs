@@ -123,9 +123,9 @@ namespace RENRAFEN.Modules.Billing
                 this.SteuerTable.Columns.Add("Value", typeof(float));
                 DataRow row = this.SteuerTable.NewRow();
                 row["Caption"] = "19 % MwSt.";
-                // The string is converted to float by the DataRow setter; it is parsed with the
-                // current culture, so the stored value depends on that setting.
-                row["Value"] = "0.19";
+                // The value is assigned as a float, so the stored value does not depend on the
+                // current culture.
+                row["Value"] = 0.19f;
                 this.SteuerTable.Rows.Add(row);
             }
             // The added column holds the rate as display text, e.g. 0.19 becomes "19 %"; an
