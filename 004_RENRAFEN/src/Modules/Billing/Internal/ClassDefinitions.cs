@@ -747,7 +747,7 @@ namespace RENRAFEN.Modules.Billing.Internal
 
 
 
-        public string ToString()
+        public override string ToString()
         {
             return caption;
         }
