@@ -133,6 +133,11 @@ namespace RENRAFEN.Modules.Billing.Overview {
         }
         
         private void RunWorkerCompleted(Object sender, RunWorkerCompletedEventArgs e) {
+            if(e.Error != null) {
+                this.IsEnabled = true;
+                MessageBox.Show(e.Error.Message);
+                return;
+            }
             DataTable dtBills = e.Result as DataTable;
             DocList.Items.Clear();
             bool alternate = false;
