@@ -34,8 +34,14 @@ namespace RENRAFEN.Modules.Billing.Overview
         /// </summary>
         ~BillListingHelper()
         {
-            if (System.IO.Directory.Exists(path))
-                System.IO.Directory.Delete(path, true);
+            try
+            {
+                if (System.IO.Directory.Exists(path))
+                    System.IO.Directory.Delete(path, true);
+            }
+            catch (System.IO.IOException)
+            {
+            }
         }
 
         /// <summary>
