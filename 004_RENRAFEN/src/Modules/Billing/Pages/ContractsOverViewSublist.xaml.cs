@@ -116,6 +116,7 @@ namespace RENRAFEN.Modules.Billing.Pages
         {
             // Only the last of the three callbacks gets past this check.
             if (this.contracts == null || this.clients == null || this.projects == null) return;
+            contractItems.Clear();
 
             if (!ClientID.HasValue)
             {
@@ -188,6 +189,7 @@ namespace RENRAFEN.Modules.Billing.Pages
 
         private void btnBasis_Click(object sender, RoutedEventArgs e)
         {
+            if (contracts == null) return;
             // A new, still unsaved contract row; tiers cannot be added until it has been saved.
             ContractDetails det = new ContractDetails(contracts.NewContract(), StaticTables.ContractTypes.BaseContract);
             det.Loaded += cd_Loaded;
@@ -196,6 +198,7 @@ namespace RENRAFEN.Modules.Billing.Pages
         
         private void btnClient_Click(object sender, RoutedEventArgs e)
         {
+            if (contracts == null) return;
             ContractDetails det = new ContractDetails(contracts.NewContract(), StaticTables.ContractTypes.ClientContract);
             det.ClientID = this.ClientID;
             det.Loaded += cd_Loaded;
@@ -204,6 +207,7 @@ namespace RENRAFEN.Modules.Billing.Pages
         
         private void btnProject_Click(object sender, RoutedEventArgs e)
         {
+            if (contracts == null) return;
             ContractDetails det = new ContractDetails(contracts.NewContract(), StaticTables.ContractTypes.ProjectContract);
             det.ClientID = this.ClientID;
             det.Loaded += cd_Loaded;
