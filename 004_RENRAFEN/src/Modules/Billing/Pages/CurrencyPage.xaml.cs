@@ -14,6 +14,7 @@ namespace RENRAFEN.Modules.Billing.Pages
 
         void InitializingCompleted()
         {
+            dGrid.EnableRowVirtualization = false;
             dGrid.DataContext = Currencys.DefaultView;
         }
 
@@ -37,8 +38,8 @@ namespace RENRAFEN.Modules.Billing.Pages
                     // ...die Checkbx-Spalte ermitteln und prüfen, ob diese gechekt ist...
                     FrameworkElement fe = dGrid.Columns[2].GetCellContent(item);
 
-                    // Rows whose cell is not generated yet, such as virtualized rows off screen,
-                    // yield no CheckBox and are not counted.
+                    // Rows whose cell is not generated yet yield no CheckBox and are not counted;
+                    // row virtualization is off so every row gets its cells.
                     if (fe is CheckBox)
                     {
                         // Ist die Checkbox überhaupt gecheckt?
