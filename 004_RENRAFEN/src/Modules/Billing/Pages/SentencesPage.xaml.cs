@@ -68,12 +68,15 @@ namespace RENRAFEN.Modules.Billing.Pages
 				DataRow SNC_New=Test.NewRow();
 				SNC_New["Caption"] = "Default";
 				SNC_New["Sentence"] = DefaultSentence;
-				// Requires a document type captioned "Rechnung"; if none exists, indexing the
-				// empty result throws.
-				DataRow documentRechnung = new tbl_documetType(false).FindByColumn<string>("Caption", "Rechnung")[0];
-				SNC_New["DocumentTyp_ID"] = documentRechnung.Field<long>("ID").ToString();
-				Test.Rows.Add(SNC_New);
-				Test.Save();
+				// Requires a document type captioned "Rechnung"; if none exists, no default is
+				// seeded.
+				DataRow documentRechnung = new tbl_documetType(false).FindByColumn<string>("Caption", "Rechnung").FirstOrDefault();
+				if (documentRechnung != null)
+				{
+					SNC_New["DocumentTyp_ID"] = documentRechnung.Field<long>("ID").ToString();
+					Test.Rows.Add(SNC_New);
+					Test.Save();
+				}
 			}
 			// Loads a second instance, so the grid also shows the row just seeded.
 			Async.Run(delegate(object ss,DoWorkEventArgs ee){ee.Result=new Sentences();}
