@@ -196,7 +196,7 @@ namespace RENRAFEN.Modules.TimeRecord.Manipulation
             // Prepare async arguments
             TimeRecordHistoryAsyncArgs async_args = new TimeRecordHistoryAsyncArgs
             {
-                FilterTime = FilterTimePicker.SelectedDate.Value,
+                FilterTime = FilterTimePicker.SelectedDate.HasValue ? FilterTimePicker.SelectedDate.Value : getToday(),
                 UserID = UserSecurity.Users.AuthenticatedUser.ID,
                 ChangedRows = changedRows
             };
@@ -240,8 +240,6 @@ namespace RENRAFEN.Modules.TimeRecord.Manipulation
 
             delegate(object ss, RunWorkerCompletedEventArgs ee)
             {
-                changedRows.Clear();
-
                 if (ee.Error != null || ee.Result == null)
                 {
                     // A failed load retries once after 3.6 seconds; a second failure throws on the
@@ -257,6 +255,8 @@ namespace RENRAFEN.Modules.TimeRecord.Manipulation
                         throw ee.Error ?? new Exception("Fehler beim Datendownload. Überprüfen Sie Ihre Netzwerkverbindung und Ihren SQL-Server.");
                     }
                 }
+
+                changedRows.Clear();
 
                 IsSecondTry = false;
                 itemsControl.DataContext = (ee.Result as tr4lData.tbl_timerecordsDataTable).DefaultView;
