@@ -364,6 +364,10 @@ namespace RENRAFEN.Modules.UserManagement
 		private void btnOK_Click(object sender, RoutedEventArgs e)
 		{
 			btnSave_Click(sender, e);
+			// A cancelled password dialog aborts the save: a new user still has no ID, an existing
+			// user still has the new-password box ticked.
+			if (UserID <= 0 || cbDisableLock.IsChecked == true)
+				return;
 			Close();
 		}
 
