@@ -241,7 +241,9 @@ namespace RENRAFEN.RALDAVELControls
         {
             Row["Bezeichnung"] = this.TBCaption.Text;
 
-            Row["AbsSchriftart"] = (System.Windows.Media.FontFamily)CBAbsFont.SelectedItem;
+            // A stored font that is not installed here leaves its box empty; the stored name is kept.
+            if (CBAbsFont.SelectedItem != null)
+                Row["AbsSchriftart"] = (System.Windows.Media.FontFamily)CBAbsFont.SelectedItem;
             // int.Parse relies on IsDataValid having accepted the size text. Save runs only
             // through SaveCommand, whose CanExecute checks that.
             Row["AbsSchriftgroesse"] = int.Parse(ITBAbsSchriftGroesse.Text);
@@ -252,7 +254,8 @@ namespace RENRAFEN.RALDAVELControls
             Row["AbsBreite"] = AMarginTop.GetValue();
             Row["AbsHoehe"] = AMarginBottom.GetValue();
 
-            Row["EmpfSchriftart"] = (System.Windows.Media.FontFamily)CBEmpfFont.SelectedItem;
+            if (CBEmpfFont.SelectedItem != null)
+                Row["EmpfSchriftart"] = (System.Windows.Media.FontFamily)CBEmpfFont.SelectedItem;
             Row["EmpfSchriftgroesse"] = int.Parse(ITBEmpfSchriftGroesse.Text);
             Row["EmpfRandLinks"] = MarginLeft.GetValue();
             Row["EmpfRandOben"] = MarginRight.GetValue();
