@@ -239,7 +239,7 @@ namespace RENRAFEN
             this.tbl_timerecordsTableAdapter = new tbl_timerecordsTableAdapter();
             // Each fill replaces the table contents rather than merging into them.
             this.tbl_timerecordsTableAdapter.ClearBeforeFill = true;
-            this.tbl_timerecordsTableAdapter.Adapter.ContinueUpdateOnError = true;
+            this.tbl_timerecordsTableAdapter.Adapter.ContinueUpdateOnError = false;
 
             this.tbl_projectsTableAdapter = new tbl_projectsTableAdapter();
             this.tbl_projectsTableAdapter.Adapter.ContinueUpdateOnError = true;
