@@ -28,18 +28,22 @@ namespace RENRAFEN.TR4LControls {
       }
     }
     /// <summary>
-    /// Before the combo box is loaded this reports 1, the same index the constructor selects. The
-    /// setter takes a list index, not a row ID, so the two match only when IDs line up with row
-    /// positions.
+    /// While no row is selected this reports 1, the same index the constructor selects. The
+    /// setter selects the row with the given ID, and uses the value as a list index only when no
+    /// row has that ID.
     /// </summary>
     public int SelectedAddressFieldID {
       get {
-        if(CBAddressFieldPosition.IsLoaded)
+        if(CBAddressFieldPosition.SelectedItem != null)
           return (int)((DataRowView)CBAddressFieldPosition.SelectedItem).Row["ID"];
         else
           return 1;
       }
-      set { CBAddressFieldPosition.SelectedIndex = value; }
+      set {
+        foreach(object item in CBAddressFieldPosition.Items)
+          if((int)((DataRowView)item).Row["ID"] == value) { CBAddressFieldPosition.SelectedItem = item; return; }
+        CBAddressFieldPosition.SelectedIndex = value;
+      }
     }
 
     /// <summary>
