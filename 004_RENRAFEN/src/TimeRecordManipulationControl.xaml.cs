@@ -451,6 +451,16 @@ namespace RENRAFEN
                 },
                 delegate(object ss, RunWorkerCompletedEventArgs eee)
                 {
+                    if (eee.Error != null)
+                    {
+                        // Whatever waited for this save (closing, a drag move, a reload) must not
+                        // run on a later save.
+                        SaveCompletedEvent = null;
+                        InitializeTable();
+                        itemsControl.IsEnabled = true;
+                        MessageBox.Show(eee.Error.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                     // Cleared only after Update has returned, on the UI thread.
                     changedRows.Clear();
                     InitializeTable();
@@ -505,6 +515,12 @@ namespace RENRAFEN
                 {
                     // After a cancel, nothing is shown and table is null, while changedRows keeps
                     // its previous list.
+                    if (ee.Error != null)
+                    {
+                        CurrentPage.waitControl.Hide();
+                        MessageBox.Show(ee.Error.Message, "Fehler", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                     if (ee.Cancelled)
                     {
                         table = null;
@@ -1006,9 +1022,21 @@ namespace RENRAFEN
             if (this.SaveOnDesire())
                 return;
 
+            if (!itemsControl.IsEnabled)
+            {
+                this.SaveCompletedEvent += new SaveCompletedDelegate(ReloadAfterSave);
+                return;
+            }
+
             LoadDesiredRows();
 
 
+        }
+
+        private void ReloadAfterSave(Object sender)
+        {
+            this.SaveCompletedEvent -= new SaveCompletedDelegate(ReloadAfterSave);
+            LoadDesiredRows();
         }
 
         /// <summary>
