@@ -22,9 +22,9 @@ namespace RENRAFEN
         /// </summary>
         static readonly string startupstring = Environment.GetFolderPath(Environment.SpecialFolder.Startup) + "\\TelriNo Client.lnk";
         /// <summary>
-        /// CodeBase is a file URI of the running assembly and becomes the shortcut target.
+        /// CodeBase is a file URI of the running assembly; its local path becomes the shortcut target.
         /// </summary>
-        static readonly string sourcestring = System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase; 
+        static readonly string sourcestring = new Uri(System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase).LocalPath; 
         UserConfig config;
         public static RoutedCommand OKCommand = new RoutedCommand();
         DataTable defaultTable = new DataTable();
