@@ -28,16 +28,8 @@ namespace RALDAVEL.Library.Modules.AccessManager
             get { return userID; }
             set 
             {
-                // Negative IDs are clamped to 0, so the value queried and compared is 0, not the
-                // one passed in.
-                if (value < 0)
-                {
-                    userID = 0;
-                }
-                else
-                {
-                    userID = value;
-                }
+                // Negative IDs are valid and are stored as passed in.
+                userID = value;
 
                 // Every assignment reloads everything, including the admin check against the
                 // database, so the constructor's own call on line 108 makes it run twice.
@@ -221,12 +213,11 @@ namespace RALDAVEL.Library.Modules.AccessManager
                 // disposes it in any case.
                 SqlDataReader reader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
 
-                reader.Read();
+                bool hasRow = reader.Read();
 
-                // A NULL IsGodModeEnabled unboxes as DBNull and this cast throws; if the ID
-                // matches no row, Read returns false and reading column 0 throws as well. Either
-                // failure escapes the constructor or the UserID setter.
-                isUserAdmin = (bool?)reader[0];
+                // A NULL IsGodModeEnabled, or an ID that matches no row, leaves the admin
+                // status unknown (null).
+                isUserAdmin = (hasRow && !reader.IsDBNull(0)) ? (bool?)reader[0] : null;
 
                 reader.Close();
             }
