@@ -39,12 +39,15 @@ namespace RALDAVEL.Library.Modules.PrintingApi.ClientReport.Processing.Print
         private double GetRemainingHeight()
         {
             double contenth = 0;
+            double available = this.Height
+                - (HeadContent != null ? HeadContent.DesiredSize.Height : 0)
+                - (FootContent != null ? FootContent.DesiredSize.Height : 0);
             foreach (var t in this.Children)
             {
                 contenth += ((UIElement)t).DesiredSize.Height;
             }
             // Clamped at zero so a negative result never lets an element through.
-            return MainContent.Height - contenth < 0 ? 0 : MainContent.Height - contenth;
+            return available - contenth < 0 ? 0 : available - contenth;
         }
 
         /// <summary>
