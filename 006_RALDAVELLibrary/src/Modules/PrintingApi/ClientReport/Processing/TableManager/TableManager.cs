@@ -116,6 +116,9 @@ namespace RALDAVEL.Library.Modules.PrintingApi.ClientReport.Processing.TableMana
                     ProjectRow projectrow = new ProjectRow(PrintData[count_client].Projects[cprow], this);
                     //gesamthöhe anpassen
                     height_total_whole += projectrow.Height;
+                    // Project totals already carried from the previous page of a split project.
+                    int start_minutes = gesamt_minutes;
+                    double start_costs = gesamt_costs;
                     //bis Ende aller UserRows: UserRow erstellen
                     for (; cmrow < PrintData[count_client].Projects[cprow].Users.Count(); cmrow++)
                     {
@@ -161,10 +164,10 @@ namespace RALDAVEL.Library.Modules.PrintingApi.ClientReport.Processing.TableMana
                     // printed so far.
                     projectrow.Costs = gesamt_costs;
                     //Summe der Seite aufaddieren
-                    site_minutes += gesamt_minutes;
+                    site_minutes += gesamt_minutes - start_minutes;
                     // Added before the split check, so a partially printed project also counts
                     // toward this page's subtotal.
-                    site_costs += gesamt_costs;
+                    site_costs += gesamt_costs - start_costs;
                     // Still within the page height means the inner loop ended because all users
                     // fit, not because of a break.
                     if (height_total_whole <= table_site.ContentHeight)
