@@ -52,8 +52,8 @@ namespace RALDAVEL.Library.Modules.Web
         /// </summary>
         public WebTableRow(DataRow Row, string IDColumn = "ID") {
             Columns = new List<WebTableRowField>();
-            // A table without the ID column yields ID -1 rather than an exception.
-            if (Row.Table.Columns.Contains(IDColumn))
+            // A table without the ID column, or a NULL ID, yields ID -1 rather than an exception.
+            if (Row.Table.Columns.Contains(IDColumn) && !Row.IsNull(IDColumn))
                 ID = Convert.ToInt64(Row[IDColumn].ToString());
             else
                 ID = -1;
