@@ -50,6 +50,14 @@ namespace RALDAVEL.Library {
         
             // Deferred to SourceInitialized, the first point at which the window has an HWND.
             this.SourceInitialized += new EventHandler(ResizableWindow_SourceInitialized);
+            this.Closed += new EventHandler(ResizableWindow_Closed);
+        }
+
+        private void ResizableWindow_Closed(object sender, EventArgs e)
+        {
+            SystemEvents.PowerModeChanged -= new PowerModeChangedEventHandler(SystemEvents_PowerModeChanged);
+            SystemEvents.DisplaySettingsChanged -= new EventHandler(SystemEvents_DisplaySettingsChanged);
+            SystemEvents.SessionSwitch -= new SessionSwitchEventHandler(SystemEvents_SessionSwitch);
         }
 
         private void ResizableWindow_SourceInitialized(object sender, EventArgs e)
