@@ -77,6 +77,7 @@ namespace RENRAFEN
             tr4lDatatbl_clientsTableAdapter.Fill(tr4lData.tbl_clients);
 
             ClientIDPropertyDescriptor.AddValueChanged(this, new EventHandler(ClientIDChanged));
+            this.Closed += (s, args) => ClientIDPropertyDescriptor.RemoveValueChanged(this, new EventHandler(ClientIDChanged));
             // Called once directly so a ClientID set before SourceInitialized is applied;
             // AddValueChanged only reports later changes.
             ClientIDChanged(sender, e);

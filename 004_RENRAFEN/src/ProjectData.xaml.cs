@@ -102,6 +102,7 @@ namespace RENRAFEN
 
             ProjectIDPropertyDescriptor = System.ComponentModel.DependencyPropertyDescriptor.FromProperty(ProjectIDProperty, typeof(ProjectData));
             ProjectIDPropertyDescriptor.AddValueChanged(this, this.ProjectIDChanged);
+            this.Closed += (s, args) => ProjectIDPropertyDescriptor.RemoveValueChanged(this, this.ProjectIDChanged);
 
             this.tr4lData = (tr4lData)this.FindResource("tr4lData");
             this.tr4lDatatbl_projectsTableAdapter = new RENRAFEN.tr4lDataTableAdapters.tbl_projectsTableAdapter();
