@@ -163,9 +163,11 @@ namespace RENRAFEN.Modules.Billing
             // running the sentence lookup and default insert a second time.
             this.Loaded -= this.DocumentCreator_Loaded;
 
-            // Indexing with [0] requires a document type captioned "Rechnung" to exist; with none,
-            // the handler throws while the control is loading.
-            DataRow row = new tbl_documetType(true).FindByColumn<string>("Caption", "Rechnung")[0];
+            // Without a document type captioned "Rechnung" no sentences are loaded.
+            DataRow[] rechnung = new tbl_documetType(true).FindByColumn<string>("Caption", "Rechnung");
+            if (rechnung.Length == 0)
+                return;
+            DataRow row = rechnung[0];
             DataTable sentences = Query.ToDataTable("SELECT * FROM tbl_sentence WHERE DocumentTyp_ID = " + row.Field<Int64>("ID").ToString() + " ORDER BY Caption ASC",null);
             if (sentences.Rows.Count > 0)
             {
@@ -380,9 +382,6 @@ namespace RENRAFEN.Modules.Billing
             if (doc != null)
             {
                 this.Briefkopf = doc;
-                // The document is closed right after being handed to the viewer, which keeps
-                // displaying it.
-                doc.Close();
             }
             else
                 this.Briefkopf = null;
