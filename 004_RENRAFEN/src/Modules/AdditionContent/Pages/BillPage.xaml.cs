@@ -124,6 +124,12 @@ namespace RENRAFEN.Modules.AdditionContent.Pages
 
         private void btnNext_Click(object sender, RoutedEventArgs e)
         {
+            if (!BillDate.SelectedDate.HasValue)
+            {
+                MessageBox.Show("Bitte ein Rechnungsdatum auswählen.");
+                return;
+            }
+
             // The tab switches first, then the document is computed from the choices made on the
             // first tab.
             TC.SelectedIndex++;
