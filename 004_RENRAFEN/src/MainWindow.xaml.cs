@@ -1265,7 +1265,7 @@ namespace RENRAFEN
 
             TimeRecordHistoryExtended thw = null;
 
-            if (sender is TimeRecordHistoryPage)
+            if (sender is TimeRecordHistoryPage && (sender as TimeRecordHistoryPage).FilterTimePicker.SelectedDate.HasValue)
             {
                 thw = new TimeRecordHistoryExtended(((sender as TimeRecordHistoryPage).FilterTimePicker.SelectedDate.Value));
             }
