@@ -45,7 +45,7 @@ namespace RENRAFEN
                 {
                     // A failed or empty load closes the dialog, since there is nothing to choose
                     // from.
-                    if (!(eee.Result is tr4lData.tbl_statusDataTable) || eee.Result == null) 
+                    if (eee.Error != null || !(eee.Result is tr4lData.tbl_statusDataTable) || eee.Result == null) 
                     {
                         Close(); 
                         return;

@@ -1806,14 +1806,14 @@ namespace RENRAFEN
 					},
                     (sender, e) =>
                     {
-						// On error the guard is released so a later call can try again. The result
-						// is still stored and the finishing step still runs.
+						// On error the guard is released so a later call can try again. A failed load
+						// stores null, and the finishing step still runs.
 						if (e.Error != null)
 						{
 							UpdatePending = false;
 						}						
 						
-						NewClientTable = (DataTable)e.Result;
+						NewClientTable = e.Error == null ? (DataTable)e.Result : null;
                         FinishUpdateClientAndProjectList();
                     },
                     UserID, false);
@@ -1831,7 +1831,7 @@ namespace RENRAFEN
 							UpdatePending = false;
 						}
 						
-                        NewProjectTable = (DataTable)e.Result;
+                        NewProjectTable = e.Error == null ? (DataTable)e.Result : null;
                         FinishUpdateClientAndProjectList();
                     },
                     UserID, false);
