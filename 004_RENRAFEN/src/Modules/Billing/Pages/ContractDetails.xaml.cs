@@ -144,6 +144,7 @@ namespace RENRAFEN.Modules.Billing.Pages
         private void UpdateCompleted()
         {
             if (cpd == null || users == null || products == null) return;
+            contractItems.Clear();
 
             // Only tiers of this contract; for an unsaved contract with ID 0 or below this
             // normally yields an empty list.

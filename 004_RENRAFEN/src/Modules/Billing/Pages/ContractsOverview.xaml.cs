@@ -79,6 +79,7 @@ namespace RENRAFEN.Modules.Billing.Pages
             // tables present, builds the items.
             if (contracts == null || clients == null)
                 return;
+            contractItems.Clear();
 
             // Rows without a client are left out; sorting by ValidFrom ascending means the first
             // match per client below is its earliest dated contract.
