@@ -26,6 +26,7 @@ namespace RENRAFEN.Dialogs
         tr4lData.tbl_timerecordsDataTable DataTable;
         DateTime? LoadThatDate;
         bool closeAfterSave;
+        bool loadAfterSave;
 
         #region IsVirtualizationEnabled
 
@@ -260,6 +261,9 @@ namespace RENRAFEN.Dialogs
                     itemsControl.IsEnabled = true;
                     if (closeAfterSave)
                         Close();
+                    else if (loadAfterSave && eee.Error == null)
+                        LoadDesiredRows();
+                    loadAfterSave = false;
                 }, changedRows);
         }
 
@@ -380,6 +384,13 @@ namespace RENRAFEN.Dialogs
             // If the user cancels the unsaved-changes prompt, the current rows are kept.
             if (SaveOnDesire())
                 return;
+
+            // A save started by the prompt is still running; the load follows once it has completed.
+            if (!itemsControl.IsEnabled)
+            {
+                loadAfterSave = true;
+                return;
+            }
 
             LoadDesiredRows();
         }
