@@ -128,6 +128,7 @@ namespace telriNo.Tests
                 table.Columns.Add("Caption", typeof(string));
                 table.Columns.Add("ClientIdentifier", typeof(string));
                 table.Rows.Add(5L, "Müller & Söhne", DBNull.Value);
+                table.Rows.Add(DBNull.Value, "Neu", "K2");
 
                 var sync = new SyncController(NoDatabase, "http://127.0.0.1:" + port + "/timeweb/", "chef", "pw", "basis01");
                 Assert.True(sync.Post("tbl_clients", table));
@@ -145,10 +146,11 @@ namespace telriNo.Tests
                 Assert.Equal("tbl_clients", form["Table"]);
 
                 var rows = (List<WebTableRow>)new XmlSerializer(typeof(List<WebTableRow>)).Deserialize(new StringReader(form["Content"]));
-                Assert.Single(rows);
+                Assert.Equal(2, rows.Count);
                 Assert.Equal(5, rows[0].ID);
                 Assert.Equal("Müller & Söhne", rows[0].GetValue("Caption"));
                 Assert.Equal("", rows[0].GetValue("ClientIdentifier"));
+                Assert.Equal(-1, rows[1].ID);
             }
             finally { listener.Stop(); }
         }
