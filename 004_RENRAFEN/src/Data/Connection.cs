@@ -98,7 +98,7 @@ namespace RENRAFEN.Data
         /// <summary>
         /// Static, so a callback passed earlier stays in use for later calls that pass none.
         /// </summary>
-        static ConnectionEventHandler TextConnectionCallBack = null;
+        static ConnectionEventHandler TestConnectionCallBack = null;
 
         /// <summary>
         /// The connection is usable only if it opens and the database has at least one base table.
@@ -108,18 +108,18 @@ namespace RENRAFEN.Data
         public static void TestConnection(ConnectionEventHandler callBack = null, TR4LWindow window = null, string connectionString = null)
         {
             if (callBack != null)
-                TextConnectionCallBack = callBack;
+                TestConnectionCallBack = callBack;
             // The result of this test goes to the callback in use now, even if another test starts
             // meanwhile (e.g. "/connectto" and the main window's start-up test).
-            ConnectionEventHandler currentCallBack = TextConnectionCallBack;
+            ConnectionEventHandler currentCallBack = TestConnectionCallBack;
 
             if (connectionString == null)
                 connectionString = getConnectionString();
 
             // The callback reports an invalid string here, and no test runs.
-            if (string.IsNullOrWhiteSpace(connectionString) && TextConnectionCallBack != null)
+            if (string.IsNullOrWhiteSpace(connectionString) && TestConnectionCallBack != null)
             {
-                TextConnectionCallBack(false, "Der Connectionstring ist ungültig.");
+                TestConnectionCallBack(false, "Der Connectionstring ist ungültig.");
                 return;
             }
 
