@@ -206,7 +206,7 @@ namespace RENRAFEN
             set { IF["VisibleColumns"]["C7_isVisible"] = value.ToString(); }
         }
 
-        // Systemunabhängige Shortcut * Bugfix: Issue #6
+        // Systemunabhängige Shortcut
         public System.Windows.Forms.Keys StartKey
         {
             get
@@ -230,7 +230,7 @@ namespace RENRAFEN
         }
 
         /// <summary>
-        /// Konvertiere Tastenkombinationen mit System.Windows.Forms.Keys.Unschön aber umständlich bei String to Enum  //Issue #6
+        /// Konvertiere Tastenkombinationen mit System.Windows.Forms.Keys.Unschön aber umständlich bei String to Enum
         /// </summary>
         public System.Windows.Forms.Keys getKey(string _KeyString)
         {

@@ -32,7 +32,7 @@ namespace RALDAVEL.Library.Modules.AccessManager
                 userID = value;
 
                 // Every assignment reloads everything, including the admin check against the
-                // database, so the constructor's own call on line 108 makes it run twice.
+                // database, so the constructor's own call makes it run twice.
                 initialisizeHasUserAccess();
             }
         }
