@@ -202,7 +202,7 @@ namespace RENRAFEN.TR4LControls
 				this.GSLeft.Color = LeftValidValueColor.Color;
 				this.GSRight.Color = RightValidValueColor.Color;
 				// Example: Min 0, Max 200, Current 50 and a width of 300 give 300 * 50 / 200 = 75.
-				this.InnerBorder.Width = this.OuterBorder.ActualWidth * ((this.CurrentValue - this.MinValue) / (double)(this.MaxValue - this.MinValue));
+				this.InnerBorder.Width = this.OuterBorder.ActualWidth * ((this.CurrentValue - this.MinValue) / (this.MaxValue - this.MinValue));
 			}
 			else
 			{

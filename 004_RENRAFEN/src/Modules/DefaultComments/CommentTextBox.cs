@@ -90,10 +90,9 @@ namespace RENRAFEN.Modules.DefaultComments
             foreach (string entry in entries)
             {
                 var item = new MenuItem { Header = entry.Replace("_", "__") };
-                string comment = entry;
                 item.Click += (s, e) =>
                 {
-                    Text = comment;
+                    Text = entry;
                     CaretIndex = Text.Length;
                     SetTextFocus();
                 };

@@ -196,7 +196,7 @@ namespace RENRAFEN.Modules.TimeRecord.Manipulation
             // Prepare async arguments
             TimeRecordHistoryAsyncArgs async_args = new TimeRecordHistoryAsyncArgs
             {
-                FilterTime = FilterTimePicker.SelectedDate.HasValue ? FilterTimePicker.SelectedDate.Value : getToday(),
+                FilterTime = FilterTimePicker.SelectedDate ?? getToday(),
                 UserID = UserSecurity.Users.AuthenticatedUser.ID,
                 ChangedRows = changedRows
             };

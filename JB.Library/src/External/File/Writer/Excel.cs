@@ -66,7 +66,7 @@ namespace JB.External.File.Writer
                             cell.SetCellValue((bool)value);
                             break;
                         default:
-                            cell.SetCellValue(value is TimeSpan ? ((TimeSpan)value).ToString() : Convert.ToString(value));
+                            cell.SetCellValue(Convert.ToString(value));
                             break;
                     }
                 }
