@@ -30,7 +30,7 @@ namespace RENRAFEN.Modules.Billing.Print
 
         public static bool HasPrinters()
         {
-            return System.Drawing.Printing.PrinterSettings.InstalledPrinters.Count > 0;
+            return JB.IO.Print.Queues.HasPrinters;
         }
 
         protected void SetLayout(PrintLayoutRecord _Layout)
