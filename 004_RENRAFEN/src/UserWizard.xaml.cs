@@ -63,8 +63,8 @@ namespace RENRAFEN
 
         void UserWizard_SourceInitialized(object sender, System.EventArgs e)
         {
-            // TB1 is focused once the window handle exists, not in the constructor.
-            TB1.Focus();
+            // tbForename is focused once the window handle exists, not in the constructor.
+            tbForename.Focus();
         }
 
         private void CommandBindingNext_CanExecute(object sender, CanExecuteRoutedEventArgs e)
@@ -105,12 +105,12 @@ namespace RENRAFEN
         {
             // Finish needs both a valid login and non-empty first and last names, even though the
             // name tab may never have been visited.
-            e.CanExecute = (UCL != null) && (UCL.IsValid) && (TB1.Text.Length > 0) && (TB2.Text.Length> 0);
+            e.CanExecute = (UCL != null) && (UCL.IsValid) && (tbForename.Text.Length > 0) && (tbSurname.Text.Length> 0);
         }
 
         private void CommandBindFinish_Executed(object sender, ExecutedRoutedEventArgs e)
         {
-            UCL.Forename = TB1.Text; UCL.Surname = TB2.Text;
+            UCL.Forename = tbForename.Text; UCL.Surname = tbSurname.Text;
             UCL.Save();
             this.DialogResult = true;
             this.Close();
@@ -152,9 +152,9 @@ namespace RENRAFEN
             // The message text is rebuilt from scratch on every change, so it stays empty once
             // both names are filled in.
             Info.Text = string.Empty;
-            if (TB1.Text.Length <= 0)
+            if (tbForename.Text.Length <= 0)
                 Info.Text += "Der Vorname besteht aus mindestens einen Zeichen.\r\n";
-            if (TB2.Text.Length <= 0)
+            if (tbSurname.Text.Length <= 0)
                 Info.Text += "Der Nachname besteht aus mindestens einen Zeichen.\r\n";
         }
     }

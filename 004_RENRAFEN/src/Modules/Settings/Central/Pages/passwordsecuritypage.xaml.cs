@@ -50,12 +50,12 @@ namespace RENRAFEN.Modules.Settings.Central.Pages
             // Text that does not parse falls back to a default: 0 for each character class, 3 for
             // the minimum and 128 for the maximum length. No check keeps MinChars at or below
             // MaxChars.
-            row.LowerChars = int.TryParse(x1.Text, out i) ? i : 0;
-            row.UpperChars = int.TryParse(x2.Text, out i) ? i : 0;
-            row.Digits = int.TryParse(x3.Text, out i) ? i : 0;
-            row.SpecialChars = int.TryParse(x4.Text, out i) ? i : 0;
-            row.MinChars = int.TryParse(x5.Text, out i) ? i : 3;
-            row.MaxChars = int.TryParse(x6.Text, out i) ? i : 128;
+            row.LowerChars = int.TryParse(tbLowerChars.Text, out i) ? i : 0;
+            row.UpperChars = int.TryParse(tbUpperChars.Text, out i) ? i : 0;
+            row.Digits = int.TryParse(tbDigits.Text, out i) ? i : 0;
+            row.SpecialChars = int.TryParse(tbSpecialChars.Text, out i) ? i : 0;
+            row.MinChars = int.TryParse(tbMinChars.Text, out i) ? i : 3;
+            row.MaxChars = int.TryParse(tbMaxChars.Text, out i) ? i : 128;
             passwordAdapter.Update((System.Data.DataRow)row);
         }
     }
