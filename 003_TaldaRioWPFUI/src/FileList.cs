@@ -164,7 +164,7 @@ namespace TaldaRio.WPF.UI
         }
 
         /// <summary>
-        /// Every dropped file is added, including ones whose extension does not match.
+        /// Only dropped files whose extension matches are added, as DragOver allows them.
         /// </summary>
         private void FileList_Drop(object sender, DragEventArgs e)
         {
@@ -173,7 +173,8 @@ namespace TaldaRio.WPF.UI
 
             String[] files = (String[])e.Data.GetData(DataFormats.FileDrop);
             foreach (var file in files)
-                OpenFile(file);
+                if (fileExtensions.Contains(Path.GetExtension(file).ToLower().Replace(".", "")) || fileExtensions.Contains("*"))
+                    OpenFile(file);
         }
 
         /// <summary>
