@@ -149,8 +149,10 @@ namespace RENRAFEN
         {
             if (ColorGroupList != null && ColorGroupList.SelectedItem != null)
             {
-                // The code comes straight from the file, so a malformed "#" line throws here.
-                SelectedColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(((RALDAVELColorReader.ColorGroup)ColorGroupList.SelectedItem).ColorCode);
+                // The code comes straight from the file; a "#" line that is no colour keeps the
+                // current colour.
+                try { SelectedColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(((RALDAVELColorReader.ColorGroup)ColorGroupList.SelectedItem).ColorCode); }
+                catch (System.FormatException) { }
             }            
         }
     }
