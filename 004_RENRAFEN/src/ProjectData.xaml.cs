@@ -366,7 +366,7 @@ namespace RENRAFEN
             }
             if (UserSecurity.HasAccess("IsRequiredProjectDataRessort"))
             {
-                if (this.category_IDComboBox.SelectedValue == null || (long)this.category_IDComboBox.SelectedValue == ProjektStatusTable.DefaultStatusID)
+                if (this.category_IDComboBox.SelectedValue == null || (long)this.category_IDComboBox.SelectedValue == this.tr4lData.tbl_category[0].ID)
                 {
                     return false;
                 }
