@@ -222,10 +222,13 @@ namespace RALDAVEL.Library.Modules.AccessManager
                 reader.Close();
             }
 
-            //if they are, we are fully loaded.
+            //if they are, we are fully loaded; this is reported through a worker as well, so that
+            //IsLoadedEvent reaches those who subscribe after the constructor.
             if (isUserAdmin.HasValue && isUserAdmin == true)
             {
-                this.IsLoaded = true;
+                System.ComponentModel.BackgroundWorker loaded = new System.ComponentModel.BackgroundWorker();
+                loaded.RunWorkerCompleted += (sender, e) => this.IsLoaded = true;
+                loaded.RunWorkerAsync();
                 return;
             }
 
