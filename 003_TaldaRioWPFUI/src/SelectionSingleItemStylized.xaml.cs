@@ -230,6 +230,7 @@ namespace TaldaRio.WPF.UI
                 // once Items is empty.
                 lastselectedtext = SelectedItem.Text;
             }
+            else lastselectedtext = null;
 
             //Reset and Save values
             VisibleItems.Clear(); //Items are in Items, this way current visible items won't effect refiltering.
