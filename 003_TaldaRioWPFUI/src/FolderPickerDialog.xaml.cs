@@ -57,7 +57,7 @@ namespace TaldaRio.WPF.UI
                 // also succeeds.
                 Directory.CreateDirectory(fPicker.SelectedPath);
             }
-            catch (IOException ex)
+            catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is ArgumentException || ex is NotSupportedException)
             {
                 System.Windows.MessageBox.Show(ex.Message);
                 return;
